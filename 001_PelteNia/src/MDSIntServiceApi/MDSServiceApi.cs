@@ -22,7 +22,7 @@ namespace MDSIntServiceApi
         /// <summary>
         /// Static, so every instance shares one Api object.
         /// </summary>
-        public static WindowsServiceTest.Api api1 = new WindowsServiceTest.Api();
+        public static WindowsServiceTest.Apis api1 = new WindowsServiceTest.Apis();
 
         #endregion
 

@@ -34,7 +34,7 @@ namespace MDSIntServiceApi
         string BaseTokenURL = "https://mds-dev-api.example";
         public string Token = "";
 
-        public static WindowsServiceTest.Api api1 = new WindowsServiceTest.Api();
+        public static WindowsServiceTest.Apis api1 = new WindowsServiceTest.Apis();
 
         #endregion
 

@@ -47,6 +47,7 @@ namespace StoreService
         private static Subscribe _subscribe = null;
         private static string AuthToken = "";
         private readonly ILogger<Ralvarex_Integration_Service> _logger;
+        private static Apis Api = new Apis();
         /// <summary>
         /// A count of 1 lets only one tick at a time read or rewrite Authorize.json. Timer
         /// callbacks can overlap.

@@ -20,7 +20,7 @@ namespace VertexIntService
 {
     public class SaudiIntServiceApi
     {
-        public Api api = new Api();
+        public Apis api = new Apis();
         public static List<Lang> LangList = new List<Lang>();
 
         public static List<Customer> CustomersList = new List<Customer>();
@@ -34,7 +34,7 @@ namespace VertexIntService
         public static List<StoreRec> StoreList = new List<StoreRec>();
         public static List<Itemrec> VatClassList = new List<Itemrec>();
         public static List<ImagesRec> ImagesList = new List<ImagesRec>();
-        public static Api api1 = new Api();
+        public static Apis api1 = new Apis();
 
         public static SqlConnection connection;
         public static ILogger _logger;

@@ -1,4 +1,4 @@
-using RalvaRex_Integration_Service.Config;
+using static RalvaRex_Integration_Service.Config;
 using ClassLibrary;
 using Microsoft.Extensions.Logging;
 using NavigationView;

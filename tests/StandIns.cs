@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Starts the stand-ins in stubs/ on free loopback ports for the tests, and stops them after.
+    /// </summary>
+    public class StandIns : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        public string WebApisUrl { get; }
+        private readonly Process webApis;
+
+        public StandIns()
+        {
+            int port = FreePort();
+            WebApisUrl = "http://127.0.0.1:" + port;
+            webApis = Start(Path.Combine(Root, "stubs", "WebApis"), "WebApis.dll", "--urls " + WebApisUrl);
+        }
+
+        private static string FindRoot()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Runs a stand-in's newest build with dotnet and waits for its "listening on" line.
+        /// </summary>
+        public static Process Start(string projectDir, string dll, string arguments)
+        {
+            string path = null;
+            foreach (string candidate in Directory.GetFiles(Path.Combine(projectDir, "bin"), dll, SearchOption.AllDirectories))
+                if (path == null || File.GetLastWriteTime(candidate) > File.GetLastWriteTime(path))
+                    path = candidate;
+            var process = new Process
+            {
+                StartInfo = new ProcessStartInfo("dotnet", "\"" + path + "\" " + arguments)
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                }
+            };
+            var ready = new ManualResetEventSlim();
+            process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("listening on")) ready.Set(); };
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            if (!ready.Wait(TimeSpan.FromSeconds(60)))
+                throw new Exception(dll + " did not start");
+            return process;
+        }
+
+        public void Dispose()
+        {
+            webApis.Kill();
+        }
+    }
+
+    [CollectionDefinition("StandIns")]
+    public class StandInsCollection : ICollectionFixture<StandIns>
+    {
+    }
+}
