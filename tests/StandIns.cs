@@ -21,7 +21,7 @@ namespace Tests
         {
             int port = FreePort();
             WebApisUrl = "http://127.0.0.1:" + port;
-            webApis = Start(Path.Combine(Root, "stubs", "WebApis"), "WebApis.dll", "--urls " + WebApisUrl);
+            webApis = Start(Path.Combine(Root, "stubs", "WebApis"), "WebApis.dll", "--urls " + WebApisUrl + " --ElbeviaWeb:Subscribers=ElbeviaTest");
         }
 
         private static string FindRoot()

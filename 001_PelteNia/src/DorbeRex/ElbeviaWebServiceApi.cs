@@ -2,10 +2,7 @@
 using RalvaRex_Integration_Service;
 using ClassLibrary;
 using DataService;
-using MDSIntegration.Models;
-using MDSIntegration.ViewModels;
 using Microsoft.Extensions.Logging;
-using MnrDataSource.Data;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,5 @@
 using DataService;
-using MnrDataSource.Data;
+using Microsoft.Extensions.Logging;
 using SharpCompress.Archives.Rar;
 using System;
 using System.Collections.Generic;

@@ -11,8 +11,15 @@ namespace PelteNia
 
 {
  
-    public class PelteNiaQuery
+    public partial class PelteNiaQuery
     {
+        public static DateTime SuccessExportLastRunTime;
+
+        public PelteNiaQuery(Microsoft.Extensions.Logging.ILogger logger)
+        {
+            _logger = logger;
+        }
+
         /// <summary>
         /// These static fields are shared by every instance, and they must be assigned before any
         /// method here runs.

@@ -411,7 +411,7 @@ namespace PelteNia
                 else
                 {
                     model.GetType().GetProperty(ListName).SetValue(model, DataList);
-                    JsonConvert.SerializeObject(model);
+                    await ElbeviaWebServiceApi.MnrToMnraWeb(JsonConvert.SerializeObject(model));
                 }
             }
             catch (Exception Ex)
@@ -650,11 +650,11 @@ namespace PelteNia
         /// This uploads every .rar file in OutPath in the order Directory.GetFiles returns them.
         /// Each upload that succeeds is moved to DirIn\received and recorded. The first failed
         /// upload records a failed point and stops the loop, so later files wait for the next pass.
-        /// The method returns true unless an exception reaches the outer catch, even when an upload
-        /// failed.
+        /// The method returns false when an upload failed or an exception reaches the outer catch.
         /// </summary>
         private static async Task<bool> ReadRarFiles(int PointExport, Guid subsecriberID, string OutPath, string DirIn, PelteNiaQuery pelteNiaQuery)
         {
+            bool isUploaded = true;
             try
             {
 
@@ -740,6 +740,7 @@ namespace PelteNia
                         }
                         else
                         {
+                            isUploaded = false;
                             try
                             {
                                 // successtryCount is always 0 here, because it is only read from
@@ -780,7 +781,7 @@ namespace PelteNia
                 _logger.LogError("prirevik web ReadRarFiles" + Ex.Message + " - " + Ex.InnerException?.ToString() + OutPath);
                 return false;
             }
-            return true;
+            return isUploaded;
         }
 
 

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DataService
+{
+    public interface IArchiveService
+    {
+        List<string> ReadFirstColumnFromRar(string rarFilePath, string password, string targetFileName);
+    }
+}
