@@ -20,6 +20,7 @@ namespace Tests
     {
         private const string InstallDir = @"C:\Program Files (x86)\Ralvarex Integration";
         private readonly StandIns standIns;
+        private readonly string config;
 
         public ElbeviaWebTests(StandIns standIns)
         {
@@ -31,10 +32,8 @@ namespace Tests
 [ -L 'C:\Program Files (x86)\Ralvarex Integration' ] || { rm -rf 'C:\Program Files (x86)\Ralvarex Integration'; ln -s 'C:/Program Files (x86)/Ralvarex Integration' 'C:\Program Files (x86)\Ralvarex Integration'; }
 cp '" + winRar + @"' 'C:/Program Files/WinRAR/WinRAR.exe'; chmod +x 'C:/Program Files/WinRAR/WinRAR.exe'
 ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'");
-            // config.json is read both from the install folder and from the program's folder.
-            string config = JsonConvert.SerializeObject(new { MaxRequestSize = 2, PointExport = "0", CureentServer = new { TokenBaseAddress = standIns.WebApisUrl + "/", ApiBaseUrl = standIns.WebApisUrl + "/" } });
+            config = JsonConvert.SerializeObject(new { MaxRequestSize = 2, PointExport = "0", CureentServer = new { TokenBaseAddress = standIns.WebApisUrl + "/", ApiBaseUrl = standIns.WebApisUrl + "/" } });
             File.WriteAllText(Path.Combine(InstallDir, "config.json"), config);
-            File.WriteAllText(Path.Combine(System.Windows.Forms.Application.StartupPath, "config.json"), config);
             PelteNiaSync._logger = ElbeviaWebServiceApi._logger = PelteNiaQuery._logger = ImageExporter._logger = NullLogger.Instance;
         }
 
@@ -90,5 +89,56 @@ ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'
             Assert.True(response.Success);
             Assert.Contains(await Read("/api/Data/Uploads"), u => (string)u["name"] == "export1.rar" && (string)u["subsecriberID"] == subscriber.ToString());
         }
+
+        [Fact]
+        public async Task PushesAreCutToMaxRequestSizeAndSmallListsGoInOne()
+        {
+            // These calls read config.json beside the running program (here the test host), so it
+            // is there only while they run.
+            string programConfig = Path.Combine(System.Windows.Forms.Application.StartupPath, "config.json");
+            File.WriteAllText(programConfig, config);
+            string tag = Guid.NewGuid().ToString("N");
+            var rows = Enumerable.Range(1, 3).Select(i => new MnrCurrency { ID = Guid.NewGuid(), Name = tag + i }).ToList();
+            try
+            {
+                new PelteNiaSync(NullLogger.Instance);
+                SetToken("");
+                SetToken(await PelteNiaSync.GetToken());
+                Assert.True(await PelteNiaSync.SyncChildsOnly(rows, "MnrCurrency"));
+                Assert.True(await PelteNiaSync.CheckChunk(rows.Take(1).ToList(), "MnrCurrency", new Dictionary<Guid, int> { { rows[0].ID, 0 } }));
+                Assert.False(await PelteNiaSync.SyncParentOnly(rows[0], "NoSuchTable"));
+            }
+            finally
+            {
+                File.Delete(programConfig);
+            }
+
+            var sent = (await Read("/api/Data/Pushes")).Select(p => p["MnrCurrency"]).OfType<JArray>()
+                .Select(list => string.Join(",", list.Select(r => (string)r["Name"]).Where(n => n.StartsWith(tag)))).ToList();
+            Assert.Equal(new[] { tag + "1," + tag + "2", tag + "3", tag + "1" }, sent.Where(n => n != ""));
+        }
+
+        [Fact]
+        public void ImageIdsAreTheFirstColumnOfTheMnrImageEntry()
+        {
+            string rar = Path.Combine(NewFolder(), "export.rar");
+            Rar4.Add(rar, new[]
+            {
+                new KeyValuePair<string, byte[]>("mnrmaterial.txt", System.Text.Encoding.UTF8.GetBytes("m1\tx\n")),
+                new KeyValuePair<string, byte[]>("MnrImage.txt", System.Text.Encoding.UTF8.GetBytes("id1\t5\nid2\t3\n")),
+            });
+            var archive = new ArchiveService(NullLogger.Instance);
+            Assert.Equal(new[] { "id1", "id2" }, archive.ReadFirstColumnFromRar(rar, "mnrmmis", "mnrimage"));
+            Assert.Empty(archive.ReadFirstColumnFromRar(rar, "mnrmmis", "mnrbill"));
+            Assert.Empty(archive.ReadFirstColumnFromRar(rar + ".missing", "mnrmmis", "mnrimage"));
+        }
+    }
+
+    public class ListLogger : Microsoft.Extensions.Logging.ILogger
+    {
+        public static List<string> All = new List<string>();
+        public IDisposable BeginScope<TState>(TState state) => null;
+        public bool IsEnabled(Microsoft.Extensions.Logging.LogLevel level) => true;
+        public void Log<TState>(Microsoft.Extensions.Logging.LogLevel level, Microsoft.Extensions.Logging.EventId id, TState state, Exception e, Func<TState, Exception, string> f) { lock (All) All.Add(level + " " + f(state, e)); }
     }
 }
