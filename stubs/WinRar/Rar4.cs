@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 public static class Rar4
@@ -11,10 +12,12 @@ public static class Rar4
     static readonly byte[] Marker = { 0x52, 0x61, 0x72, 0x21, 0x1A, 0x07, 0x00 };
 
     /// <summary>
-    /// Writes the archive with its present entries (when it exists) followed by the given ones.
+    /// Writes the archive with its present entries (when it exists) followed by the given ones; a
+    /// present entry of the same name is replaced.
     /// </summary>
     public static void Add(string archive, IEnumerable<KeyValuePair<string, byte[]>> files)
     {
+        var names = new HashSet<string>(files.Select(f => f.Key), StringComparer.OrdinalIgnoreCase);
         var body = new MemoryStream();
         if (File.Exists(archive))
         {
@@ -27,7 +30,7 @@ public static class Rar4
                 long size = BitConverter.ToUInt16(old, pos + 5);
                 if ((flags & 0x8000) != 0)
                     size += BitConverter.ToUInt32(old, pos + 7);
-                if (type == 0x74)
+                if (type == 0x74 && !names.Contains(Encoding.ASCII.GetString(old, pos + 32, BitConverter.ToUInt16(old, pos + 26))))
                     body.Write(old, pos, (int)size);
                 pos += (int)size;
             }

@@ -412,7 +412,7 @@ namespace RentaRa.Resources
 
                 JsonSettingInfo.FormInfo.Servername = ServerComboBox.Text;
                 JsonSettingInfo.FormInfo.ConnectionType = ConnectionType.Checked;
-                JsonSettingInfo JsonSettingInfo_temp = JsonSettingInfo;
+                JsonSettingInfo JsonSettingInfo_temp = JsonConvert.DeserializeObject<JsonSettingInfo>(JsonConvert.SerializeObject(JsonSettingInfo));
                 // The test connects to master, so it works before any database is chosen.
                 JsonSettingInfo_temp.FormInfo.DbSql = "master";
                 // This uses the stored encrypted password. textPassword_TextChanged keeps it in
@@ -465,7 +465,7 @@ namespace RentaRa.Resources
                     SqlConnection Con = new SqlConnection();
                     try
                     {
-                        JsonSettingInfo JsonSettingInfo_temp = JsonSettingInfo;
+                        JsonSettingInfo JsonSettingInfo_temp = JsonConvert.DeserializeObject<JsonSettingInfo>(JsonConvert.SerializeObject(JsonSettingInfo));
                         JsonSettingInfo_temp.FormInfo.DbSql = "master";
                         DBConnection.instance = null;
                         Con = DBConnection.SqlConnection(_logger, 4, JsonSettingInfo_temp);
