@@ -123,8 +123,13 @@ public sealed class ElbeviaWebProcedures : IProcedureModule
             Rar4.Add(Path.Combine(outPath, name), files);
             ctx.Execute("INSERT INTO mnrRepFileExported (ID, Name, Date, SubscriberID) VALUES (NEWID(), @n, GETDATE(), @s)", ("@n", name), ("@s", subscriber));
             ctx.Execute("UPDATE mnrRepSubscribers SET PointExport = @p WHERE ID = @s", ("@p", last), ("@s", subscriber));
-            ctx.Execute("DELETE FROM mnrRepNextFileExport WHERE ToSubGUID = @s", ("@s", subscriber));
-            ctx.Execute("INSERT INTO mnrRepNextFileExport (ID, NextID, ToSubGUID, RepStartPoint) VALUES (NEWID(), NEWID(), @s, @p)", ("@s", subscriber), ("@p", last));
+            // The next file's chain row, in the shared table and in the subscriber's temporary copy.
+            Guid chainId = Guid.NewGuid(), next = Guid.NewGuid();
+            foreach (string table in new[] { "mnrRepNextFileExport", "mnr_tmp_mnrRepNextFileExport" })
+            {
+                ctx.Execute($"DELETE FROM {table} WHERE ToSubGUID = @s", ("@s", subscriber));
+                ctx.Execute($"INSERT INTO {table} (ID, NextID, ToSubGUID, RepStartPoint) VALUES (@i, @n, @s, @p)", ("@i", chainId), ("@n", next), ("@s", subscriber), ("@p", last));
+            }
         });
     }
 }

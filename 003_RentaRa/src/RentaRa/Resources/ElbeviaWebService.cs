@@ -119,12 +119,12 @@ namespace RentaRa.Resources
                 }
                 ExportStartTime.Format = DateTimePickerFormat.Custom;
                 ExportStartTime.CustomFormat = "hh:mm tt";
-                // The stored value is TimeSpan text, such as "14:30:00", which the picker parses
-                // back through Text.
-                ExportStartTime.Text = JsonSettingInfo.FormInfo.ExportStartTime.ToString();
+                // The stored value is TimeSpan text, such as "14:30:00", parsed as the .NET Framework
+                // picker's Text does (Mono's parses only its custom format); empty means now.
+                ExportStartTime.Value = JsonSettingInfo.FormInfo.ExportStartTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportStartTime);
                 ExportEndTime.Format = DateTimePickerFormat.Custom;
                 ExportEndTime.CustomFormat = "hh:mm tt";
-                ExportEndTime.Text = JsonSettingInfo.FormInfo.ExportEndTime.ToString();
+                ExportEndTime.Value = JsonSettingInfo.FormInfo.ExportEndTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportEndTime);
                 // This also publishes the company name to StoreService.Program.CompanyName, which
                 // GetToken sends as subscribeName.
                 CompanyNameTxt.Text = StoreService.Program.CompanyName = JsonSettingInfo.FormInfo.CompanyName;
