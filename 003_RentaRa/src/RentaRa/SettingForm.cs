@@ -3,7 +3,6 @@ using RentaRa.Resources;
 using RentaRa.Resources.Services;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Serilog;
 using ServiceSetting;
 using StoreService;
 using System;
