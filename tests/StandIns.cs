@@ -14,14 +14,42 @@ namespace Tests
     public class StandIns : IDisposable
     {
         public static readonly string Root = FindRoot();
+        public const string SqlUser = "sa";
+        public const string SqlPassword = "StandIn-Pass1";
         public string WebApisUrl { get; }
+        public string SqlServerName { get; }
         private readonly Process webApis;
+        private readonly Process sqlServer;
 
         public StandIns()
         {
             int port = FreePort();
             WebApisUrl = "http://127.0.0.1:" + port;
             webApis = Start(Path.Combine(Root, "stubs", "WebApis"), "WebApis.dll", "--urls " + WebApisUrl);
+            int sqlPort = FreePort();
+            SqlServerName = "127.0.0.1," + sqlPort;
+            string data = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
+            sqlServer = Start(Path.Combine(Root, "stubs", "SqlServer"), "SqlServer.dll",
+                "--port " + sqlPort + " --data \"" + data + "\" --user " + SqlUser + " --password " + SqlPassword);
+        }
+
+        /// <summary>
+        /// A settings entry that points at the SQL Server stand-in's catalog, its password stored
+        /// encrypted as the settings program stores it.
+        /// </summary>
+        public ClassLibrary.JsonSettingInfo Setting(string catalog)
+        {
+            var setting = new ClassLibrary.JsonSettingInfo();
+            setting.FormInfo.Servername = SqlServerName;
+            setting.FormInfo.DbSql = catalog;
+            setting.FormInfo.Username = SqlUser;
+            setting.FormInfo.Password = ClassLibrary.Cryptography.EncryptPlainTextToCipherText(SqlPassword);
+            return setting;
+        }
+
+        public string ConnectionString(string catalog, string password = SqlPassword)
+        {
+            return "Data Source=" + SqlServerName + ";Initial Catalog=" + catalog + ";User ID=" + SqlUser + ";Password='" + password + "';MultipleActiveResultSets=True;";
         }
 
         private static string FindRoot()
@@ -72,6 +100,7 @@ namespace Tests
         public void Dispose()
         {
             webApis.Kill();
+            sqlServer.Kill();
         }
     }
 
