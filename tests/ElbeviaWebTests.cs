@@ -5,7 +5,10 @@ using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
+using ClassLibrary;
 using ClassLibrary.GlobalModels;
+using CommonDll;
+using System.Data.SqlClient;
 using DorbeRex;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json;
@@ -66,6 +69,175 @@ ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'
             return dir;
         }
 
+        /// <summary>
+        /// A new catalog set up as the settings page's Initialize File does, with the version row that
+        /// Upgrade SQL Files writes, and the settings entry 7 that points the service at it.
+        /// </summary>
+        private UserInfoDTO NewCatalog(string version)
+        {
+            var info = new UserInfoDTO();
+            for (int i = 0; i < 7; i++)
+                info.SettingInfoList.Add(new JsonSettingInfo());
+            info.SettingInfoList.Add(standIns.Setting("Elbevia" + Guid.NewGuid().ToString("N")));
+            FormInfo form = info.SettingInfoList[7].FormInfo;
+            form.CompanyName = "ElbeviaTest";
+            form.ExportTime = 0;
+            form.ExportSyncInterval = 1;
+            form.ExportStartTime = "00:00:00";
+            form.ExportEndTime = "23:59:59";
+            string cs = ConnectionString(info);
+            using (var connection = new MSQLConnection(cs))
+            {
+                connection.Open("");
+                foreach (string procedure in new[] { "dbo.mnrPrcInitTblMain", "dbo.mnrPrcExtraInitTblMain", "dbo.mnrPrcCreateTmpTblRep", "dbo.mnrPrcCreateTmpTblMain", "dbo.mnrRepInitTblsTrigger", "dbo.mnrPrcAddSubsecriber" })
+                    using (var cmd = new MSQLCommand(connection, procedure))
+                    {
+                        if (procedure.EndsWith("Subsecriber"))
+                        {
+                            cmd.AddParam("Login", form.Username);
+                            cmd.AddParam("Password", Cryptography.DecryptCipherTextToPlainText(form.Password));
+                        }
+                        cmd.ExecuteProc();
+                    }
+            }
+            new FileInfoInserter(NullLogger.Instance).InsertFileInfo(cs, version);
+            return info;
+        }
+
+        private string ConnectionString(UserInfoDTO info) => standIns.ConnectionString(info.SettingInfoList[7].FormInfo.DbSql);
+
+        private void Sql(UserInfoDTO info, string sql, params object[] values)
+        {
+            using (var connection = new SqlConnection(ConnectionString(info)))
+            using (var cmd = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        private List<object[]> Rows(UserInfoDTO info, string sql)
+        {
+            var rows = new List<object[]>();
+            using (var connection = new SqlConnection(ConnectionString(info)))
+            using (var cmd = new SqlCommand(sql, connection))
+            {
+                connection.Open();
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read())
+                    {
+                        var row = new object[reader.FieldCount];
+                        reader.GetValues(row);
+                        rows.Add(row);
+                    }
+            }
+            return rows;
+        }
+
+        /// <summary>One pass as the service's tick for code 1009 starts it.</summary>
+        private static async Task<SynchTimeInfo> Pass(UserInfoDTO info)
+        {
+            RalvaRex_Integration_Service.Config.AppVersion = 9.1;
+            PelteNiaSync.ElbeviaWebHistoryFilePath = InstallDir + "/ElbeviaWebHistory.json";
+            File.Delete(PelteNiaSync.ElbeviaWebHistoryFilePath);
+            PelteNiaSync.UserInfoObj = info;
+            PelteNiaSync.ConnectionString = "";   // kept for the process's life once built
+            PelteNiaSync._logger = NullLogger.Instance;
+            await PelteNiaSync.ElbeviaWebServiceIntSync();
+            return JsonConvert.DeserializeObject<SynchTimeInfo>(File.ReadAllText(PelteNiaSync.ElbeviaWebHistoryFilePath));
+        }
+
+        [Fact]
+        public async Task PassExportsChangedRowsWithTheirImagesUploadsAndRecordsTheImport()
+        {
+            UserInfoDTO info = NewCatalog("9.1");
+            Guid png = Guid.NewGuid(), jpg = Guid.NewGuid(), unknown = Guid.NewGuid();
+            Sql(info, "INSERT INTO mnrImage (ID, Picture, ImageType) VALUES (@p0, @p1, 5), (@p2, @p3, 3), (@p4, @p5, 17)",
+                png, new byte[] { 1, 2, 3 }, jpg, new byte[] { 4, 5 }, unknown, new byte[] { 6 });
+            SetToken("");
+
+            SynchTimeInfo history = await Pass(info);
+
+            Assert.NotNull(history.SuccessExportLastRunTime);
+            Assert.Null(history.FailedLastRunTime);
+            var subscriber = Rows(info, "SELECT ID, FilePathOut, FilePathIn FROM mnrRepSubscribers")[0];
+            string name = (string)Rows(info, "SELECT Name FROM mnrrepfileimported")[0][0];
+            Assert.Empty(Directory.GetFiles((string)subscriber[1], "*.rar"));
+            Assert.True(File.Exists(Path.Combine((string)subscriber[2], "received", name)));
+            var chain = Rows(info, "SELECT ID, NextID FROM mnr_tmp_mnrRepNextFileExport")[0];
+            Assert.Equal(new[] { chain[0], subscriber[0], chain[1] }, Rows(info, "SELECT ID, SubGuid, NextID FROM mnrrepnextfileimport")[0]);
+
+            var upload = (await Read("/api/Data/Uploads")).Single(u => (string)u["name"] == name);
+            Assert.Equal(subscriber[0].ToString(), (string)upload["subsecriberID"]);
+            string copy = Path.Combine(NewFolder(), name);
+            using (var client = new HttpClient())
+                File.WriteAllBytes(copy, await client.GetByteArrayAsync(standIns.WebApisUrl + "/api/Data/Uploads/" + name));
+            using (var archive = SharpCompress.Archives.Rar.RarArchive.Open(copy))
+            {
+                var keys = archive.Entries.Select(e => e.Key.Replace('/', '\\')).ToList();
+                Assert.Contains("mnrimage.txt", keys);
+                Assert.Contains(@"temp_images\" + png + ".png", keys);
+                Assert.Contains(@"temp_images\" + jpg + ".jpg", keys);
+                Assert.Equal(3, keys.Count);
+            }
+        }
+
+        [Fact]
+        public async Task PassStopsAtTheVersionGateAndAFailedUploadIsRecordedAsAFailure()
+        {
+            UserInfoDTO info = NewCatalog("9.0");
+            Sql(info, "INSERT INTO mnrImage (ID, Picture, ImageType) VALUES (@p0, @p1, 5)", Guid.NewGuid(), new byte[] { 1 });
+            SetToken("");
+
+            SynchTimeInfo history = await Pass(info);
+            Assert.NotNull(history.FailedLastRunTime);
+            Assert.Empty(Rows(info, "SELECT Name FROM mnrRepFileExported"));
+
+            new FileInfoInserter(NullLogger.Instance).InsertFileInfo(ConnectionString(info), "9.1");
+            Sql(info, "UPDATE mnrRepSubscribers SET failpoint = 5");
+            SetToken("expired");
+            history = await Pass(info);
+
+            Assert.Null(history.SuccessExportLastRunTime);
+            Assert.NotNull(history.FailedLastRunTime);
+            var subscriber = Rows(info, "SELECT FilePathOut, failpoint FROM mnrRepSubscribers")[0];
+            Assert.Equal(0, subscriber[1]);
+            Assert.Single(Directory.GetFiles((string)subscriber[0], "*.rar"));
+            Assert.Empty(Rows(info, "SELECT Name FROM mnrrepfileimported"));
+        }
+
+        [Fact]
+        public async Task VersionCheckLetsTheExportGoOnlyWhenTheDatabaseIsNotBehindTheWeb()
+        {
+            UserInfoDTO info = NewCatalog("9.1");
+            var checkVersions = typeof(PelteNiaSync).GetMethod("CheckVersions", BindingFlags.NonPublic | BindingFlags.Static);
+            string programConfig = Path.Combine(System.Windows.Forms.Application.StartupPath, "config.json");
+            File.WriteAllText(programConfig, config);
+            try
+            {
+                SetToken("");
+                SetToken(await PelteNiaSync.GetToken());
+                using (var connection = new MSQLConnection(ConnectionString(info)))
+                {
+                    connection.Open("");
+                    var noVersion = await (Task<Tuple<bool, string>>)checkVersions.Invoke(null, new object[] { NullLogger.Instance, connection });
+                    Assert.False(noVersion.Item1);
+                    Sql(info, "EXEC sp_addextendedproperty @name = N'mnrAccDBVersion', @value = @p0", "9.0");
+                    Assert.False((await (Task<Tuple<bool, string>>)checkVersions.Invoke(null, new object[] { NullLogger.Instance, connection })).Item1);
+                    Sql(info, "EXEC sp_updateextendedproperty @name = N'mnrAccDBVersion', @value = @p0", "9.1");
+                    var current = await (Task<Tuple<bool, string>>)checkVersions.Invoke(null, new object[] { NullLogger.Instance, connection });
+                    Assert.True(current.Item1);
+                    Assert.Equal("9.1", current.Item2);
+                }
+            }
+            finally
+            {
+                File.Delete(programConfig);
+            }
+        }
+
         [Fact]
         public async Task UploadNeedsTheSubscribersTokenAndARarArchive()
         {
@@ -107,6 +279,7 @@ ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'
                 Assert.True(await PelteNiaSync.SyncChildsOnly(rows, "MnrCurrency"));
                 Assert.True(await PelteNiaSync.CheckChunk(rows.Take(1).ToList(), "MnrCurrency", new Dictionary<Guid, int> { { rows[0].ID, 0 } }));
                 Assert.False(await PelteNiaSync.SyncParentOnly(rows[0], "NoSuchTable"));
+                Assert.True((await ElbeviaWebServiceApi.RemoveDeletedRows(JsonConvert.SerializeObject(new { MnrCurrency = new[] { rows[2].ID } }))).Success);
             }
             finally
             {
@@ -116,6 +289,7 @@ ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'
             var sent = (await Read("/api/Data/Pushes")).Select(p => p["MnrCurrency"]).OfType<JArray>()
                 .Select(list => string.Join(",", list.Select(r => (string)r["Name"]).Where(n => n.StartsWith(tag)))).ToList();
             Assert.Equal(new[] { tag + "1," + tag + "2", tag + "3", tag + "1" }, sent.Where(n => n != ""));
+            Assert.Contains(await Read("/api/Data/Pushes"), p => p["RemoveDeletedRows"]?["MnrCurrency"]?[0]?.ToString() == rows[2].ID.ToString());
         }
 
         [Fact]
@@ -134,11 +308,4 @@ ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'
         }
     }
 
-    public class ListLogger : Microsoft.Extensions.Logging.ILogger
-    {
-        public static List<string> All = new List<string>();
-        public IDisposable BeginScope<TState>(TState state) => null;
-        public bool IsEnabled(Microsoft.Extensions.Logging.LogLevel level) => true;
-        public void Log<TState>(Microsoft.Extensions.Logging.LogLevel level, Microsoft.Extensions.Logging.EventId id, TState state, Exception e, Func<TState, Exception, string> f) { lock (All) All.Add(level + " " + f(state, e)); }
-    }
 }

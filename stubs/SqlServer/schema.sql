@@ -62,3 +62,73 @@ CREATE TABLE [dbo].[mnrGrp] (
     [ExSMask2]  [bigint] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
+
+-- ==== ElbeviaWeb (replication) ====
+
+-- mnrImage: the pictures ImageExporter adds to the export archive (ImageType: 1 bmp ... 5 png ... 18 pdf).
+CREATE TABLE [dbo].[mnrImage] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Picture]   [varbinary](max) NULL,
+    [ImageType] [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrRepSubscribers] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]        [nvarchar](250) NULL,
+    [FilePathOut] [nvarchar](500) NULL,
+    [FilePathIn]  [nvarchar](500) NULL,
+    [PointExport] [int] NULL,
+    [failpoint]   [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrrepcurrentprop] (
+    [ID]    [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [isrun] [bit] NULL
+);
+
+-- The change log the replication triggers write; Number counts up.
+CREATE TABLE [dbo].[mnrRepTblsRecActionExport] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [TableName] [nvarchar](128) NULL,
+    [RecID]     [uniqueidentifier] NULL,
+    [Action]    [int] NULL,
+    [Number]    [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrRepFileExported] (
+    [ID]           [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]         [nvarchar](260) NULL,
+    [Date]         [datetime] NULL,
+    [SubscriberID] [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrRepNextFileExport] (
+    [ID]            [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [NextID]        [uniqueidentifier] NULL,
+    [ToSubGUID]     [uniqueidentifier] NULL,
+    [RepStartPoint] [int] NULL
+);
+
+CREATE TABLE [dbo].[mnr_tmp_mnrRepNextFileExport] (
+    [ID]            [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [NextID]        [uniqueidentifier] NULL,
+    [ToSubGUID]     [uniqueidentifier] NULL,
+    [RepStartPoint] [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrrepfileimported] (
+    [ID]            [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [Date]          [datetime] NULL,
+    [Name]          [nvarchar](260) NULL,
+    [Flag]          [int] NULL,
+    [subsecriberID] [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrrepnextfileimport] (
+    [ID]        [uniqueidentifier] NOT NULL,
+    [Date]      [datetime] NULL,
+    [SubGuid]   [uniqueidentifier] NULL,
+    [ToSubGuid] [uniqueidentifier] NULL,
+    [NextID]    [uniqueidentifier] NULL,
+    [Dirty]     [int] NULL
+);
