@@ -664,6 +664,10 @@ namespace RentaRa
                 {
                     SyrianService.Refreshbutton_Click();
                 }
+                if (SubscribeGlobal.OId.Contains(1009))
+                {
+                    ElbeviaWebService.Refreshbutton_Click();
+                }
             }
             catch (Exception ex)
             {
