@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SallaIntegration.Models;
-using SallaIntService.Log;
 using System.Windows.Forms;
 using System.Threading.Tasks;
 

@@ -337,10 +337,11 @@ namespace SallaIntService
                     // instead, so pages already imported are not fetched again. Example: start
                     // date Jan 1 and last run Mar 5 give Mar 5.
                     DateTime InvoiceImportDate = ImportRec.DateStartSync;
+                    SallaServiceApi.SuccessImportLastRunTime = SynchTimeInfoObj?.SuccessImportLastRunTime ?? time;
                     if (SallaServiceApi.SuccessImportLastRunTime != time)
                     {
                         if (DateTime.Compare(ImportRec.DateStartSync, SallaServiceApi.SuccessImportLastRunTime) < 0)
-                            InvoiceImportDate = SuccessImportLastRunTime;
+                            InvoiceImportDate = SallaServiceApi.SuccessImportLastRunTime;
                     }
                     // With an empty status list, the import pulls invoices. Otherwise it pulls
                     // orders.
@@ -409,7 +410,7 @@ namespace SallaIntService
                                 // page added. The rest of the orders are written after the loop.
                                 if (SallaServiceApi.OrdersDataList.Count > 5)
                                 {
-                                    SallaIntServiceQuery.GenmnrBills((int)BillTypeIndex.SallBill, SallaServiceApi.OrdersDataList, BillTypeObj, BillReturnTypeObj);
+                                    successimport = SallaIntServiceQuery.GenmnrBills((int)BillTypeIndex.SallBill, SallaServiceApi.OrdersDataList, BillTypeObj, BillReturnTypeObj);
                                     SallaServiceApi.OrdersDataList.Clear();
                                 }
                                 for (int i = 1, j = 2; i < Order_ResponseObj.pagination.totalPages; i++)
@@ -425,11 +426,9 @@ namespace SallaIntService
                                     }
                                 }
                             }
-                            // The orders path does not set successimport, so this branch returns
-                            // false even after bills are written.
                             if (SallaServiceApi.OrdersDataList.Count > 0)
                             {
-                                SallaIntServiceQuery.GenmnrBills((int)BillTypeIndex.SallBill, SallaServiceApi.OrdersDataList, BillTypeObj, BillReturnTypeObj);
+                                successimport = SallaIntServiceQuery.GenmnrBills((int)BillTypeIndex.SallBill, SallaServiceApi.OrdersDataList, BillTypeObj, BillReturnTypeObj);
                                 SallaServiceApi.OrdersDataList.Clear();
                             }
                         }

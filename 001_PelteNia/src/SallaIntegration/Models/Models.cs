@@ -46,7 +46,7 @@ namespace SallaIntegration.Models
 
     public class OrderResponse
     {
-        public OrdersData[] data { get; set; }
+        public List<OrdersData> data { get; set; }
         public Pagination pagination { get; set; }
     }
     public class SallaOrderResponse
@@ -651,6 +651,14 @@ namespace SallaIntegration.Models
     public class SKUS
     {
         public List<SKU> skus { get; set; } = new List<SKU>();
+    }
+
+    /// <summary>
+    /// One subscription of the app in the store; only its end date is read.
+    /// </summary>
+    public class SallaSubscription
+    {
+        public string End_Date { get; set; }
     }
 
 
