@@ -69,6 +69,14 @@ namespace RentaRa.Resources
             return new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = "hh:mm tt", ShowUpDown = true };
         }
 
+        /// <summary>
+        /// Shows a stored TimeSpan text; an empty one is the start or the end of the day.
+        /// </summary>
+        private static void SetTime(DateTimePicker picker, string time, TimeSpan empty)
+        {
+            picker.Value = DateTime.Today + (TimeSpan.TryParse(time, out TimeSpan value) ? value : empty);
+        }
+
         private static void Row(TableLayoutPanel table, string label, Control first, Control second)
         {
             table.Controls.Add(new Label { Text = label, AutoSize = true, Anchor = AnchorStyles.Left });
@@ -95,10 +103,10 @@ namespace RentaRa.Resources
                 textSyncExport.Text = form.ExportSyncInterval.ToString();
                 ImportTime.SelectedIndex = form.ImportTime >= 0 ? form.ImportTime : 0;
                 ExportTime.SelectedIndex = form.ExportTime >= 0 ? form.ExportTime : 0;
-                ImportStartTime.Text = form.ImportStartTime;
-                ImportEndTime.Text = form.ImportEndTime;
-                ExportStartTime.Text = form.ExportStartTime;
-                ExportEndTime.Text = form.ExportEndTime;
+                SetTime(ImportStartTime, form.ImportStartTime, TimeSpan.Zero);
+                SetTime(ImportEndTime, form.ImportEndTime, new TimeSpan(23, 59, 0));
+                SetTime(ExportStartTime, form.ExportStartTime, TimeSpan.Zero);
+                SetTime(ExportEndTime, form.ExportEndTime, new TimeSpan(23, 59, 0));
                 Refreshbutton_Click();
                 UpdateConnectionString();
             }
