@@ -62,3 +62,209 @@ CREATE TABLE [dbo].[mnrGrp] (
     [ExSMask2]  [bigint] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
+
+-- ==== Salla ====
+
+-- mnrVertexSetting: the shop settings row; Salla keeps its OAuth2 tokens here and reads its material references and price column.
+CREATE TABLE [dbo].[mnrVertexSetting] (
+    [ID]           [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [TokenAPI]     [nvarchar](max) NULL,
+    [RefreshToken] [nvarchar](max) NULL,
+    [VrtxMatRef]   [int] NULL,
+    [MnaraMatRef]  [int] NULL,
+    [MatPrice]     [int] NULL
+);
+
+-- mnrVertexImport: the shop import options (Utility.GetMnrImport).
+CREATE TABLE [dbo].[mnrVertexImport] (
+    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserID]        [uniqueidentifier] NULL,
+    [CustAcc]       [uniqueidentifier] NULL,
+    [bSellBill]     [bit] NULL,
+    [bReturnBill]   [bit] NULL,
+    [DateStartSync] [datetime] NULL,
+    [DefaultStore]  [uniqueidentifier] NULL,
+    [CostjobID]     [uniqueidentifier] NULL,
+    [SellmanID]     [uniqueidentifier] NULL,
+    [BSellType]     [uniqueidentifier] NULL,
+    [BReSellType]   [uniqueidentifier] NULL
+);
+
+-- mnrBillStatus: the Salla order statuses (slugs) imported; empty means invoices are imported.
+CREATE TABLE [dbo].[mnrBillStatus] (
+    [ID]     [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Slug]   [nvarchar](100) NULL
+);
+
+-- MnrApiPayMethod: the account each Salla payment method posts to.
+CREATE TABLE [dbo].[MnrApiPayMethod] (
+    [ID]     [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [AccID]  [uniqueidentifier] NULL,
+    [Slug]   [nvarchar](100) NULL
+);
+
+-- mnrBillType: bill types with their accounts; bIsInput bills bring goods in (returns, purchases, opening stock).
+CREATE TABLE [dbo].[mnrBillType] (
+    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]        [int] NULL,
+    [Name]          [nvarchar](250) NULL,
+    [bIsInput]      [bit] NULL,
+    [DefAccID]      [uniqueidentifier] NULL,
+    [DefMatAccID]   [uniqueidentifier] NULL,
+    [DefExtraAccID] [uniqueidentifier] NULL,
+    [DefDiscAccID]  [uniqueidentifier] NULL,
+    [DefVATAccID]   [uniqueidentifier] NULL,
+    [bAutoPost]     [bit] NULL,
+    [bAutoEntry]    [bit] NULL
+);
+
+CREATE TABLE [dbo].[mnrCurrency] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]        [nvarchar](250) NULL,
+    [ISOCode]     [nvarchar](10) NULL,
+    [CurrencyVal] [float] NULL
+);
+
+CREATE TABLE [dbo].[mnrStore] (
+    [ID]   [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Code] [nvarchar](100) NULL,
+    [Name] [nvarchar](250) NULL
+);
+
+CREATE TABLE [dbo].[mnrCust] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [Name]      [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Suffix]    [nvarchar](250) NULL,
+    [Mobile]    [nvarchar](100) NULL,
+    [Email]     [nvarchar](250) NULL,
+    [City]      [nvarchar](250) NULL,
+    [Street]    [nvarchar](250) NULL,
+    [Country]   [nvarchar](250) NULL,
+    [Barcode]   [nvarchar](100) NULL,
+    [CreatedAt] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[mnrAcc] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [Code]      [nvarchar](100) NULL,
+    [Name]      [nvarchar](250) NULL,
+    [ParentID]  [uniqueidentifier] NULL,
+    [CustID]    [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL
+);
+
+-- mnrMaterial: materials, their units (rates to unit 1) and price columns (per unit 1..5, then single prices).
+CREATE TABLE [dbo].[mnrMaterial] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [Code]      [nvarchar](100) NULL,
+    [Name]      [nvarchar](250) NULL,
+    [Model]     [nvarchar](250) NULL,
+    [Barcode1] [nvarchar](100) NULL, [Barcode2] [nvarchar](100) NULL, [Barcode3] [nvarchar](100) NULL, [Barcode4] [nvarchar](100) NULL, [Barcode5] [nvarchar](100) NULL,
+    [DefUnit]   [int] NULL,
+    [Unit2Rate] [float] NULL, [Unit3Rate] [float] NULL, [Unit4Rate] [float] NULL, [Unit5Rate] [float] NULL,
+    [EndUser1] [float] NULL, [EndUser2] [float] NULL, [EndUser3] [float] NULL, [EndUser4] [float] NULL, [EndUser5] [float] NULL,
+    [Whole1] [float] NULL, [Whole2] [float] NULL, [Whole3] [float] NULL, [Whole4] [float] NULL, [Whole5] [float] NULL,
+    [Retail1] [float] NULL, [Retail2] [float] NULL, [Retail3] [float] NULL, [Retail4] [float] NULL, [Retail5] [float] NULL,
+    [Export1] [float] NULL, [Export2] [float] NULL, [Export3] [float] NULL, [Export4] [float] NULL, [Export5] [float] NULL,
+    [Import1] [float] NULL, [Import2] [float] NULL, [Import3] [float] NULL, [Import4] [float] NULL, [Import5] [float] NULL,
+    [Dealer1] [float] NULL, [Dealer2] [float] NULL, [Dealer3] [float] NULL, [Dealer4] [float] NULL, [Dealer5] [float] NULL,
+    [General1] [float] NULL, [General2] [float] NULL, [General3] [float] NULL, [General4] [float] NULL, [General5] [float] NULL,
+    [Vendor1] [float] NULL, [Vendor2] [float] NULL, [Vendor3] [float] NULL, [Vendor4] [float] NULL, [Vendor5] [float] NULL,
+    [SellPrice] [float] NULL, [LastSellPrice] [float] NULL, [LastPurchasePrice] [float] NULL, [AvgCostPrice] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+
+CREATE TABLE [dbo].[mnrBill] (
+    [ID]           [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]       [float] NULL,
+    [Date]         [datetime] NULL,
+    [AccCustID]    [uniqueidentifier] NULL,
+    [AccCustName]  [nvarchar](max) NULL,
+    [PayType]      [int] NULL,
+    [AccAccountID] [uniqueidentifier] NULL,
+    [CurrencyID]   [uniqueidentifier] NULL,
+    [CurrencyVal]  [float] NULL,
+    [Notes]        [nvarchar](max) NULL,
+    [Total]        [float] NULL,
+    [TotalItem]    [float] NULL,
+    [TotalExtra]   [float] NULL,
+    [TotalDisc]    [float] NULL,
+    [ItemsExtra]   [float] NULL,
+    [ItemsDisc]    [float] NULL,
+    [StoreID]      [uniqueidentifier] NULL,
+    [CostJobID]    [uniqueidentifier] NULL,
+    [BillTypeID]   [uniqueidentifier] NULL,
+    [ParentType]   [int] NULL,
+    [SalesmanID]   [uniqueidentifier] NULL,
+    [UserID]       [uniqueidentifier] NULL,
+    [VAT]          [float] NULL,
+    [TimeIn]       [datetime] NULL,
+    [IsPosted]     [int] NULL,
+    [TotalPaid]    [float] NULL,
+    [EBillType]    [int] NULL,
+    [Str6]         [nvarchar](250) NULL,
+    [CustID]       [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID]  [uniqueidentifier] NULL,
+    [Number]     [int] NULL,
+    [MatID]      [uniqueidentifier] NULL,
+    [StoreID]    [uniqueidentifier] NULL,
+    [CostJobID]  [uniqueidentifier] NULL,
+    [Qty1] [float] NULL, [Qty2] [float] NULL, [Qty3] [float] NULL, [Qty4] [float] NULL, [Qty5] [float] NULL,
+    [Unit]       [int] NULL,
+    [Price]      [float] NULL,
+    [Disc]       [float] NULL,
+    [Notes]      [nvarchar](max) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [VAT]        [float] NULL,
+    [VATRatio]   [float] NULL
+);
+
+CREATE TABLE [dbo].[mnrBillDisc] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID]   [uniqueidentifier] NULL,
+    [Number]      [int] NULL,
+    [AccID]       [uniqueidentifier] NULL,
+    [Disc]        [float] NULL,
+    [Extra]       [float] NULL,
+    [CurrencyID]  [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes]       [nvarchar](max) NULL,
+    [Vendor]      [nvarchar](250) NULL,
+    [CostJobID]   [uniqueidentifier] NULL,
+    [SalesmanID]  [uniqueidentifier] NULL
+);
+
+-- mnrEntry / mnrEntryItem: journal entries (mnrPrcBill_GenEntry writes a bill's entry).
+CREATE TABLE [dbo].[mnrEntry] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]      [int] NULL,
+    [Date]        [datetime] NULL,
+    [BillID]      [uniqueidentifier] NULL,
+    [CurrencyID]  [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Debit]       [float] NULL,
+    [Credit]      [float] NULL,
+    [IsPosted]    [bit] NULL,
+    [Notes]       [nvarchar](max) NULL
+);
+
+CREATE TABLE [dbo].[mnrEntryItem] (
+    [ID]       [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number]   [int] NULL,
+    [AccID]    [uniqueidentifier] NULL,
+    [Debit]    [float] NULL,
+    [Credit]   [float] NULL,
+    [Notes]    [nvarchar](max) NULL
+);
