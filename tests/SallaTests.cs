@@ -199,6 +199,27 @@ namespace Tests
         }
 
         [Fact]
+        public async Task ImportStartsFromTheLastImportOnceItIsLaterThanTheStartDate()
+        {
+            var (info, db, dir) = await NewErp("since-client", true);
+            using (db)
+            {
+                JObject before = Order(31, "completed", "SKU-1", 1, 20, 0), after = Order(32, "completed", "SKU-1", 1, 20, 0);
+                before["date"]["date"] = "2026-05-01 10:00:00.000000";
+                after["date"]["date"] = "2026-07-01 10:00:00.000000";
+                await Post("/salla/orders", before);
+                await Post("/salla/orders", after);
+                string history = Path.Combine(dir, "SallaHistory.json");
+                File.WriteAllText(history, "{\"SuccessExportLastRunTime\":null,\"SuccessImportLastRunTime\":\"2026-06-01 00:00\",\"FailedLastRunTime\":null}");
+
+                await SallaIntServiceSync.SallaServiceIntSyncImport(history, NullLogger.Instance, info);
+
+                Assert.Equal("5032", Scalar(db, "SELECT Str6 FROM mnrBill WHERE Str6 IS NOT NULL"));
+                Assert.Equal(1, Convert.ToInt32(Scalar(db, "SELECT COUNT(*) FROM mnrBill WHERE Str6 IS NOT NULL")));
+            }
+        }
+
+        [Fact]
         public async Task RefreshTokenNeedsTheClientSecretAndReplacesThePair()
         {
             JObject tokens = await InstallApp("refresh-client", "right-secret");
