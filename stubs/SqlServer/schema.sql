@@ -267,6 +267,8 @@ CREATE TABLE [dbo].[mnrEntryItem] (
     [Debit]    [float] NULL,
     [Credit]   [float] NULL,
     [Notes]    [nvarchar](max) NULL
+);
+
 -- ==== ElbeviaWeb (replication) ====
 
 -- mnrImage: the pictures ImageExporter adds to the export archive (ImageType: 1 bmp ... 5 png ... 18 pdf).
