@@ -1,10 +1,7 @@
 using MDSIntegration.Models;
 using MDSIntegration.ViewModels;
 using Microsoft.Extensions.Logging;
-using MnrDataSource.Data;
 using Newtonsoft.Json;
-using Serilog;
-using Serilog.Sinks.File;
 using System;
 using WindowsServiceTest;
 

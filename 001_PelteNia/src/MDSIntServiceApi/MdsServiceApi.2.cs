@@ -1,16 +1,12 @@
 #region Using Derectives
 using RalvaRex_Integration_Service;
 using ClassLibrary;
-using DataService;
 using MDSIntegration.Models;
 using MDSIntegration.ViewModels;
 using Microsoft.Extensions.Logging;
-using MnrDataSource.Data;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Serilog;
-using Serilog.Sinks.File;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;

@@ -1,6 +1,4 @@
 using CommonDll;
-using MdsIntService.Helper;
-using MDSIntegration;
 using MDSIntegration.Models;
 using MDSIntegration.ViewModels;
 using Microsoft.Extensions.Logging;
@@ -760,6 +758,7 @@ namespace MdsIntService
                 // Commit runs only if no insert threw. An insert that fails without throwing is
                 // not detected here.
                 transaction.Commit();
+                returnVal = true;
 
             }
             catch (Exception e)

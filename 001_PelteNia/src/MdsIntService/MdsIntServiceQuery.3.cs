@@ -140,6 +140,7 @@ namespace MdsIntService
                         AddLogFile(MdsToMnrobj.LogFileList[i], transaction, connection);
                     }
                 transaction.Commit();
+                flag = true;
             }
             catch (Exception ex)
             {

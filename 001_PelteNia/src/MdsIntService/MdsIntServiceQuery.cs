@@ -1,4 +1,3 @@
-using SuperMarketOM;
 using CommonDll;
 using ClassLibrary;
 using System;
@@ -7,10 +6,8 @@ using Newtonsoft.Json;
 using System.Linq;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.DependencyInjection;
-using MDSIntegration;
 using MDSIntegration.Models;
 
-using MDSIntegration.Repository;
 
 namespace MdsIntService
 {
