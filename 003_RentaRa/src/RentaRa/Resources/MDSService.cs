@@ -26,10 +26,10 @@ namespace RentaRa.Resources
         private readonly TextBox textPassword = new TextBox { Width = 250, PasswordChar = '*' };
         private readonly TextBox textSyncExport = new TextBox { Width = 80 };
         private readonly ComboBox ExportTime = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
-        private readonly DateTimePicker ExportStartTime = TimePicker(), ExportEndTime = TimePicker();
+        private readonly DateTimePicker ExportStartTime = TimePicker(""), ExportEndTime = TimePicker("23:59");
         private readonly TextBox textSyncImport = new TextBox { Width = 80 };
         private readonly ComboBox ImportTime = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
-        private readonly DateTimePicker ImportStartTime = TimePicker(), ImportEndTime = TimePicker();
+        private readonly DateTimePicker ImportStartTime = TimePicker(""), ImportEndTime = TimePicker("23:59");
         private readonly PictureBox ServiceStatusImage = new PictureBox { Size = new Size(24, 24), SizeMode = PictureBoxSizeMode.StretchImage };
         private readonly Label ServiceDate = new Label { AutoSize = true };
 
@@ -58,9 +58,13 @@ namespace RentaRa.Resources
             Controls.Add(Table);
         }
 
-        private static DateTimePicker TimePicker()
+        /// <summary>
+        /// A time-of-day picker showing the TimeSpan text it is given, or midnight when it has none.
+        /// </summary>
+        private static DateTimePicker TimePicker(string time)
         {
-            return new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = "hh:mm tt", ShowUpDown = true, Width = 110 };
+            TimeSpan.TryParse(time, out TimeSpan value);
+            return new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = "hh:mm tt", ShowUpDown = true, Width = 110, Value = DateTime.Today + value };
         }
 
         private void Add(string label, params Control[] controls)
@@ -86,10 +90,14 @@ namespace RentaRa.Resources
                 textSyncImport.Text = FormInfo.ImportSyncInterval.ToString();
                 ExportTime.SelectedIndex = Math.Max(FormInfo.ExportTime, 0);
                 ImportTime.SelectedIndex = Math.Max(FormInfo.ImportTime, 0);
-                ExportStartTime.Text = FormInfo.ExportStartTime;
-                ExportEndTime.Text = FormInfo.ExportEndTime;
-                ImportStartTime.Text = FormInfo.ImportStartTime;
-                ImportEndTime.Text = FormInfo.ImportEndTime;
+                if (TimeSpan.TryParse(FormInfo.ExportStartTime, out TimeSpan ExportStartTimeValue))
+                    ExportStartTime.Value = DateTime.Today + ExportStartTimeValue;
+                if (TimeSpan.TryParse(FormInfo.ExportEndTime, out TimeSpan ExportEndTimeValue))
+                    ExportEndTime.Value = DateTime.Today + ExportEndTimeValue;
+                if (TimeSpan.TryParse(FormInfo.ImportStartTime, out TimeSpan ImportStartTimeValue))
+                    ImportStartTime.Value = DateTime.Today + ImportStartTimeValue;
+                if (TimeSpan.TryParse(FormInfo.ImportEndTime, out TimeSpan ImportEndTimeValue))
+                    ImportEndTime.Value = DateTime.Today + ImportEndTimeValue;
                 Refreshbutton_Click();
             }
             catch (Exception ex)
