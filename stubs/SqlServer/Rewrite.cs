@@ -41,7 +41,7 @@ public sealed partial class Session
             Tok next = n < t.Count ? t[n] : default, prev = p >= 0 ? t[p] : default;
             switch (k.Kind)
             {
-                case TK.WS: sb.Append(k.Text); continue;
+                case TK.WS: sb.Append(k.Text.Replace('\u00A0', ' ')); continue; // SQL Server takes a no-break space as a space; SQLite would not
                 case TK.Str:
                     {
                         string v = k.Value;

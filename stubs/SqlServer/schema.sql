@@ -62,3 +62,427 @@ CREATE TABLE [dbo].[mnrGrp] (
     [ExSMask2]  [bigint] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
+
+-- ==== MDS ====
+
+-- The tables the MDS sync exports (rows changed since the last export, by UpdatedAt), the login it
+-- reads (mnrDistOptions, flag 2), and the ones it writes the bills MDS hands over into. mnrBill,
+-- mnrBillItem and mnrBillDisc hold the columns MDS writes; other integrations write them too.
+CREATE TABLE [dbo].[mnrDistQuiz] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Code] [nvarchar](250) NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistQuizItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [Question] [nvarchar](250) NULL,
+    [QuestionType] [int] NULL
+);
+CREATE TABLE [dbo].[mnrDistMultiAnswer] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [ParentItemID] [uniqueidentifier] NULL,
+    [Answer] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrAcc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Code] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [FinalAccID] [uniqueidentifier] NULL,
+    [Type] [int] NULL,
+    [BudgetType] [int] NULL,
+    [Budget] [float] NULL,
+    [MatchDate] [datetime] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [ActivityID] [uniqueidentifier] NULL,
+    [NSons] [int] NULL,
+    [UseFlage] [int] NULL,
+    [Balanced] [int] NULL,
+    [DirType] [int] NULL,
+    [ExSMask1] [bigint] NULL,
+    [ExSMask2] [bigint] NULL,
+    [bEnterCostJob] [bit] NULL,
+    [TaxAccID] [uniqueidentifier] NULL,
+    [bUseTax] [bit] NULL,
+    [bTaxFixed] [bit] NULL,
+    [TaxValue] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrAccItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [Number] [float] NULL,
+    [Value] [float] NULL,
+    [Type] [int] NULL
+);
+CREATE TABLE [dbo].[mnrQuizVisitAnswer] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [VisitID] [uniqueidentifier] NULL,
+    [QuizID] [uniqueidentifier] NULL,
+    [QuesID] [uniqueidentifier] NULL,
+    [QuestionType] [int] NULL,
+    [Answer] [nvarchar](250) NULL,
+    [AnswerID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistUnitQuiz] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [DistUnitID] [uniqueidentifier] NULL,
+    [QuizID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrRackPortion] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [AccID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [VisitID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrRackPortionItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [CompanyID] [uniqueidentifier] NULL,
+    [ContGrpID] [uniqueidentifier] NULL,
+    [Percent] [float] NULL
+);
+CREATE TABLE [dbo].[mnrDistContGrp] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Code] [nvarchar](250) NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistTerms] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [OldName] [nvarchar](250) NULL,
+    [NewName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrCurHistory] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Date] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrFileOption] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Value] [int] NULL,
+    [StrValue1] [nvarchar](250) NULL,
+    [StrValue2] [nvarchar](250) NULL,
+    [StrValue3] [nvarchar](250) NULL,
+    [StrValue4] [nvarchar](250) NULL,
+    [StrValue5] [nvarchar](250) NULL,
+    [StrValue6] [nvarchar](250) NULL,
+    [G1] [uniqueidentifier] NULL,
+    [G2] [uniqueidentifier] NULL,
+    [G3] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [iValue1] [int] NULL,
+    [iValue2] [int] NULL,
+    [iValue3] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUserObject] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Object] [int] NULL,
+    [TypeID] [uniqueidentifier] NULL,
+    [Open] [int] NULL,
+    [Add] [int] NULL,
+    [Edit] [int] NULL,
+    [Delete] [int] NULL,
+    [Browse] [int] NULL,
+    [PrINT] [int] NULL,
+    [Type] [int] NULL,
+    [BrowsPost] [int] NULL,
+    [AddPost] [int] NULL,
+    [EditPost] [int] NULL,
+    [DeletePost] [int] NULL,
+    [PrINTPost] [int] NULL,
+    [Post] [int] NULL,
+    [GenEntry] [int] NULL,
+    [PostEntry] [int] NULL,
+    [ReadPrice] [int] NULL,
+    [ChangePrice] [int] NULL,
+    [Sms] [int] NULL,
+    [bCheck] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUsers] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LName] [nvarchar](250) NULL,
+    [Password] [nvarchar](250) NULL,
+    [UID] [nvarchar](250) NULL,
+    [Security] [bit] NULL,
+    [Department] [nvarchar](250) NULL,
+    [DepartmentManager] [nvarchar](250) NULL,
+    [Address] [nvarchar](250) NULL,
+    [EMail] [nvarchar](250) NULL,
+    [MaxDisc] [float] NULL,
+    [MinPrice] [int] NULL,
+    [bDisable] [bit] NULL,
+    [FirstName] [nvarchar](250) NULL,
+    [LastName] [nvarchar](250) NULL,
+    [Website] [nvarchar](250) NULL,
+    [Organization] [nvarchar](250) NULL,
+    [Responsibility] [nvarchar](250) NULL,
+    [Phone1] [nvarchar](250) NULL,
+    [Phone2] [nvarchar](250) NULL,
+    [Mobile] [nvarchar](250) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [bAudit] [bit] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUserDiscSec] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserID] [uniqueidentifier] NULL,
+    [TypeID] [uniqueidentifier] NULL,
+    [MinPrice] [int] NULL,
+    [MaxDisc] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrImage] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ObjID] [uniqueidentifier] NULL,
+    [ObjType] [int] NULL,
+    [Number] [int] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ImageType] [int] NULL,
+    [CreateDate] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistSMS] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserName] [nvarchar](250) NULL,
+    [Password] [nvarchar](250) NULL,
+    [Msg] [nvarchar](250) NULL,
+    [Sender] [nvarchar](250) NULL,
+    [To] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrGrpItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [float] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [GrpID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrCheckAcc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [AccID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [ToDate] [datetime] NULL,
+    [Date] [datetime] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistUnitLocation] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ObjID] [uniqueidentifier] NULL,
+    [ObjType] [int] NULL,
+    [Longitude] [float] NULL,
+    [Latitude] [float] NULL,
+    [Altitude] [float] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrStore] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Code] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Weight] [float] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [ExSMask1] [float] NULL,
+    [ExSMask2] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mdsversion] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Version] [int] NULL,
+    [UDate] [nvarchar](250) NULL,
+    [Msg] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistPaths] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [float] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [bHoliday] [int] NULL,
+    [ExSMask1] [float] NULL,
+    [ExSMask2] [float] NULL,
+    [IsActive] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrEntryItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrEntryID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [ContraAccID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL,
+    [Class] [nvarchar](250) NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [CurrencyVal2] [float] NULL,
+    [ItemType] [int] NULL,
+    [TaxType] [int] NULL,
+    [Tax] [float] NULL,
+    [EntityName] [nvarchar](250) NULL,
+    [TaxNum] [nvarchar](250) NULL,
+    [InvoiceNum] [nvarchar](250) NULL,
+    [TaxAccID] [uniqueidentifier] NULL
+);
+CREATE TABLE [dbo].[mnrPay] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [PayTypeID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [BranchID] [uniqueidentifier] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrPayTerm] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [Val] [float] NULL,
+    [Type] [int] NULL,
+    [Cnt] [int] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrBill] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [BillTypeID] [uniqueidentifier] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [AccCustID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Total] [float] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UserID] [uniqueidentifier] NULL
+);
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [Qty1] [float] NULL,
+    [Unit] [int] NULL,
+    [Price] [float] NULL,
+    [Disc] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrBillDisc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [Disc] [float] NULL,
+    [Extra] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrAndBill] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [BillTypeID] [uniqueidentifier] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Total] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrAndBillItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [Qty] [float] NULL,
+    [Price] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrBillPay] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [PayTypeID] [uniqueidentifier] NULL,
+    [Value] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL
+);
+CREATE TABLE [dbo].[mnrBillSN] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillItemID] [uniqueidentifier] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [SN] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrSNStore] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [MatID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [SN] [nvarchar](250) NULL,
+    [Qty] [float] NULL
+);
+CREATE TABLE [dbo].[mnrDistOptions] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [flag] [int] NULL,
+    [username] [nvarchar](250) NULL,
+    [password] [nvarchar](250) NULL
+);
