@@ -14,8 +14,9 @@ namespace RentaRa.Resources.Services
     /// <summary>
     /// Runs the SQL files of "Upgrade SQL Files" on one database: the table and trigger files as
     /// they come, then every other script so that an object is created before the scripts that use
-    /// it, and last the ELBEVIA_SYNCH version row. Scripts are split into batches at GO lines; an
-    /// error stops the upgrade and is thrown to the caller.
+    /// it, and last the ELBEVIA_SYNCH version row. Scripts are split into batches at GO lines. A
+    /// table or trigger batch that fails (its object is there already) is logged and passed over;
+    /// an error in any other script stops the upgrade and is thrown to the caller.
     /// </summary>
     public class SqlProcedureExecutor
     {
@@ -35,10 +36,10 @@ namespace RentaRa.Resources.Services
 
         public void ProcessTablesOrTriggersFile(string path)
         {
-            ExecuteScript(path);
+            ExecuteScript(path, true);
         }
 
-        private void ExecuteScript(string path)
+        private void ExecuteScript(string path, bool passOverErrors = false)
         {
             using (var connection = new SqlConnection(_connectionString))
             {
@@ -47,9 +48,16 @@ namespace RentaRa.Resources.Services
                 {
                     if (string.IsNullOrWhiteSpace(batch))
                         continue;
-                    using (var command = new SqlCommand(batch, connection))
+                    try
                     {
-                        command.ExecuteNonQuery();
+                        using (var command = new SqlCommand(batch, connection))
+                        {
+                            command.ExecuteNonQuery();
+                        }
+                    }
+                    catch (SqlException ex) when (passOverErrors)
+                    {
+                        _logger.LogWarning("{File}: {Error}", path, ex.Message);
                     }
                 }
             }
