@@ -228,10 +228,6 @@ namespace DTTSIntService
                     {
                     var rec = DrugList[i];
 
-                    DTTSSettingObj.Account = rec.UserName;
-                    DTTSSettingObj.Password = rec.Password;
-
-
 
                     ProductTemplate = DTTSIntClassLibrary.DTTSIntServiceSql.GetSetting.ProductTemplate(rec.BillType);
                     // Same bill as the previous row: append another product template; its

@@ -374,6 +374,7 @@ namespace RentaRa.Resources
             this.Refreshbutton.TabIndex = 8;
             this.Refreshbutton.Text = "service status refresh";
             this.Refreshbutton.UseVisualStyleBackColor = false;
+            this.Refreshbutton.Click += (sender, e) => this.Refreshbutton_Click();
             // 
             // label10
             // 
