@@ -440,7 +440,7 @@ namespace RentaRa.Resources
                     // there regardless of the database chosen before. The user's selection is set
                     // again through DatabasecomboBox_SelectedIndexChanged.
                     Setting.FormInfo.DbSql = "master";
-                    DBConnection.instance = null;
+                    DBConnection.Dttsinstance = null;
                     conDataBase = DBConnection.SqlConnection(_logger, 2, Setting);
 
 
