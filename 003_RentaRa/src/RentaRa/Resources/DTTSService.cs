@@ -130,25 +130,26 @@ namespace RentaRa.Resources
                 this.ExportStartTime.Format = DateTimePickerFormat.Custom;
                 this.ExportStartTime.CustomFormat = "hh:mm tt";
                 // The stored value is a TimeOfDay string such as 14:30:00, written by
-                // SaveDTTSPage. Assigning it to Text parses it back into the picker's time.
-                this.ExportStartTime.Text = DTTSSetting.FormInfo.ExportStartTime.ToString();
+                // SaveDTTSPage. It is parsed as the Text setter does on Windows ("" keeps now),
+                // since Mono's Text setter accepts only the custom format.
+                this.ExportStartTime.Value = DTTSSetting.FormInfo.ExportStartTime == "" ? DateTime.Now : DateTime.Parse(DTTSSetting.FormInfo.ExportStartTime);
 
                 //End at
                 this.ExportEndTime.Format = DateTimePickerFormat.Custom;
                 this.ExportEndTime.CustomFormat = "hh:mm tt";
-                this.ExportEndTime.Text = DTTSSetting.FormInfo.ExportEndTime.ToString();
+                this.ExportEndTime.Value = DTTSSetting.FormInfo.ExportEndTime == "" ? DateTime.Now : DateTime.Parse(DTTSSetting.FormInfo.ExportEndTime);
 
                 //Start at Import
 
                 this.ImportStartTime.Format = DateTimePickerFormat.Custom;
                 this.ImportStartTime.CustomFormat = "hh:mm tt";
-                this.ImportStartTime.Text = DTTSSetting.FormInfo.ImportStartTime.ToString();
+                this.ImportStartTime.Value = DTTSSetting.FormInfo.ImportStartTime == "" ? DateTime.Now : DateTime.Parse(DTTSSetting.FormInfo.ImportStartTime);
 
 
                 //End at Import
                 this.ImportEndTime.Format = DateTimePickerFormat.Custom;
                 this.ImportEndTime.CustomFormat = "hh:mm tt";
-                this.ImportEndTime.Text = DTTSSetting.FormInfo.ImportEndTime.ToString();
+                this.ImportEndTime.Value = DTTSSetting.FormInfo.ImportEndTime == "" ? DateTime.Now : DateTime.Parse(DTTSSetting.FormInfo.ImportEndTime);
 
 
                 
