@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -37,14 +39,131 @@ namespace Tests
         private Task Seed() => Dtts("/dtts/seed", "{\"accounts\":{\"main\":\"main-pw\",\"branch1\":\"pw1\",\"branch2\":\"pw2\"},"
             + "\"drugs\":{\"" + Panadol + "\":\"Panadol\",\"" + Brufen + "\":\"Brufen\"}}");
 
+        private const string Unknown = "06285074999999", Later = "06285074000314", GlnA = "6285000000017", GlnB = "6285000000024";
+        private readonly Guid storeA = Guid.NewGuid(), storeB = Guid.NewGuid();
+
+        private static object Sql(string cs, string sql, params object[] values)
+        {
+            using (var connection = new SqlConnection(cs))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// A new catalog with the DTTS account (branches on), two branch accounts, and the given packs
+        /// as (bill, type, bInOut, store, GTIN, SN, patient ID).
+        /// </summary>
+        private string Database(params (Guid, int, int, Guid, string, string, long)[] packs)
+        {
+            string catalog = "Dtts" + Guid.NewGuid().ToString("N").Substring(0, 8), cs = standIns.ConnectionString(catalog);
+            Sql(cs, "INSERT INTO mnrDTTSSetting (URL, bBranches, Account, Password) VALUES (@p0, 1, 'main', 'main-pw')", standIns.WebApisUrl);
+            Sql(cs, "INSERT INTO mnrDTTSStore (StoreID, GLN, UserName, Password) VALUES (@p0, @p1, 'branch1', 'pw1')", storeA, GlnA);
+            Sql(cs, "INSERT INTO mnrDTTSStore (StoreID, GLN, UserName, Password) VALUES (@p0, @p1, 'branch2', 'pw2')", storeB, GlnB);
+            for (int i = 0; i < packs.Length; i++)
+            {
+                var (bill, type, inOut, store, gtin, sn, patient) = packs[i];
+                Sql(cs, "INSERT INTO mnrDTTSBillItem (ID, BillID, Number, BillType, bInOut, BillDate, StoreID, GTIN, SN, BN, XD, PatientNationalID, PrescriptionID)"
+                    + " VALUES (NEWID(), @p0, @p1, @p2, @p3, '2026-12-01', @p4, @p5, @p6, 'B7', '2027-05-31 00:00:00', @p7, 'RX-9')", bill, i, type, inOut, store, gtin, sn, patient);
+            }
+            return catalog;
+        }
+
+        private async Task<Dictionary<string, (int Status, string NotificationID)>> Run(string catalog, int userCount)
+        {
+            DTTSIntServiceSync.userCount = userCount;
+            string history = Path.Combine(Path.GetTempPath(), catalog + "History.json");
+            Assert.True(await DTTSIntServiceSync.DTTSServiceIntSync(history, NullLogger.Instance, standIns.Setting(catalog)));
+            Assert.NotNull(Newtonsoft.Json.JsonConvert.DeserializeObject<ClassLibrary.SynchTimeInfo>(File.ReadAllText(history)).SuccessExportLastRunTime);
+            var packs = new Dictionary<string, (int, string)>();
+            using (var connection = new SqlConnection(standIns.ConnectionString(catalog)))
+            using (var command = new SqlCommand("SELECT SN, Status, NotificationID FROM mnrDTTSBillItem", connection))
+            {
+                connection.Open();
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        packs[reader.GetString(0)] = (reader.GetInt32(1), reader.IsDBNull(2) ? null : reader.GetString(2));
+            }
+            return packs;
+        }
+
+        private async Task<Newtonsoft.Json.Linq.JToken> Notification(string id)
+        {
+            return Newtonsoft.Json.Linq.JArray.Parse(await Dtts("/dtts/notifications")).Single(n => (string)n["notificationId"] == id);
+        }
+
+        [Fact]
+        public async Task JobDownloadsTheDrugListAndNotifiesEachBillUnderItsBranch()
+        {
+            await Seed();
+            Guid sale = Guid.NewGuid(), transfer = Guid.NewGuid();
+            string catalog = Database((sale, 3, 0, storeA, Panadol, "SN-J1", 1012345678), (sale, 3, 0, storeA, Brufen, "SN-J2", 1012345678),
+                (transfer, 8, -1, storeB, Panadol, "SN-J3", 0), (transfer, 8, -1, storeB, Unknown, "SN-J4", 0));
+
+            var packs = await Run(catalog, 2);
+
+            string listed = "SELECT COUNT(*) FROM mnrAvailableDrug WHERE GTIN = @p0";
+            Assert.Equal(1, Convert.ToInt32(Sql(standIns.ConnectionString(catalog), listed, Brufen)));
+            Assert.Equal(0, Convert.ToInt32(Sql(standIns.ConnectionString(catalog), listed, Unknown)));
+            Assert.Equal(1, packs["SN-J1"].Status);
+            Assert.Equal(packs["SN-J1"].NotificationID, packs["SN-J2"].NotificationID);
+            var saleSent = await Notification(packs["SN-J1"].NotificationID);
+            Assert.Equal("PharmacySaleService", (string)saleSent["service"]);
+            Assert.Equal("branch1", (string)saleSent["account"]);
+            Assert.Equal(GlnA, (string)saleSent["fields"]["GLN"]);
+            Assert.Equal(new[] { "SN-J1", "SN-J2" }, saleSent["products"].Select(p => (string)p["sn"]));
+
+            // The pack whose drug is not on the drug list is held back; the rest of its bill is sent.
+            Assert.Equal((2, (string)null), packs["SN-J4"]);
+            var transferSent = await Notification(packs["SN-J3"].NotificationID);
+            Assert.Equal("TransferService", (string)transferSent["service"]);
+            Assert.Equal("branch2", (string)transferSent["account"]);
+            Assert.Equal(GlnB, (string)transferSent["fields"]["TOGLN"]);
+            Assert.Single(transferSent["products"]);
+        }
+
+        [Fact]
+        public async Task HeldBackPackIsSentOnceItsDrugIsListedAndExtraBranchesUseTheMainAccount()
+        {
+            await Seed();
+            string catalog = Database((Guid.NewGuid(), 5, 0, storeB, Later, "SN-H1", 1012345678));
+            // A drug list already there is not downloaded again.
+            Sql(standIns.ConnectionString(catalog), "INSERT INTO mnrAvailableDrug (ID, GTIN, DrugName) VALUES (NEWID(), @p0, 'Panadol')", Panadol);
+            Assert.Equal((2, (string)null), (await Run(catalog, 1))["SN-H1"]);
+
+            await Dtts("/dtts/seed", "{\"drugs\":{\"" + Later + "\":\"New drug\"}}");
+            Sql(standIns.ConnectionString(catalog), "INSERT INTO mnrAvailableDrug (ID, GTIN, DrugName) VALUES (NEWID(), @p0, 'New drug')", Later);
+            var pack = (await Run(catalog, 1))["SN-H1"];
+            Assert.Equal(1, pack.Status);
+            // The subscription allows one account: the first branch's; the second sends under the main one.
+            var sent = await Notification(pack.NotificationID);
+            Assert.Equal("PharmacySaleCancelService", (string)sent["service"]);
+            Assert.Equal("main", (string)sent["account"]);
+        }
+
+        [Fact]
+        public async Task RefusedBillStaysPendingWhileTheOthersAreSent()
+        {
+            await Seed();
+            // A national ID of the wrong length makes the service refuse that bill.
+            string catalog = Database((Guid.NewGuid(), 3, 0, storeA, Panadol, "SN-R1", 12), (Guid.NewGuid(), 3, 0, storeA, Brufen, "SN-R2", 1012345678));
+            var packs = await Run(catalog, 2);
+            Assert.Equal((0, (string)null), packs["SN-R1"]);
+            Assert.Equal(1, packs["SN-R2"].Status);
+        }
+
         [Fact]
         public async Task DrugListIsReadWithTheFirstBranchAccountOrTheMainOne()
         {
             await Seed();
             var branches = new DTTSSetting { URL = standIns.WebApisUrl, bBranches = true, Account = "main", Password = "wrong" };
             var drugs = await DTTSIntServiceApi.GetAvailableDrugList(branches, new List<Store> { new Store { userName = "branch1", password = "pw1" } });
-            Assert.Equal(new[] { Panadol, Brufen }, drugs.ConvertAll(d => d.GTIN));
-            Assert.Equal("Brufen", drugs[1].DrugName);
+            Assert.Equal("Brufen", drugs.Single(d => d.GTIN == Brufen).DrugName);
+            Assert.Contains(drugs, d => d.GTIN == Panadol);
 
             // Without branches the main account is used; the service refuses its wrong password.
             branches.bBranches = false;
@@ -76,18 +195,6 @@ namespace Tests
                 Assert.Equal(expected[i].Item3, (string)notification["fields"][expected[i].Item2]);
                 Assert.Equal("SN-T1", (string)notification["products"][0]["sn"]);
             }
-        }
-
-        [Fact]
-        public async Task RefusedNotificationGivesAnEmptyReply()
-        {
-            await Seed();
-            var setting = new DTTSSetting { URL = standIns.WebApisUrl, Account = "main", Password = "main-pw" };
-            string product = DTTSIntServiceSql.GetSetting.ProductTemplate(3).Replace("{{GTIN}}", Panadol).Replace("{{SN}}", "SN-R1")
-                .Replace("{{BN}}", "B1").Replace("{{XD}}", "2027-05-31");
-            // A national ID of the wrong length is refused by the service.
-            var header = new DrugHeader { PrescriptionDate = new DateTime(2026, 12, 1), GLN = "6285000000017", PatientNationalID = "12", PrescriptionID = "RX-2" };
-            Assert.Equal("", await DTTSIntServiceSync.SendRequest(product, header, setting, 3, 0));
         }
     }
 }

@@ -268,3 +268,47 @@ CREATE TABLE [dbo].[mnrEntryItem] (
     [Credit]   [float] NULL,
     [Notes]    [nvarchar](max) NULL
 );
+
+-- ==== DTTS ====
+-- The track-and-trace account and address, branch accounts, the drug list and the packs of each
+-- bill (Status 0 pending, 1 notified, 2 held back: drug not on the drug list).
+CREATE TABLE [dbo].[mnrDTTSSetting] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [URL]       [nvarchar](250) NULL,
+    [bBranches] [bit] NULL,
+    [Account]   [nvarchar](100) NULL,
+    [Password]  [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrDTTSStore] (
+    [StoreID]  [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [GLN]      [nvarchar](13) NULL,
+    [UserName] [nvarchar](100) NULL,
+    [Password] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrAvailableDrug] (
+    [ID]       [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [GTIN]     [nvarchar](14) NULL,
+    [DrugName] [nvarchar](250) NULL
+);
+
+CREATE TABLE [dbo].[mnrDTTSBillItem] (
+    [ID]                [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]            [uniqueidentifier] NULL,
+    [Number]            [int] NULL,
+    [BillType]          [int] NULL,
+    [bInOut]            [int] NULL,
+    [BillDate]          [datetime] NULL,
+    [StoreID]           [uniqueidentifier] NULL,
+    [GTIN]              [nvarchar](14) NULL,
+    [SN]                [nvarchar](50) NULL,
+    [BN]                [nvarchar](50) NULL,
+    [XD]                [datetime] NULL,
+    [PatientNationalID] [bigint] NULL,
+    [PrescriptionID]    [nvarchar](50) NULL,
+    [DR]                [nvarchar](10) NULL,
+    [Explanation]       [nvarchar](250) NULL,
+    [Status]            [int] NOT NULL DEFAULT 0,
+    [NotificationID]    [nvarchar](50) NULL
+);
