@@ -2,12 +2,13 @@
 # Setup for the MDS stand-in's HTTPS addresses (run as root): makes a self-signed certificate for
 # localhost and mds-dev-api.example, adds it to Mono's trust store (cert-sync), maps
 # mds-dev-api.example to this machine in /etc/hosts, then prints the command that serves
-# stubs/WebApis on those addresses as well as on plain HTTP.
+# stubs/WebApis on those addresses as well as on plain HTTP. Each certificate gets a subject of its
+# own, since Mono's trust store keeps one certificate per subject.
 set -euo pipefail
 dir="$(cd "$(dirname "$0")" && pwd)/bin/https"
 mkdir -p "$dir"
 if [ ! -f "$dir/mds.crt" ]; then
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost" \
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost/OU=stand-in $(date +%s%N)" \
         -addext "subjectAltName=DNS:localhost,DNS:mds-dev-api.example" \
         -addext "basicConstraints=critical,CA:TRUE" \
         -keyout "$dir/mds.key" -out "$dir/mds.crt" 2>/dev/null
