@@ -3,7 +3,6 @@ using MdsIntService;
 using VertexIntService;
 using SaudiIntService;
 using SallaIntService;
-using SyrianIntService_Stage1;
 using SyrianIntService_Stage2;
 using PelteNia;
 using System.IO;
@@ -399,7 +398,7 @@ namespace StoreService
 
         private async void SyrianService_Stage1(UserInfoDTO UserInfoobj)
         {
-            await SyrianIntServiceSync_Stage1.SyrianServiceIntSync(SyrianHistoryFilePath, _logger, UserInfoobj.SettingInfoList[6]);
+            await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(SyrianHistoryFilePath, _logger, UserInfoobj.SettingInfoList[6]);
         }
 
         private async void SyrianService_Stage2(UserInfoDTO UserInfoobj)

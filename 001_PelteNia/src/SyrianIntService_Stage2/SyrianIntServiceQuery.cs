@@ -76,6 +76,7 @@ namespace SyrianIntService_Stage2
                             customer.CustomerName = reader["CustName"].ToString();
                             customer.CustomerTaxNumber = reader["RegistrationNum"].ToString();
                             customer.CustomerType = (int)reader["CustType"];
+                            rec.Customer = customer;
 
                             // Code defaults to BillID; a non-empty LinkID GUID overrides it, and
                             // any parseable QrCode GUID overrides both, so the priority is QrCode,
@@ -96,10 +97,9 @@ namespace SyrianIntService_Stage2
                                 }
                             }
                         }
-                        // For duplicate rows rec.BBillType is never read from the row and stays at
-                        // its default, so later tax rows are added unless that default happens to
-                        // equal 2.
-                        if (rec.BBillType != 2)
+                        // Expenses carry no taxes; a repeated row is checked against the bill already
+                        // gathered.
+                        if ((FindIndexBill == -1 ? rec : BillList[FindIndexBill]).BBillType != 2)
                         {
                             // Each row carries up to three tax slots, Tax1 to Tax3; an empty code
                             // means the slot is unused.

@@ -30,8 +30,7 @@ namespace SyrianIntService_Stage2
         public static SqlConnection Syrianinstance_Connection = null;
         private static readonly object Syrianpadlock = new object();
         /// <summary>
-        /// Built once from settings on the first CallPack and reused afterwards, so later changes
-        /// to the server or credentials in settings are not picked up until the process restarts.
+        /// Built from settings by CallPack when empty; each database's pass empties it first.
         /// </summary>
         public static string connectionString = "";
 
@@ -81,13 +80,23 @@ namespace SyrianIntService_Stage2
                     default:
                         break;
                 }
-                // The result of the time window comparison is not used; CallPack runs regardless
-                // of what it returns.
-                ClassLibrary.Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
-                await CallPack(_logger, ExportFlag, JsonSettingInfo);
-                // History is written with ExportFlag even when CallPack returned false, because
-                // CallPack reports failure by return value rather than by throwing.
-                regKeyobj.Write(_logger, ExportFlag, SyrianHistoryFilePath, SynchTimeInfoObj);
+                // A pass runs only once the interval is over and inside the time window.
+                if (DateTime.Now > NextTimeToRun && ClassLibrary.Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime))
+                {
+                    // Each database of the list is a company of its own (connection, tax account
+                    // and token); an empty list falls back to the single DbSql database.
+                    if (JsonSettingInfo.FormInfo.DatabaseList.Count == 0)
+                        JsonSettingInfo.FormInfo.DatabaseList.Add(new Database() { DatabaseName = JsonSettingInfo.FormInfo.DbSql });
+                    foreach (Database database in JsonSettingInfo.FormInfo.DatabaseList)
+                    {
+                        JsonSettingInfo.FormInfo.DbSql = database.DatabaseName;
+                        connectionString = SyrianIntServiceApi_Stage2.token = "";
+                        await CallPack(_logger, ExportFlag, JsonSettingInfo);
+                    }
+                    // History is written with ExportFlag even when CallPack returned false, because
+                    // CallPack reports failure by return value rather than by throwing.
+                    regKeyobj.Write(_logger, ExportFlag, SyrianHistoryFilePath, SynchTimeInfoObj);
+                }
                 _lock.Release();
                 return true;
             }
@@ -144,8 +153,8 @@ namespace SyrianIntService_Stage2
                     passWord = SyrianIntServiceApi_Stage2.companyInformation.Password,
                     taxNumber = SyrianIntServiceApi_Stage2.companyInformation.TaxNum,
                 };
-                // The token is cached statically and only fetched when empty; nothing here clears
-                // it, so an expired token keeps being reused until the process restarts.
+                // The token is cached statically and only fetched when empty; each database's pass
+                // empties it first.
                 if (string.IsNullOrEmpty(SyrianIntServiceApi_Stage2.token))
                 {
                     SyrianIntServiceApi_Stage2.token = await SyrianIntServiceApi_Stage2.LoginOnSyrianTaxSys(loginInfo);
