@@ -62,3 +62,68 @@ CREATE TABLE [dbo].[mnrGrp] (
     [ExSMask2]  [bigint] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
+
+-- ==== Syrian ====
+
+-- Bills (BillType 2 expense, 5 returned, others sales); EFaturaNumber gets the tax verification text.
+CREATE TABLE [dbo].[mnrBill] (
+    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]        [nvarchar](100) NULL,
+    [BillType]      [int] NOT NULL DEFAULT 1,
+    [Date]          [datetime] NULL,
+    [Total]         [float] NULL,
+    [PayType]       [nvarchar](50) NULL,
+    [ExpenseType]   [nvarchar](100) NULL,
+    [LinkID]        [uniqueidentifier] NULL,
+    [QrCode]        [nvarchar](100) NULL,
+    [CurrencyID]    [uniqueidentifier] NULL,
+    [CustID]        [uniqueidentifier] NULL,
+    [EFaturaNumber] [nvarchar](max) NULL
+);
+
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]     [uniqueidentifier] NOT NULL,
+    [MatID]      [uniqueidentifier] NULL,
+    [Qty]        [float] NOT NULL DEFAULT 0,
+    [SourceName] [nvarchar](250) NULL,
+    [SourceCode] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrBillTax] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]  [uniqueidentifier] NOT NULL,
+    [TaxCode] [nvarchar](50) NULL,
+    [Value]   [float] NOT NULL DEFAULT 0
+);
+
+CREATE TABLE [dbo].[mnrMat] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [NewCode] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrCust] (
+    [ID]              [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]            [nvarchar](250) NULL,
+    [RegistrationNum] [nvarchar](100) NULL,
+    [CustType]        [int] NOT NULL DEFAULT 0
+);
+
+CREATE TABLE [dbo].[mnrCurrency] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ISOCode] [nvarchar](10) NULL
+);
+
+-- One row per bill and outside system (SystemFlag 4 Syrian tax service); Status 1 accepted.
+CREATE TABLE [dbo].[mnrBillIntegration] (
+    [ID]              [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [Number]          [int] NULL,
+    [BillID]          [uniqueidentifier] NULL,
+    [Date]            [datetime] NULL,
+    [SystemFlag]      [int] NULL,
+    [BillApiResponse] [nvarchar](max) NULL,
+    [Status]          [int] NULL,
+    [Response]        [nvarchar](max) NULL,
+    [BillType]        [int] NULL,
+    [StatusResponse]  [nvarchar](250) NULL
+);
