@@ -111,6 +111,7 @@ namespace RentaRa.Resources
                 // Minutes and 3 is Months, and a negative saved index falls back to Minutes.
                 string[] _ExportTimeDrop = new[] { "Minutes", "Hours", "days", "Months" };
 
+                ExportTime.Items.Clear();
                 ExportTime.Items.AddRange(_ExportTimeDrop);
                 if (JsonSettingInfo.FormInfo.ExportTime >= 0)
                     ExportTime.SelectedIndex = JsonSettingInfo.FormInfo.ExportTime;
@@ -178,6 +179,7 @@ namespace RentaRa.Resources
 
                 // One grid row per entry with a non-empty name; entries with empty names stay in
                 // the list but get no row.
+                dataGridView1.Rows.Clear();
                 for (int x = 0; x < Databases_List.Count; x++)
                 {
                     if (!string.IsNullOrEmpty(Databases_List[x].DatabaseName))
@@ -586,7 +588,8 @@ namespace RentaRa.Resources
                             DtabasesList.Add(DatabaseName);
                             // Column items apply to every row's combo cell, so all rows can pick
                             // from these names.
-                            DataBase_Column.Items.Add(DatabaseName);
+                            if (!DataBase_Column.Items.Contains(DatabaseName))
+                                DataBase_Column.Items.Add(DatabaseName);
 
 
 
@@ -651,6 +654,10 @@ namespace RentaRa.Resources
                         DatabaseRec.DatabaseName = comboBox.SelectedItem.ToString();
                         dataGridView1.Rows[c_index].Cells["Action"].Value = Properties.Resources.trash;
                         DatabaseRec.FileName = GetDatabase_FileName(DatabaseRec.DatabaseName, c_index);
+                        // The row's earlier pick, still the cell's value while it is edited, leaves the list.
+                        var oldName = dataGridView1.Rows[c_index].Cells["DataBase"].Value as string;
+                        if (oldName != DatabaseRec.DatabaseName)
+                            Databases_List.RemoveAll(df => df.DatabaseName == oldName);
 
                         if (Databases_List.FindIndex(df => df.DatabaseName == DatabaseRec.DatabaseName) == -1 && !(string.IsNullOrEmpty(DatabaseRec.DatabaseName)))
                             Databases_List.Add(DatabaseRec);
