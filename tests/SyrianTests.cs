@@ -27,7 +27,7 @@ namespace Tests
                  "('EINVOICE_URL', @url, 1), ('EINVOICE_SENDERVKN', @tax, 1), ('EINVOICE_DATESTARTSYNC', '2024-01-01', 1)", ("url", standIns.WebApisUrl), ("tax", taxNumber));
             Exec("INSERT INTO mnrCurrency (ID, ISOCode) VALUES (@id, 'SYP')", ("id", currency));
             Exec("INSERT INTO mnrCust (ID, Name, RegistrationNum, CustType) VALUES (@id, 'Buyer', 'R-1', 1)", ("id", customer));
-            Exec("INSERT INTO mnrMat (ID, NewCode) VALUES (@id, 'M-1')", ("id", material));
+            Exec("INSERT INTO mnrMaterial (ID, NewCode) VALUES (@id, 'M-1')", ("id", material));
         }
 
         private void Exec(string sql, params (string name, object value)[] args)
@@ -60,13 +60,13 @@ namespace Tests
             return rows;
         }
 
-        private Guid Bill(int type, string number, DateTime date, double total, double qty, object linkId = null, string qrCode = "", params double[] taxes)
+        private Guid Bill(int type, double number, DateTime date, double total, double qty, object linkId = null, string qrCode = "", params double[] taxes)
         {
             Guid id = Guid.NewGuid();
-            Exec("INSERT INTO mnrBill (ID, Number, BillType, Date, Total, PayType, ExpenseType, LinkID, QrCode, CurrencyID, CustID) " +
-                 "VALUES (@id, @number, @type, @date, @total, 'cash', 'rent', @link, @qr, @cur, @cust)",
+            Exec("INSERT INTO mnrBill (ID, Number, BillType, Date, TimeIn, TotalItem, PayType, ExpenseType, LinkID, QrCode, CurrencyID, CustID) " +
+                 "VALUES (@id, @number, @type, @date, @date, @total, 1, 'rent', @link, @qr, @cur, @cust)",
                  ("id", id), ("number", number), ("type", type), ("date", date), ("total", total), ("link", linkId), ("qr", qrCode), ("cur", currency), ("cust", customer));
-            Exec("INSERT INTO mnrBillItem (BillID, MatID, Qty, SourceName, SourceCode) VALUES (@id, @mat, @qty, 'store', 'S1')", ("id", id), ("mat", material), ("qty", qty));
+            Exec("INSERT INTO mnrBillItem (mnrBillID, MatID, Qty1, SourceName, SourceCode) VALUES (@id, @mat, @qty, 'store', 'S1')", ("id", id), ("mat", material), ("qty", qty));
             for (int i = 0; i < taxes.Length; i++)
                 Exec("INSERT INTO mnrBillTax (BillID, TaxCode, Value) VALUES (@id, @code, @value)", ("id", id), ("code", "T" + i), ("value", taxes[i]));
             return id;
@@ -93,12 +93,12 @@ namespace Tests
         {
             var day = new DateTime(2025, 3, 1, 10, 0, 0);
             // Four taxes make two rows; a QrCode that is no GUID is ignored and the bill ID is the code.
-            Guid sale = Bill(1, "B-1", day, 1000, 2, null, "not-a-guid", 10, 20, 30, 40);
+            Guid sale = Bill(1, 101, day, 1000, 2, null, "not-a-guid", 10, 20, 30, 40);
             // An expense sends no taxes, also on its repeated rows (these would exceed its value).
-            Guid expense = Bill(2, "E-1", day.AddHours(1), 50, 1, null, "", 1, 2, 3, 400);
-            Guid wrong = Bill(1, "B-2", day.AddHours(2), 10, 0);
-            Guid returned = Bill(5, "R-1", day.AddHours(3), 100, 1, sale);
-            Guid old = Bill(1, "B-0", new DateTime(2023, 1, 1), 10, 1);
+            Guid expense = Bill(2, 102, day.AddHours(1), 50, 1, null, "", 1, 2, 3, 400);
+            Guid wrong = Bill(1, 103, day.AddHours(2), 10, 0);
+            Guid returned = Bill(5, 104, day.AddHours(3), 100, 1, sale);
+            Guid old = Bill(1, 100, new DateTime(2023, 1, 1), 10, 1);
 
             Assert.True(await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, Setting()));
 
@@ -112,7 +112,7 @@ namespace Tests
             Assert.Empty(Rows("SELECT ID FROM mnrBillIntegration WHERE BillID = '" + old + "'"));
 
             string qr = (string)Rows("SELECT EFaturaNumber FROM mnrBill WHERE ID = '" + sale + "'")[0][0];
-            Assert.StartsWith("#" + taxNumber + "_Shop_001#B-1_", qr);
+            Assert.StartsWith("#" + taxNumber + "_Shop_001#101_", qr);
             Assert.EndsWith("_1000_SYP_#" + sale + "#", qr);
             Assert.Matches("^[0-9]{10}$", (string)Integration(sale)[2]);
             Assert.EndsWith("#" + sale + "#", (string)Rows("SELECT EFaturaNumber FROM mnrBill WHERE ID = '" + returned + "'")[0][0]);
@@ -123,10 +123,10 @@ namespace Tests
         [Fact]
         public async System.Threading.Tasks.Task ARejectedBillIsSentAgainOnlyWhenThePassIsDue()
         {
-            Guid wrong = Bill(1, "B-9", new DateTime(2025, 3, 1), 10, 0);
+            Guid wrong = Bill(1, 109, new DateTime(2025, 3, 1), 10, 0);
             await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, Setting());
             int number = (int)Integration(wrong)[4];
-            Exec("UPDATE mnrBillItem SET Qty = 3 WHERE BillID = @id", ("id", wrong));
+            Exec("UPDATE mnrBillItem SET Qty1 = 3 WHERE mnrBillID = @id", ("id", wrong));
 
             // Within the hour after the last pass nothing is sent.
             await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, Setting(60));
@@ -143,7 +143,7 @@ namespace Tests
         {
             await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, Setting());
             Exec("UPDATE mnrFileInfo SET Value = 'other' WHERE Type = 'EINVOICE_PASSWORD'");
-            Bill(1, "B-1", new DateTime(2025, 3, 1), 10, 1);
+            Bill(1, 101, new DateTime(2025, 3, 1), 10, 1);
             await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, Setting());
             Assert.Empty(Rows("SELECT ID FROM mnrBillIntegration"));
         }

@@ -63,41 +63,710 @@ CREATE TABLE [dbo].[mnrGrp] (
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
 
+-- ==== Salla ====
+
+-- mnrVertexSetting: the shop settings row; Salla keeps its OAuth2 tokens here and reads its material references and price column.
+CREATE TABLE [dbo].[mnrVertexSetting] (
+    [ID]           [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [TokenAPI]     [nvarchar](max) NULL,
+    [RefreshToken] [nvarchar](max) NULL,
+    [VrtxMatRef]   [int] NULL,
+    [MnaraMatRef]  [int] NULL,
+    [MatPrice]     [int] NULL
+);
+
+-- mnrVertexImport: the shop import options (Utility.GetMnrImport).
+CREATE TABLE [dbo].[mnrVertexImport] (
+    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserID]        [uniqueidentifier] NULL,
+    [CustAcc]       [uniqueidentifier] NULL,
+    [bSellBill]     [bit] NULL,
+    [bReturnBill]   [bit] NULL,
+    [DateStartSync] [datetime] NULL,
+    [DefaultStore]  [uniqueidentifier] NULL,
+    [CostjobID]     [uniqueidentifier] NULL,
+    [SellmanID]     [uniqueidentifier] NULL,
+    [BSellType]     [uniqueidentifier] NULL,
+    [BReSellType]   [uniqueidentifier] NULL
+);
+
+-- mnrBillStatus: the Salla order statuses (slugs) imported; empty means invoices are imported.
+CREATE TABLE [dbo].[mnrBillStatus] (
+    [ID]     [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Slug]   [nvarchar](100) NULL
+);
+
+-- MnrApiPayMethod: the account each Salla payment method posts to.
+CREATE TABLE [dbo].[MnrApiPayMethod] (
+    [ID]     [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [AccID]  [uniqueidentifier] NULL,
+    [Slug]   [nvarchar](100) NULL
+);
+
+-- mnrBillType: bill types with their accounts; bIsInput bills bring goods in (returns, purchases, opening stock).
+CREATE TABLE [dbo].[mnrBillType] (
+    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]        [int] NULL,
+    [Name]          [nvarchar](250) NULL,
+    [bIsInput]      [bit] NULL,
+    [DefAccID]      [uniqueidentifier] NULL,
+    [DefMatAccID]   [uniqueidentifier] NULL,
+    [DefExtraAccID] [uniqueidentifier] NULL,
+    [DefDiscAccID]  [uniqueidentifier] NULL,
+    [DefVATAccID]   [uniqueidentifier] NULL,
+    [bAutoPost]     [bit] NULL,
+    [bAutoEntry]    [bit] NULL
+);
+
+CREATE TABLE [dbo].[mnrCurrency] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]        [nvarchar](250) NULL,
+    [ISOCode]     [nvarchar](10) NULL,
+    [CurrencyVal] [float] NULL
+);
+
+CREATE TABLE [dbo].[mnrStore] (
+    [ID]   [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Code] [nvarchar](100) NULL,
+    [Name] [nvarchar](250) NULL
+);
+
+CREATE TABLE [dbo].[mnrCust] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [Name]      [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Suffix]    [nvarchar](250) NULL,
+    [Mobile]    [nvarchar](100) NULL,
+    [Email]     [nvarchar](250) NULL,
+    [City]      [nvarchar](250) NULL,
+    [Street]    [nvarchar](250) NULL,
+    [Country]   [nvarchar](250) NULL,
+    [Barcode]   [nvarchar](100) NULL,
+    [CreatedAt] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[mnrAcc] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [Code]      [nvarchar](100) NULL,
+    [Name]      [nvarchar](250) NULL,
+    [ParentID]  [uniqueidentifier] NULL,
+    [CustID]    [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL
+);
+
+-- mnrMaterial: materials, their units (rates to unit 1) and price columns (per unit 1..5, then single prices).
+CREATE TABLE [dbo].[mnrMaterial] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [Code]      [nvarchar](100) NULL,
+    [Name]      [nvarchar](250) NULL,
+    [Model]     [nvarchar](250) NULL,
+    [Barcode1] [nvarchar](100) NULL, [Barcode2] [nvarchar](100) NULL, [Barcode3] [nvarchar](100) NULL, [Barcode4] [nvarchar](100) NULL, [Barcode5] [nvarchar](100) NULL,
+    [DefUnit]   [int] NULL,
+    [Unit2Rate] [float] NULL, [Unit3Rate] [float] NULL, [Unit4Rate] [float] NULL, [Unit5Rate] [float] NULL,
+    [EndUser1] [float] NULL, [EndUser2] [float] NULL, [EndUser3] [float] NULL, [EndUser4] [float] NULL, [EndUser5] [float] NULL,
+    [Whole1] [float] NULL, [Whole2] [float] NULL, [Whole3] [float] NULL, [Whole4] [float] NULL, [Whole5] [float] NULL,
+    [Retail1] [float] NULL, [Retail2] [float] NULL, [Retail3] [float] NULL, [Retail4] [float] NULL, [Retail5] [float] NULL,
+    [Export1] [float] NULL, [Export2] [float] NULL, [Export3] [float] NULL, [Export4] [float] NULL, [Export5] [float] NULL,
+    [Import1] [float] NULL, [Import2] [float] NULL, [Import3] [float] NULL, [Import4] [float] NULL, [Import5] [float] NULL,
+    [Dealer1] [float] NULL, [Dealer2] [float] NULL, [Dealer3] [float] NULL, [Dealer4] [float] NULL, [Dealer5] [float] NULL,
+    [General1] [float] NULL, [General2] [float] NULL, [General3] [float] NULL, [General4] [float] NULL, [General5] [float] NULL,
+    [Vendor1] [float] NULL, [Vendor2] [float] NULL, [Vendor3] [float] NULL, [Vendor4] [float] NULL, [Vendor5] [float] NULL,
+    [SellPrice] [float] NULL, [LastSellPrice] [float] NULL, [LastPurchasePrice] [float] NULL, [AvgCostPrice] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+
+CREATE TABLE [dbo].[mnrBill] (
+    [ID]           [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]       [float] NULL,
+    [Date]         [datetime] NULL,
+    [AccCustID]    [uniqueidentifier] NULL,
+    [AccCustName]  [nvarchar](max) NULL,
+    [PayType]      [int] NULL,
+    [AccAccountID] [uniqueidentifier] NULL,
+    [CurrencyID]   [uniqueidentifier] NULL,
+    [CurrencyVal]  [float] NULL,
+    [Notes]        [nvarchar](max) NULL,
+    [Total]        [float] NULL,
+    [TotalItem]    [float] NULL,
+    [TotalExtra]   [float] NULL,
+    [TotalDisc]    [float] NULL,
+    [ItemsExtra]   [float] NULL,
+    [ItemsDisc]    [float] NULL,
+    [StoreID]      [uniqueidentifier] NULL,
+    [CostJobID]    [uniqueidentifier] NULL,
+    [BillTypeID]   [uniqueidentifier] NULL,
+    [ParentType]   [int] NULL,
+    [SalesmanID]   [uniqueidentifier] NULL,
+    [UserID]       [uniqueidentifier] NULL,
+    [VAT]          [float] NULL,
+    [TimeIn]       [datetime] NULL,
+    [IsPosted]     [int] NULL,
+    [TotalPaid]    [float] NULL,
+    [EBillType]    [int] NULL,
+    [Str6]         [nvarchar](250) NULL,
+    [CustID]       [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID]  [uniqueidentifier] NULL,
+    [Number]     [int] NULL,
+    [MatID]      [uniqueidentifier] NULL,
+    [StoreID]    [uniqueidentifier] NULL,
+    [CostJobID]  [uniqueidentifier] NULL,
+    [Qty1] [float] NULL, [Qty2] [float] NULL, [Qty3] [float] NULL, [Qty4] [float] NULL, [Qty5] [float] NULL,
+    [Unit]       [int] NULL,
+    [Price]      [float] NULL,
+    [Disc]       [float] NULL,
+    [Notes]      [nvarchar](max) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [VAT]        [float] NULL,
+    [VATRatio]   [float] NULL
+);
+
+CREATE TABLE [dbo].[mnrBillDisc] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID]   [uniqueidentifier] NULL,
+    [Number]      [int] NULL,
+    [AccID]       [uniqueidentifier] NULL,
+    [Disc]        [float] NULL,
+    [Extra]       [float] NULL,
+    [CurrencyID]  [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes]       [nvarchar](max) NULL,
+    [Vendor]      [nvarchar](250) NULL,
+    [CostJobID]   [uniqueidentifier] NULL,
+    [SalesmanID]  [uniqueidentifier] NULL
+);
+
+-- mnrEntry / mnrEntryItem: journal entries (mnrPrcBill_GenEntry writes a bill's entry).
+CREATE TABLE [dbo].[mnrEntry] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]      [int] NULL,
+    [Date]        [datetime] NULL,
+    [BillID]      [uniqueidentifier] NULL,
+    [CurrencyID]  [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Debit]       [float] NULL,
+    [Credit]      [float] NULL,
+    [IsPosted]    [bit] NULL,
+    [Notes]       [nvarchar](max) NULL
+);
+
+CREATE TABLE [dbo].[mnrEntryItem] (
+    [ID]       [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number]   [int] NULL,
+    [AccID]    [uniqueidentifier] NULL,
+    [Debit]    [float] NULL,
+    [Credit]   [float] NULL,
+    [Notes]    [nvarchar](max) NULL
+);
+
+-- ==== MDS ====
+
+-- The tables the MDS sync exports (rows changed since the last export, by UpdatedAt), the login it
+-- reads (mnrDistOptions, flag 2), and the ones it writes the bills MDS hands over into. mnrBill,
+-- mnrBillItem and mnrBillDisc hold the columns MDS writes; other integrations write them too.
+CREATE TABLE [dbo].[mnrDistQuiz] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Code] [nvarchar](250) NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistQuizItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [Question] [nvarchar](250) NULL,
+    [QuestionType] [int] NULL
+);
+CREATE TABLE [dbo].[mnrDistMultiAnswer] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [ParentItemID] [uniqueidentifier] NULL,
+    [Answer] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrAcc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Code] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [FinalAccID] [uniqueidentifier] NULL,
+    [Type] [int] NULL,
+    [BudgetType] [int] NULL,
+    [Budget] [float] NULL,
+    [MatchDate] [datetime] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [ActivityID] [uniqueidentifier] NULL,
+    [NSons] [int] NULL,
+    [UseFlage] [int] NULL,
+    [Balanced] [int] NULL,
+    [DirType] [int] NULL,
+    [ExSMask1] [bigint] NULL,
+    [ExSMask2] [bigint] NULL,
+    [bEnterCostJob] [bit] NULL,
+    [TaxAccID] [uniqueidentifier] NULL,
+    [bUseTax] [bit] NULL,
+    [bTaxFixed] [bit] NULL,
+    [TaxValue] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrAccItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [Number] [float] NULL,
+    [Value] [float] NULL,
+    [Type] [int] NULL
+);
+CREATE TABLE [dbo].[mnrQuizVisitAnswer] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [VisitID] [uniqueidentifier] NULL,
+    [QuizID] [uniqueidentifier] NULL,
+    [QuesID] [uniqueidentifier] NULL,
+    [QuestionType] [int] NULL,
+    [Answer] [nvarchar](250) NULL,
+    [AnswerID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistUnitQuiz] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [DistUnitID] [uniqueidentifier] NULL,
+    [QuizID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrRackPortion] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [AccID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [VisitID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrRackPortionItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [CompanyID] [uniqueidentifier] NULL,
+    [ContGrpID] [uniqueidentifier] NULL,
+    [Percent] [float] NULL
+);
+CREATE TABLE [dbo].[mnrDistContGrp] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Code] [nvarchar](250) NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistTerms] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [OldName] [nvarchar](250) NULL,
+    [NewName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrCurHistory] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Date] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrFileOption] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Value] [int] NULL,
+    [StrValue1] [nvarchar](250) NULL,
+    [StrValue2] [nvarchar](250) NULL,
+    [StrValue3] [nvarchar](250) NULL,
+    [StrValue4] [nvarchar](250) NULL,
+    [StrValue5] [nvarchar](250) NULL,
+    [StrValue6] [nvarchar](250) NULL,
+    [G1] [uniqueidentifier] NULL,
+    [G2] [uniqueidentifier] NULL,
+    [G3] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [iValue1] [int] NULL,
+    [iValue2] [int] NULL,
+    [iValue3] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUserObject] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Object] [int] NULL,
+    [TypeID] [uniqueidentifier] NULL,
+    [Open] [int] NULL,
+    [Add] [int] NULL,
+    [Edit] [int] NULL,
+    [Delete] [int] NULL,
+    [Browse] [int] NULL,
+    [PrINT] [int] NULL,
+    [Type] [int] NULL,
+    [BrowsPost] [int] NULL,
+    [AddPost] [int] NULL,
+    [EditPost] [int] NULL,
+    [DeletePost] [int] NULL,
+    [PrINTPost] [int] NULL,
+    [Post] [int] NULL,
+    [GenEntry] [int] NULL,
+    [PostEntry] [int] NULL,
+    [ReadPrice] [int] NULL,
+    [ChangePrice] [int] NULL,
+    [Sms] [int] NULL,
+    [bCheck] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUsers] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LName] [nvarchar](250) NULL,
+    [Password] [nvarchar](250) NULL,
+    [UID] [nvarchar](250) NULL,
+    [Security] [bit] NULL,
+    [Department] [nvarchar](250) NULL,
+    [DepartmentManager] [nvarchar](250) NULL,
+    [Address] [nvarchar](250) NULL,
+    [EMail] [nvarchar](250) NULL,
+    [MaxDisc] [float] NULL,
+    [MinPrice] [int] NULL,
+    [bDisable] [bit] NULL,
+    [FirstName] [nvarchar](250) NULL,
+    [LastName] [nvarchar](250) NULL,
+    [Website] [nvarchar](250) NULL,
+    [Organization] [nvarchar](250) NULL,
+    [Responsibility] [nvarchar](250) NULL,
+    [Phone1] [nvarchar](250) NULL,
+    [Phone2] [nvarchar](250) NULL,
+    [Mobile] [nvarchar](250) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [bAudit] [bit] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUserDiscSec] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserID] [uniqueidentifier] NULL,
+    [TypeID] [uniqueidentifier] NULL,
+    [MinPrice] [int] NULL,
+    [MaxDisc] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrImage] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ObjID] [uniqueidentifier] NULL,
+    [ObjType] [int] NULL,
+    [Number] [int] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ImageType] [int] NULL,
+    [CreateDate] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistSMS] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserName] [nvarchar](250) NULL,
+    [Password] [nvarchar](250) NULL,
+    [Msg] [nvarchar](250) NULL,
+    [Sender] [nvarchar](250) NULL,
+    [To] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrGrpItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [float] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [GrpID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrCheckAcc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [AccID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [ToDate] [datetime] NULL,
+    [Date] [datetime] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistUnitLocation] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ObjID] [uniqueidentifier] NULL,
+    [ObjType] [int] NULL,
+    [Longitude] [float] NULL,
+    [Latitude] [float] NULL,
+    [Altitude] [float] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrStore] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Code] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Weight] [float] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [ExSMask1] [float] NULL,
+    [ExSMask2] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mdsversion] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Version] [int] NULL,
+    [UDate] [nvarchar](250) NULL,
+    [Msg] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistPaths] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [float] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [bHoliday] [int] NULL,
+    [ExSMask1] [float] NULL,
+    [ExSMask2] [float] NULL,
+    [IsActive] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrEntryItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrEntryID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [ContraAccID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL,
+    [Class] [nvarchar](250) NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [CurrencyVal2] [float] NULL,
+    [ItemType] [int] NULL,
+    [TaxType] [int] NULL,
+    [Tax] [float] NULL,
+    [EntityName] [nvarchar](250) NULL,
+    [TaxNum] [nvarchar](250) NULL,
+    [InvoiceNum] [nvarchar](250) NULL,
+    [TaxAccID] [uniqueidentifier] NULL
+);
+CREATE TABLE [dbo].[mnrPay] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [PayTypeID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [BranchID] [uniqueidentifier] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrPayTerm] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [Val] [float] NULL,
+    [Type] [int] NULL,
+    [Cnt] [int] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrBill] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [BillTypeID] [uniqueidentifier] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [AccCustID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Total] [float] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UserID] [uniqueidentifier] NULL
+);
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [Qty1] [float] NULL,
+    [Unit] [int] NULL,
+    [Price] [float] NULL,
+    [Disc] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrBillDisc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [Disc] [float] NULL,
+    [Extra] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrAndBill] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [BillTypeID] [uniqueidentifier] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Total] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrAndBillItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [Qty] [float] NULL,
+    [Price] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrBillPay] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [PayTypeID] [uniqueidentifier] NULL,
+    [Value] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL
+);
+CREATE TABLE [dbo].[mnrBillSN] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillItemID] [uniqueidentifier] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [SN] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrSNStore] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [MatID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [SN] [nvarchar](250) NULL,
+    [Qty] [float] NULL
+);
+CREATE TABLE [dbo].[mnrDistOptions] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [flag] [int] NULL,
+    [username] [nvarchar](250) NULL,
+    [password] [nvarchar](250) NULL
+);
+
+-- ==== DTTS ====
+-- The track-and-trace account and address, branch accounts, the drug list and the packs of each
+-- bill (Status 0 pending, 1 notified, 2 held back: drug not on the drug list).
+CREATE TABLE [dbo].[mnrDTTSSetting] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [URL]       [nvarchar](250) NULL,
+    [bBranches] [bit] NULL,
+    [Account]   [nvarchar](100) NULL,
+    [Password]  [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrDTTSStore] (
+    [StoreID]  [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [GLN]      [nvarchar](13) NULL,
+    [UserName] [nvarchar](100) NULL,
+    [Password] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrAvailableDrug] (
+    [ID]       [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [GTIN]     [nvarchar](14) NULL,
+    [DrugName] [nvarchar](250) NULL
+);
+
+CREATE TABLE [dbo].[mnrDTTSBillItem] (
+    [ID]                [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]            [uniqueidentifier] NULL,
+    [Number]            [int] NULL,
+    [BillType]          [int] NULL,
+    [bInOut]            [int] NULL,
+    [BillDate]          [datetime] NULL,
+    [StoreID]           [uniqueidentifier] NULL,
+    [GTIN]              [nvarchar](14) NULL,
+    [SN]                [nvarchar](50) NULL,
+    [BN]                [nvarchar](50) NULL,
+    [XD]                [datetime] NULL,
+    [PatientNationalID] [bigint] NULL,
+    [PrescriptionID]    [nvarchar](50) NULL,
+    [DR]                [nvarchar](10) NULL,
+    [Explanation]       [nvarchar](250) NULL,
+    [Status]            [int] NOT NULL DEFAULT 0,
+    [NotificationID]    [nvarchar](50) NULL
+);
+
 -- ==== Syrian ====
 
--- Bills (BillType 2 expense, 5 returned, others sales); EFaturaNumber gets the tax verification text.
+-- mnrBill: BillType is the kind the tax service is told (2 expense, 5 returned, others sales); LinkID the bill
+-- a return refers to; EFaturaNumber gets the tax verification text.
 CREATE TABLE [dbo].[mnrBill] (
     [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Number]        [nvarchar](100) NULL,
-    [BillType]      [int] NOT NULL DEFAULT 1,
+    [Number]        [float] NULL,
     [Date]          [datetime] NULL,
-    [Total]         [float] NULL,
-    [PayType]       [nvarchar](50) NULL,
+    [TimeIn]        [datetime] NULL,
+    [TotalItem]     [float] NULL,
+    [PayType]       [int] NULL,
+    [CurrencyID]    [uniqueidentifier] NULL,
+    [CustID]        [uniqueidentifier] NULL,
+    [BillType]      [int] NOT NULL DEFAULT 1,
     [ExpenseType]   [nvarchar](100) NULL,
     [LinkID]        [uniqueidentifier] NULL,
     [QrCode]        [nvarchar](100) NULL,
-    [CurrencyID]    [uniqueidentifier] NULL,
-    [CustID]        [uniqueidentifier] NULL,
     [EFaturaNumber] [nvarchar](max) NULL
 );
 
 CREATE TABLE [dbo].[mnrBillItem] (
     [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [BillID]     [uniqueidentifier] NOT NULL,
+    [mnrBillID]  [uniqueidentifier] NULL,
     [MatID]      [uniqueidentifier] NULL,
-    [Qty]        [float] NOT NULL DEFAULT 0,
+    [Qty1]       [float] NULL,
     [SourceName] [nvarchar](250) NULL,
     [SourceCode] [nvarchar](100) NULL
 );
 
-CREATE TABLE [dbo].[mnrBillTax] (
-    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [BillID]  [uniqueidentifier] NOT NULL,
-    [TaxCode] [nvarchar](50) NULL,
-    [Value]   [float] NOT NULL DEFAULT 0
-);
-
-CREATE TABLE [dbo].[mnrMat] (
+CREATE TABLE [dbo].[mnrMaterial] (
     [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
     [NewCode] [nvarchar](100) NULL
 );
@@ -114,7 +783,15 @@ CREATE TABLE [dbo].[mnrCurrency] (
     [ISOCode] [nvarchar](10) NULL
 );
 
--- One row per bill and outside system (SystemFlag 4 Syrian tax service); Status 1 accepted.
+-- mnrBillTax: a bill's taxes (code and amount).
+CREATE TABLE [dbo].[mnrBillTax] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]  [uniqueidentifier] NOT NULL,
+    [TaxCode] [nvarchar](50) NULL,
+    [Value]   [float] NOT NULL DEFAULT 0
+);
+
+-- mnrBillIntegration: one row per bill and outside system (SystemFlag 4 Syrian tax service); Status 1 accepted.
 CREATE TABLE [dbo].[mnrBillIntegration] (
     [ID]              [uniqueidentifier] NOT NULL PRIMARY KEY,
     [Number]          [int] NULL,

@@ -11,16 +11,16 @@ public sealed class SyrianProcedures : IProcedureModule
         // three of its taxes (a bill with more taxes repeats); result set 2: the items of those bills.
         r.Procedure("mnrPrcSyrianGetBills_Stage2", ctx =>
         {
-            var bills = ctx.Query("SELECT b.ID, b.BillType, b.Total, b.Number, b.LinkID, b.QrCode, cr.ISOCode, b.Date, b.PayType, b.ExpenseType, c.Name, c.RegistrationNum, c.CustType " +
+            var bills = ctx.Query("SELECT b.ID, b.BillType, b.TotalItem, b.Number, b.LinkID, b.QrCode, cr.ISOCode, b.TimeIn, b.PayType, b.ExpenseType, c.Name, c.RegistrationNum, c.CustType " +
                 "FROM mnrBill b LEFT JOIN mnrCurrency cr ON cr.ID = b.CurrencyID LEFT JOIN mnrCust c ON c.ID = b.CustID " +
                 "WHERE b.Date >= @start AND NOT EXISTS (SELECT 1 FROM mnrBillIntegration i WHERE i.BillID = b.ID AND i.SystemFlag = 4 AND i.Status = 1) ORDER BY b.Date",
                 ("@start", ctx.Param<DateTime>("DateStartSync", 0)));
             var taxes = ctx.Query("SELECT BillID, TaxCode, Value FROM mnrBillTax").Rows.ToLookup(t => ProcContext.ConvertTo<Guid>(t[0]));
-            var items = ctx.Query("SELECT bi.BillID, m.NewCode, bi.Qty, bi.SourceName, bi.SourceCode FROM mnrBillItem bi LEFT JOIN mnrMat m ON m.ID = bi.MatID").Rows;
+            var items = ctx.Query("SELECT bi.mnrBillID, m.NewCode, bi.Qty1, bi.SourceName, bi.SourceCode FROM mnrBillItem bi LEFT JOIN mnrMaterial m ON m.ID = bi.MatID").Rows;
 
-            var head = new ResultSet(new Column("BillID", "uniqueidentifier"), new Column("BillType", "int"), new Column("TotalItem", "float"), new Column("BNumber", "nvarchar(100)"),
+            var head = new ResultSet(new Column("BillID", "uniqueidentifier"), new Column("BillType", "int"), new Column("TotalItem", "float"), new Column("BNumber", "float"),
                 new Column("LinkID", "uniqueidentifier"), new Column("QrCode", "nvarchar(100)"), new Column("ISOCode", "nvarchar(10)"), new Column("BTimeIn", "datetime"),
-                new Column("PayType", "nvarchar(50)"), new Column("ExpenseType", "nvarchar(100)"), new Column("CustName", "nvarchar(250)"), new Column("RegistrationNum", "nvarchar(100)"),
+                new Column("PayType", "int"), new Column("ExpenseType", "nvarchar(100)"), new Column("CustName", "nvarchar(250)"), new Column("RegistrationNum", "nvarchar(100)"),
                 new Column("CustType", "int"));
             for (int i = 1; i <= 3; i++)
             {
