@@ -806,3 +806,71 @@ CREATE TABLE [dbo].[mnrrepnextfileimport] (
     [NextID]    [uniqueidentifier] NULL,
     [Dirty]     [int] NULL
 );
+
+-- ==== Syrian ====
+
+-- mnrBill: BillType is the kind the tax service is told (2 expense, 5 returned, others sales); LinkID the bill
+-- a return refers to; EFaturaNumber gets the tax verification text.
+CREATE TABLE [dbo].[mnrBill] (
+    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]        [float] NULL,
+    [Date]          [datetime] NULL,
+    [TimeIn]        [datetime] NULL,
+    [TotalItem]     [float] NULL,
+    [PayType]       [int] NULL,
+    [CurrencyID]    [uniqueidentifier] NULL,
+    [CustID]        [uniqueidentifier] NULL,
+    [BillType]      [int] NOT NULL DEFAULT 1,
+    [ExpenseType]   [nvarchar](100) NULL,
+    [LinkID]        [uniqueidentifier] NULL,
+    [QrCode]        [nvarchar](100) NULL,
+    [EFaturaNumber] [nvarchar](max) NULL
+);
+
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID]  [uniqueidentifier] NULL,
+    [MatID]      [uniqueidentifier] NULL,
+    [Qty1]       [float] NULL,
+    [SourceName] [nvarchar](250) NULL,
+    [SourceCode] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrMaterial] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [NewCode] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrCust] (
+    [ID]              [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]            [nvarchar](250) NULL,
+    [RegistrationNum] [nvarchar](100) NULL,
+    [CustType]        [int] NOT NULL DEFAULT 0
+);
+
+CREATE TABLE [dbo].[mnrCurrency] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ISOCode] [nvarchar](10) NULL
+);
+
+-- mnrBillTax: a bill's taxes (code and amount).
+CREATE TABLE [dbo].[mnrBillTax] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]  [uniqueidentifier] NOT NULL,
+    [TaxCode] [nvarchar](50) NULL,
+    [Value]   [float] NOT NULL DEFAULT 0
+);
+
+-- mnrBillIntegration: one row per bill and outside system (SystemFlag 4 Syrian tax service); Status 1 accepted.
+CREATE TABLE [dbo].[mnrBillIntegration] (
+    [ID]              [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [Number]          [int] NULL,
+    [BillID]          [uniqueidentifier] NULL,
+    [Date]            [datetime] NULL,
+    [SystemFlag]      [int] NULL,
+    [BillApiResponse] [nvarchar](max) NULL,
+    [Status]          [int] NULL,
+    [Response]        [nvarchar](max) NULL,
+    [BillType]        [int] NULL,
+    [StatusResponse]  [nvarchar](250) NULL
+);
