@@ -268,3 +268,80 @@ CREATE TABLE [dbo].[mnrEntryItem] (
     [Credit]   [float] NULL,
     [Notes]    [nvarchar](max) NULL
 );
+
+-- ==== Vertex ====
+
+-- The shop settings (address, token in TokenAPI, prices, VAT class, sync dates), import and export options.
+ALTER TABLE [mnrVertexSetting] ADD [BaseDomain] [nvarchar](max) NULL, [SpecialPrice] [int] NULL, [SpecialPriceDate] [datetime] NULL,
+    [VatType] [nvarchar](100) NULL, [GrpSyncDate] [datetime] NULL, [MatSyncDate] [datetime] NULL, [ImgSyncDate] [datetime] NULL;
+ALTER TABLE [mnrVertexImport] ADD [bCustomers] [bit] NULL, [UnKnownMatID] [uniqueidentifier] NULL, [UnKnownMtName] [nvarchar](250) NULL;
+
+-- mnrVertexStore: the shop's stores by name and the ERP store their orders go to.
+CREATE TABLE [dbo].[mnrVertexStore] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]      [nvarchar](250) NULL,
+    [mnrStorID] [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrVertexExport] (
+    [ID]               [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [bGrpMat]          [bit] NULL,
+    [bExpQty]          [bit] NULL,
+    [bNewGrp]          [bit] NULL,
+    [bNew]             [bit] NULL,
+    [bUpdate]          [bit] NULL,
+    [bExpImage]        [bit] NULL,
+    [bEmptyMat]        [bit] NULL,
+    [bConsumMat]       [bit] NULL,
+    [bNewBranchGrpExp] [bit] NULL,
+    [StoreName]        [nvarchar](250) NULL
+);
+
+-- mnrVertexGroup: the groups exported when not all are (bGrpMat 0).
+CREATE TABLE [dbo].[mnrVertexGroup] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [GrpID]       [uniqueidentifier] NULL,
+    [GrpSyncDate] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[mnrVertexCustmLang] (
+    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Lang]       [nvarchar](50) NULL,
+    [VertexLang] [nvarchar](50) NULL,
+    [LangNumber] [int] NULL,
+    [Type]       [int] NULL
+);
+
+-- mnrFileOption: the ERP's options; Number 65648 lists the languages (0 the basic one) as "ar,en,fr,tr" flags.
+CREATE TABLE [dbo].[mnrFileOption] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [StrValue1] [nvarchar](max) NULL
+);
+
+-- mnrMatPicture: the materials' pictures (ImageType 2 gif, 3 jpeg, 4 png, 5 tiff).
+CREATE TABLE [dbo].[mnrMatPicture] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID]  [uniqueidentifier] NULL,
+    [Picture]   [image] NULL,
+    [ImageType] [int] NULL,
+    [Notes]     [nvarchar](250) NULL
+);
+
+ALTER TABLE [mnrCust] ADD [Telex] [nvarchar](250) NULL, [Phone1] [nvarchar](100) NULL, [Prefix] [nvarchar](250) NULL,
+    [Nationality] [nvarchar](250) NULL, [Area] [nvarchar](250) NULL;
+ALTER TABLE [mnrAcc] ADD [CurrencyID] [uniqueidentifier] NULL, [CurrencyVal] [float] NULL, [FinalAccID] [uniqueidentifier] NULL,
+    [ActivityID] [uniqueidentifier] NULL, [CreatedAt] [datetime] NULL;
+ALTER TABLE [mnrMaterial] ADD [GrpID] [uniqueidentifier] NULL, [LatinName] [nvarchar](250) NULL, [Type] [int] NULL, [Shasseh] [int] NULL,
+    [Spec] [nvarchar](250) NULL, [Company] [nvarchar](250) NULL, [Vendor] [nvarchar](250) NULL, [Quality] [nvarchar](250) NULL,
+    [Provenance] [nvarchar](250) NULL, [Location] [nvarchar](250) NULL, [Length] [float] NULL, [Width] [float] NULL, [Height] [float] NULL,
+    [Weight] [float] NULL, [Brand] [nvarchar](250) NULL, [Notes] [nvarchar](max) NULL;
+ALTER TABLE [mnrBill] ADD [Profits] [float] NULL, [Status] [int] NULL, [BranchID] [uniqueidentifier] NULL, [Vendor] [nvarchar](250) NULL,
+    [Class] [nvarchar](250) NULL, [Str1] [nvarchar](250) NULL, [Str2] [nvarchar](250) NULL, [Str3] [nvarchar](250) NULL, [Str4] [nvarchar](250) NULL,
+    [Str5] [nvarchar](250) NULL, [Date1] [datetime] NULL, [Date2] [datetime] NULL, [Date3] [datetime] NULL, [InsuranceID] [uniqueidentifier] NULL,
+    [InsurCardNum] [nvarchar](100) NULL, [InsurExpDate] [datetime] NULL, [InsurRate] [float] NULL, [InsurMaxVal] [float] NULL,
+    [InsurClass] [nvarchar](100) NULL, [InsurNetwork] [nvarchar](100) NULL, [InsurNotes] [nvarchar](max) NULL;
+ALTER TABLE [mnrBillItem] ADD [Extra] [float] NULL, [Bonus1] [float] NULL, [Bonus2] [float] NULL, [Bonus3] [float] NULL, [Bonus4] [float] NULL,
+    [Bonus5] [float] NULL, [CostItem] [float] NULL, [Vendor] [nvarchar](250) NULL, [Length] [float] NULL, [Width] [float] NULL, [Height] [float] NULL,
+    [Class] [nvarchar](250) NULL, [Cnt] [int] NULL, [RelNum] [int] NULL, [Status] [int] NULL, [ExpireDate] [datetime] NULL,
+    [ProductDate] [datetime] NULL, [ProvideDate] [datetime] NULL;

@@ -389,7 +389,7 @@ namespace VertexIntService
                     // record type is filled with Guid.Empty.
                     command.CommandText += " VALUES('" + Guid.NewGuid().ToString() + "' , '" + ImportRec.UserID .ToString()+ "' , '16418' , '1980-01-01 00:00:00.000' , "
                                            + "@Computer , @SysUser , '3' , '0' , '" + CustRec.ID.ToString() + "', ";
-                    command.CommandText += " '" + CustRec.Number.ToString() + "','" + Guid.Empty.ToString() + "', '1980-01-01 00:00:00.000', '1980-01-01 00:00:00.000' , ";
+                    command.CommandText += " '" + Number.ToString() + "','" + Guid.Empty.ToString() + "', '1980-01-01 00:00:00.000', '1980-01-01 00:00:00.000' , ";
                     command.CommandText += " '" + CustRec.ID.ToString() + "' , '" + Guid.Empty.ToString() + "')";
                     command.Parameters.AddWithValue("@Computer", ComputerName);
                     command.Parameters.AddWithValue("@SysUser", UserName);
@@ -978,6 +978,7 @@ namespace VertexIntService
                     BillItemRec BillItem = new BillItemRec();
                     BillItem.ID = Guid.NewGuid();
                     BillItem.mnrBillID = Bill.ID;
+                    BillItem.Number = ProdRow;
                     // Unmatched lines are booked against the unknown material. The note preserves
                     // the store name, variant name and option names, separated by " , ", so the
                     // line can be identified later.
@@ -1348,7 +1349,7 @@ namespace VertexIntService
                 InsertTotalBill.Parameters.AddWithValue("@ID", Bill.ID);
                 InsertTotalBill.Parameters.AddWithValue("@Number", Bill.Number);
                 InsertTotalBill.Parameters.AddWithValue("@Date", Bill.Date);
-                InsertTotalBill.Parameters.AddWithValue("@AccCustID", Bill.AccID);
+                InsertTotalBill.Parameters.AddWithValue("@AccCustID", Bill.AccCustID);
                 InsertTotalBill.Parameters.AddWithValue("@CustID", Bill.CustID);
                 InsertTotalBill.Parameters.AddWithValue("@AccCustName", Bill.AccCustName);
                 InsertTotalBill.Parameters.AddWithValue("@PayType", Bill.PayType);
@@ -1482,7 +1483,7 @@ namespace VertexIntService
             }
             catch (Exception ex)
             {
-                _logger.LogError("mnrPrcDTTSIntGetBills  " + ex.Message);
+                _logger.LogError("AddBillItem  " + ex.Message);
             }
 
             return true;
@@ -1590,7 +1591,7 @@ namespace VertexIntService
         /// <summary>
         /// Merges variant lines whose effective SKU matches: the variant SKU, or the product SKU
         /// when the variant SKU is empty. Lines are merged only when they have different variant
-        /// IDs. Quantity and price are added, VAT is added as quantity times VAT, and the absorbed
+        /// IDs. Quantities are added, the unit price and VAT stay, and the absorbed
         /// line is removed from the list.
         /// </summary>
         public static void ReGenerateProductList(ref List<Product> ProdList)
@@ -1634,8 +1635,6 @@ namespace VertexIntService
                                     if (ProdList[ProdIndInner].ProductVarId != ProdList[ProdInd].ProductVarId)
                                     {
                                         ProdList[ProdInd].Qty += ProdList[ProdIndInner].Qty;
-                                        ProdList[ProdInd].Price += ProdList[ProdIndInner].Price;
-                                        ProdList[ProdInd].VAT += (ProdList[ProdIndInner].Qty * ProdList[ProdIndInner].VAT);
                                         for (int VarCount = 0; VarCount < 4; VarCount++)
                                         {
                                             switch (VarCount)
@@ -1643,35 +1642,35 @@ namespace VertexIntService
                                                 case 0:
                                                     if ((ProdList[ProdInd].ProductVar.Var1 != null) && (ProdList[ProdInd].ProductVar.Var1.ItemName != "" ))
                                                     {
-                                                        ProdList[ProdInd].ProductVar.Var1.ItemName +=  ProdList[ProdInd].ProductVar.Var1.ItemName + " , ";
+                                                        ProdList[ProdInd].ProductVar.Var1.ItemName += ProdList[ProdIndInner].ProductVar.Var1?.ItemName + " , ";
                                                     }
                                                     break;
                                                 case 1:
 
                                                     if ((ProdList[ProdInd].ProductVar.Var2 != null) && (ProdList[ProdInd].ProductVar.Var2.ItemName != ""))
                                                     {
-                                                        ProdList[ProdInd].ProductVar.Var2.ItemName += ProdList[ProdInd].ProductVar.Var2.ItemName + " , ";
+                                                        ProdList[ProdInd].ProductVar.Var2.ItemName += ProdList[ProdIndInner].ProductVar.Var2?.ItemName + " , ";
                                                     }
                                                     break;
                                                 case 2:
 
                                                     if ((ProdList[ProdInd].ProductVar.Var3 != null) && (ProdList[ProdInd].ProductVar.Var3.ItemName != "") )
                                                     {
-                                                        ProdList[ProdInd].ProductVar.Var3.ItemName += ProdList[ProdInd].ProductVar.Var3.ItemName + " , ";
+                                                        ProdList[ProdInd].ProductVar.Var3.ItemName += ProdList[ProdIndInner].ProductVar.Var3?.ItemName + " , ";
                                                     }
                                                     break;
                                                 case 3:
 
                                                     if ((ProdList[ProdInd].ProductVar.Var4 != null) && (ProdList[ProdInd].ProductVar.Var4.ItemName != ""))
                                                     {
-                                                        ProdList[ProdInd].ProductVar.Var4.ItemName += ProdList[ProdInd].ProductVar.Var4.ItemName + " , ";
+                                                        ProdList[ProdInd].ProductVar.Var4.ItemName += ProdList[ProdIndInner].ProductVar.Var4?.ItemName + " , ";
                                                     }
                                                     break;
                                                 default:
                                                     break;
                                             }
                                         }
-                                        ProdList[ProdInd].ProductVar.Name += " , " + ProdList[ProdInd].ProductVar.Name;
+                                        ProdList[ProdInd].ProductVar.Name += " , " + ProdList[ProdIndInner].ProductVar.Name;
                                         ProdList.Remove(ProdList[ProdIndInner]);
                                         // Steps back after the removal so the line shifted into
                                         // this index is still checked.

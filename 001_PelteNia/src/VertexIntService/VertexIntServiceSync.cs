@@ -170,6 +170,7 @@ namespace VertexIntService
                 // The query, SQL and API helpers all keep this connection statically. It must be
                 // assigned before any of their calls below, and closing it ends their access too.
                 VertexIntServiceQuery.connection = Vertexinstance_Connection;
+                VertexIntServiceQuery._logger = _logger;
                 VertexIntServiceSql.connection = Vertexinstance_Connection;
                 VertexIntServiceSql._logger = _logger;
                 SaudiIntServiceApi.connection = Vertexinstance_Connection;
@@ -258,6 +259,7 @@ namespace VertexIntService
                 connection = new SqlConnection(connectionstring);
                 connection.Open();
                 VertexIntServiceQuery.connection = connection;
+                VertexIntServiceQuery._logger = _logger;
                 VertexIntServiceSql.connection = connection;
                 VertexIntServiceSql._logger = _logger;
                 SaudiIntServiceApi.connection = connection;
@@ -313,9 +315,7 @@ namespace VertexIntService
             catch (Exception ex)
             {
                 _logger.LogError("error in vertex export ");
-                // If the connection was never created, this line throws NullReferenceException,
-                // which replaces the original exception.
-                connection.Close();
+                connection?.Close();
                 // "throw ex" resets the stack trace. The caller's catch records the failure flag.
                 throw ex;
             }

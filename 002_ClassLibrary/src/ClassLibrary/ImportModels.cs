@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ClassLibrary
 {
@@ -23,6 +24,16 @@ namespace ClassLibrary
         public Guid SellmanID { get; set; }
         public Guid BSellType { get; set; }
         public Guid BReSellType { get; set; }
+        public List<MnrStoreRec> MnrStore_List { get; set; } = new List<MnrStoreRec>();
+    }
+
+    /// <summary>
+    /// A shop store by its name in the shop, and the ERP store (mnrStore) its orders go to.
+    /// </summary>
+    public class MnrStoreRec
+    {
+        public string name { get; set; }
+        public Guid? mnrStorID { get; set; }
     }
 
     /// <summary>

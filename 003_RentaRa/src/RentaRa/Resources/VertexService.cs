@@ -302,7 +302,7 @@ namespace RentaRa.Resources
                     // master as the database.
                     JsonSettingInfo2.FormInfo.DbSql = "master";
 
-                    DBConnection.instance = null;
+                    DBConnection.Vertexinstance = null;
                     con = DBConnection.SqlConnection( _logger,1, JsonSettingInfo2);
                     con.Open();
                     // Each row's Name is added to the database list in the order the reader
