@@ -109,13 +109,13 @@ namespace RentaRa.Resources
                 {
                     ImportTime.SelectedIndex = 0;
                 }
-                // SaveVertexPage stores TimeSpan strings such as 23:59:00; assigning one to Text
-                // makes the picker parse it as that time of day.
-                ExportStartTime.Text = JsonSettingInfo.FormInfo.ExportStartTime.ToString();
-                ExportEndTime.Text = JsonSettingInfo.FormInfo.ExportEndTime.ToString();
+                // SaveVertexPage stores TimeSpan strings such as 23:59:00; each picker is set to
+                // that time of day (Mono's picker does not parse such text assigned to Text).
+                ExportStartTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ExportStartTime);
+                ExportEndTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ExportEndTime);
 
-                ImportStartTime.Text = JsonSettingInfo.FormInfo.ImportStartTime.ToString();
-                ImportEndTime.Text = JsonSettingInfo.FormInfo.ImportEndTime.ToString();
+                ImportStartTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ImportStartTime);
+                ImportEndTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ImportEndTime);
 
                 // Setting Checked raises ConnectionType_CheckedChanged_1 when the value changes,
                 // which enables or disables the login fields and clears the database list.
