@@ -175,6 +175,21 @@ namespace Tests
         }
 
         [Fact]
+        public void BasicLanguageIsTheFirstOptionFlaggedZeroThatTheShopHas()
+        {
+            using (var db = new SqlConnection(standIns.ConnectionString("Vertex" + Guid.NewGuid().ToString("N").Substring(0, 8))))
+            {
+                db.Open();
+                Sql(db, "INSERT INTO mnrFileOption (ID, Number, StrValue1) VALUES (NEWID(), 65648, '1,1,0,0')");
+                VertexIntServiceQuery.connection = db;
+                VertexIntServiceQuery._logger = NullLogger.Instance;
+                Guid turkish = Guid.NewGuid();
+                var shop = new List<Lang> { new Lang { ID = Arabic, Code = "ar" }, new Lang { ID = turkish, Code = "tr" } };
+                Assert.Equal(turkish.ToString(), VertexIntServiceQuery.GetBasicLang(shop));
+            }
+        }
+
+        [Fact]
         public void VariantLinesOfOneSkuBecomeOneLineWithTheQuantitiesAdded()
         {
             Product Line(string size, double qty) => new Product
