@@ -268,3 +268,32 @@ CREATE TABLE [dbo].[mnrEntryItem] (
     [Credit]   [float] NULL,
     [Notes]    [nvarchar](max) NULL
 );
+
+-- ==== Saudi ====
+-- ZATCA_SETTING: one row, the CSR configuration (ENVIRONMENT 0 non-production, 1 simulation, 2 production),
+-- the ZATCA API base URL and OTP, and the seller's address and CRN.
+CREATE TABLE [dbo].[ZATCA_SETTING] (
+    [ID] [int] NULL, [GENERATE_CERTIFICATE] [int] NULL, [ENVIRONMENT] [int] NULL, [IS_HOTEL] [int] NULL,
+    [BASE_URL] [nvarchar](500) NULL, [OTP] [nvarchar](50) NULL,
+    [COMMON_NAME] [nvarchar](250) NULL, [SERIAL_NUMBER] [nvarchar](250) NULL, [ORGANIZATION_IDENTIFIER] [nvarchar](50) NULL,
+    [ORGANIZATION_UNIT_NAME] [nvarchar](250) NULL, [ORGANIZATION_NAME] [nvarchar](250) NULL, [COUNTRY_NAME] [nvarchar](10) NULL,
+    [INVOICE_TYPE] [nvarchar](10) NULL, [LOCATION_ADDRESS] [nvarchar](250) NULL, [INDUSTRY_BUSINESS_CATEGORY] [nvarchar](250) NULL,
+    [CRN] [nvarchar](50) NULL, [STREET_NAME] [nvarchar](250) NULL, [BUILDING_NUMBER] [nvarchar](20) NULL,
+    [CITY_SUBDIVISION_NAME] [nvarchar](250) NULL, [CITY_NAME] [nvarchar](250) NULL, [POSTAL_ZONE] [nvarchar](20) NULL
+);
+
+-- ZATCA_EGS_DETAILS: the EGS unit: onboarding request id, last invoice counter and hash, key and production CSID.
+CREATE TABLE [dbo].[ZATCA_EGS_DETAILS] (
+    [REQUEST_ID] [nvarchar](100) NULL, [PIH_Content] [nvarchar](100) NULL, [LAST_ICV] [int] NULL,
+    [PRIVATE_KEY] [nvarchar](max) NULL, [BINARY_SECURITY_TOKEN] [nvarchar](max) NULL, [SECRET] [nvarchar](250) NULL
+);
+
+-- mnrBillIntegration: each bill's result at an outside tax service (SystemFlag 5 = ZATCA).
+CREATE TABLE [dbo].[mnrBillIntegration] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [Number] [int] NULL, [BillID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL, [SystemFlag] [int] NULL, [BillApiResponse] [nvarchar](max) NULL, [Status] [int] NULL,
+    [Response] [nvarchar](max) NULL, [BillType] [int] NULL, [StatusResponse] [nvarchar](250) NULL
+);
+
+ALTER TABLE mnrBill ADD [EFaturaNumber] [nvarchar](max) NULL;
+ALTER TABLE mnrCust ADD [TaxNumber] [nvarchar](50) NULL;
