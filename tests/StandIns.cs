@@ -25,7 +25,7 @@ namespace Tests
         {
             int port = FreePort();
             WebApisUrl = "http://127.0.0.1:" + port;
-            webApis = Start(Path.Combine(Root, "stubs", "WebApis"), "WebApis.dll", "--urls " + WebApisUrl);
+            webApis = Start(Path.Combine(Root, "stubs", "WebApis"), "WebApis.dll", "--urls " + WebApisUrl + " --ElbeviaWeb:Subscribers=ElbeviaTest");
             int sqlPort = FreePort();
             SqlServerName = "127.0.0.1," + sqlPort;
             string data = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));

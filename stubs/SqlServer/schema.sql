@@ -269,6 +269,759 @@ CREATE TABLE [dbo].[mnrEntryItem] (
     [Notes]    [nvarchar](max) NULL
 );
 
+-- ==== MDS ====
+
+-- The tables the MDS sync exports (rows changed since the last export, by UpdatedAt), the login it
+-- reads (mnrDistOptions, flag 2), and the ones it writes the bills MDS hands over into. mnrBill,
+-- mnrBillItem and mnrBillDisc hold the columns MDS writes; other integrations write them too.
+CREATE TABLE [dbo].[mnrDistQuiz] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Code] [nvarchar](250) NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistQuizItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [Question] [nvarchar](250) NULL,
+    [QuestionType] [int] NULL
+);
+CREATE TABLE [dbo].[mnrDistMultiAnswer] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [ParentItemID] [uniqueidentifier] NULL,
+    [Answer] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrAcc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Code] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [FinalAccID] [uniqueidentifier] NULL,
+    [Type] [int] NULL,
+    [BudgetType] [int] NULL,
+    [Budget] [float] NULL,
+    [MatchDate] [datetime] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [ActivityID] [uniqueidentifier] NULL,
+    [NSons] [int] NULL,
+    [UseFlage] [int] NULL,
+    [Balanced] [int] NULL,
+    [DirType] [int] NULL,
+    [ExSMask1] [bigint] NULL,
+    [ExSMask2] [bigint] NULL,
+    [bEnterCostJob] [bit] NULL,
+    [TaxAccID] [uniqueidentifier] NULL,
+    [bUseTax] [bit] NULL,
+    [bTaxFixed] [bit] NULL,
+    [TaxValue] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrAccItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [Number] [float] NULL,
+    [Value] [float] NULL,
+    [Type] [int] NULL
+);
+CREATE TABLE [dbo].[mnrQuizVisitAnswer] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [VisitID] [uniqueidentifier] NULL,
+    [QuizID] [uniqueidentifier] NULL,
+    [QuesID] [uniqueidentifier] NULL,
+    [QuestionType] [int] NULL,
+    [Answer] [nvarchar](250) NULL,
+    [AnswerID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistUnitQuiz] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [DistUnitID] [uniqueidentifier] NULL,
+    [QuizID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrRackPortion] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [AccID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [VisitID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrRackPortionItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [CompanyID] [uniqueidentifier] NULL,
+    [ContGrpID] [uniqueidentifier] NULL,
+    [Percent] [float] NULL
+);
+CREATE TABLE [dbo].[mnrDistContGrp] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Code] [nvarchar](250) NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistTerms] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [OldName] [nvarchar](250) NULL,
+    [NewName] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrCurHistory] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Date] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrFileOption] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Value] [int] NULL,
+    [StrValue1] [nvarchar](250) NULL,
+    [StrValue2] [nvarchar](250) NULL,
+    [StrValue3] [nvarchar](250) NULL,
+    [StrValue4] [nvarchar](250) NULL,
+    [StrValue5] [nvarchar](250) NULL,
+    [StrValue6] [nvarchar](250) NULL,
+    [G1] [uniqueidentifier] NULL,
+    [G2] [uniqueidentifier] NULL,
+    [G3] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [iValue1] [int] NULL,
+    [iValue2] [int] NULL,
+    [iValue3] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUserObject] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Object] [int] NULL,
+    [TypeID] [uniqueidentifier] NULL,
+    [Open] [int] NULL,
+    [Add] [int] NULL,
+    [Edit] [int] NULL,
+    [Delete] [int] NULL,
+    [Browse] [int] NULL,
+    [PrINT] [int] NULL,
+    [Type] [int] NULL,
+    [BrowsPost] [int] NULL,
+    [AddPost] [int] NULL,
+    [EditPost] [int] NULL,
+    [DeletePost] [int] NULL,
+    [PrINTPost] [int] NULL,
+    [Post] [int] NULL,
+    [GenEntry] [int] NULL,
+    [PostEntry] [int] NULL,
+    [ReadPrice] [int] NULL,
+    [ChangePrice] [int] NULL,
+    [Sms] [int] NULL,
+    [bCheck] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUsers] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LName] [nvarchar](250) NULL,
+    [Password] [nvarchar](250) NULL,
+    [UID] [nvarchar](250) NULL,
+    [Security] [bit] NULL,
+    [Department] [nvarchar](250) NULL,
+    [DepartmentManager] [nvarchar](250) NULL,
+    [Address] [nvarchar](250) NULL,
+    [EMail] [nvarchar](250) NULL,
+    [MaxDisc] [float] NULL,
+    [MinPrice] [int] NULL,
+    [bDisable] [bit] NULL,
+    [FirstName] [nvarchar](250) NULL,
+    [LastName] [nvarchar](250) NULL,
+    [Website] [nvarchar](250) NULL,
+    [Organization] [nvarchar](250) NULL,
+    [Responsibility] [nvarchar](250) NULL,
+    [Phone1] [nvarchar](250) NULL,
+    [Phone2] [nvarchar](250) NULL,
+    [Mobile] [nvarchar](250) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [bAudit] [bit] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrUserDiscSec] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserID] [uniqueidentifier] NULL,
+    [TypeID] [uniqueidentifier] NULL,
+    [MinPrice] [int] NULL,
+    [MaxDisc] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrImage] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ObjID] [uniqueidentifier] NULL,
+    [ObjType] [int] NULL,
+    [Number] [int] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ImageType] [int] NULL,
+    [CreateDate] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistSMS] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [UserName] [nvarchar](250) NULL,
+    [Password] [nvarchar](250) NULL,
+    [Msg] [nvarchar](250) NULL,
+    [Sender] [nvarchar](250) NULL,
+    [To] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrGrpItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [float] NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [GrpID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrCheckAcc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [AccID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [ToDate] [datetime] NULL,
+    [Date] [datetime] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistUnitLocation] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ObjID] [uniqueidentifier] NULL,
+    [ObjType] [int] NULL,
+    [Longitude] [float] NULL,
+    [Latitude] [float] NULL,
+    [Altitude] [float] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrStore] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Code] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Weight] [float] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [ExSMask1] [float] NULL,
+    [ExSMask2] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mdsversion] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Version] [int] NULL,
+    [UDate] [nvarchar](250) NULL,
+    [Msg] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrDistPaths] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [float] NULL,
+    [Name] [nvarchar](250) NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [bHoliday] [int] NULL,
+    [ExSMask1] [float] NULL,
+    [ExSMask2] [float] NULL,
+    [IsActive] [int] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrEntryItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrEntryID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [ContraAccID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL,
+    [Class] [nvarchar](250) NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [CurrencyVal2] [float] NULL,
+    [ItemType] [int] NULL,
+    [TaxType] [int] NULL,
+    [Tax] [float] NULL,
+    [EntityName] [nvarchar](250) NULL,
+    [TaxNum] [nvarchar](250) NULL,
+    [InvoiceNum] [nvarchar](250) NULL,
+    [TaxAccID] [uniqueidentifier] NULL
+);
+CREATE TABLE [dbo].[mnrPay] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [PayTypeID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [BranchID] [uniqueidentifier] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrPayTerm] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [Val] [float] NULL,
+    [Type] [int] NULL,
+    [Cnt] [int] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+);
+CREATE TABLE [dbo].[mnrBill] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [BillTypeID] [uniqueidentifier] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [AccCustID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Total] [float] NULL,
+    [Notes] [nvarchar](250) NULL,
+    [UserID] [uniqueidentifier] NULL
+);
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [Qty1] [float] NULL,
+    [Unit] [int] NULL,
+    [Price] [float] NULL,
+    [Disc] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrBillDisc] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [Disc] [float] NULL,
+    [Extra] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrAndBill] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number] [int] NULL,
+    [Date] [datetime] NULL,
+    [BillTypeID] [uniqueidentifier] NULL,
+    [CustID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [UserID] [uniqueidentifier] NULL,
+    [Total] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrAndBillItem] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID] [uniqueidentifier] NULL,
+    [Number] [int] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [Qty] [float] NULL,
+    [Price] [float] NULL,
+    [Notes] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrBillPay] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID] [uniqueidentifier] NULL,
+    [PayTypeID] [uniqueidentifier] NULL,
+    [Value] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL
+);
+CREATE TABLE [dbo].[mnrBillSN] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillItemID] [uniqueidentifier] NULL,
+    [MatID] [uniqueidentifier] NULL,
+    [SN] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrSNStore] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [MatID] [uniqueidentifier] NULL,
+    [StoreID] [uniqueidentifier] NULL,
+    [SN] [nvarchar](250) NULL,
+    [Qty] [float] NULL
+);
+CREATE TABLE [dbo].[mnrDistOptions] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [flag] [int] NULL,
+    [username] [nvarchar](250) NULL,
+    [password] [nvarchar](250) NULL
+);
+
+-- ==== DTTS ====
+-- The track-and-trace account and address, branch accounts, the drug list and the packs of each
+-- bill (Status 0 pending, 1 notified, 2 held back: drug not on the drug list).
+CREATE TABLE [dbo].[mnrDTTSSetting] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [URL]       [nvarchar](250) NULL,
+    [bBranches] [bit] NULL,
+    [Account]   [nvarchar](100) NULL,
+    [Password]  [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrDTTSStore] (
+    [StoreID]  [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [GLN]      [nvarchar](13) NULL,
+    [UserName] [nvarchar](100) NULL,
+    [Password] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrAvailableDrug] (
+    [ID]       [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [GTIN]     [nvarchar](14) NULL,
+    [DrugName] [nvarchar](250) NULL
+);
+
+CREATE TABLE [dbo].[mnrDTTSBillItem] (
+    [ID]                [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]            [uniqueidentifier] NULL,
+    [Number]            [int] NULL,
+    [BillType]          [int] NULL,
+    [bInOut]            [int] NULL,
+    [BillDate]          [datetime] NULL,
+    [StoreID]           [uniqueidentifier] NULL,
+    [GTIN]              [nvarchar](14) NULL,
+    [SN]                [nvarchar](50) NULL,
+    [BN]                [nvarchar](50) NULL,
+    [XD]                [datetime] NULL,
+    [PatientNationalID] [bigint] NULL,
+    [PrescriptionID]    [nvarchar](50) NULL,
+    [DR]                [nvarchar](10) NULL,
+    [Explanation]       [nvarchar](250) NULL,
+    [Status]            [int] NOT NULL DEFAULT 0,
+    [NotificationID]    [nvarchar](50) NULL
+);
+
+-- ==== ElbeviaWeb (replication) ====
+
+-- mnrImage: the pictures ImageExporter adds to the export archive (ImageType: 1 bmp ... 5 png ... 18 pdf).
+CREATE TABLE [dbo].[mnrImage] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Picture]   [varbinary](max) NULL,
+    [ImageType] [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrRepSubscribers] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]        [nvarchar](250) NULL,
+    [FilePathOut] [nvarchar](500) NULL,
+    [FilePathIn]  [nvarchar](500) NULL,
+    [PointExport] [int] NULL,
+    [failpoint]   [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrrepcurrentprop] (
+    [ID]    [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [isrun] [bit] NULL
+);
+
+-- The change log the replication triggers write; Number counts up.
+CREATE TABLE [dbo].[mnrRepTblsRecActionExport] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [TableName] [nvarchar](128) NULL,
+    [RecID]     [uniqueidentifier] NULL,
+    [Action]    [int] NULL,
+    [Number]    [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrRepFileExported] (
+    [ID]           [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]         [nvarchar](260) NULL,
+    [Date]         [datetime] NULL,
+    [SubscriberID] [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrRepNextFileExport] (
+    [ID]            [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [NextID]        [uniqueidentifier] NULL,
+    [ToSubGUID]     [uniqueidentifier] NULL,
+    [RepStartPoint] [int] NULL
+);
+
+CREATE TABLE [dbo].[mnr_tmp_mnrRepNextFileExport] (
+    [ID]            [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [NextID]        [uniqueidentifier] NULL,
+    [ToSubGUID]     [uniqueidentifier] NULL,
+    [RepStartPoint] [int] NULL
+);
+
+CREATE TABLE [dbo].[mnrrepfileimported] (
+    [ID]            [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [Date]          [datetime] NULL,
+    [Name]          [nvarchar](260) NULL,
+    [Flag]          [int] NULL,
+    [subsecriberID] [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrrepnextfileimport] (
+    [ID]        [uniqueidentifier] NOT NULL,
+    [Date]      [datetime] NULL,
+    [SubGuid]   [uniqueidentifier] NULL,
+    [ToSubGuid] [uniqueidentifier] NULL,
+    [NextID]    [uniqueidentifier] NULL,
+    [Dirty]     [int] NULL
+);
+
+-- ==== Syrian ====
+
+-- mnrBill: BillType is the kind the tax service is told (2 expense, 5 returned, others sales); LinkID the bill
+-- a return refers to; EFaturaNumber gets the tax verification text.
+CREATE TABLE [dbo].[mnrBill] (
+    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]        [float] NULL,
+    [Date]          [datetime] NULL,
+    [TimeIn]        [datetime] NULL,
+    [TotalItem]     [float] NULL,
+    [PayType]       [int] NULL,
+    [CurrencyID]    [uniqueidentifier] NULL,
+    [CustID]        [uniqueidentifier] NULL,
+    [BillType]      [int] NOT NULL DEFAULT 1,
+    [ExpenseType]   [nvarchar](100) NULL,
+    [LinkID]        [uniqueidentifier] NULL,
+    [QrCode]        [nvarchar](100) NULL,
+    [EFaturaNumber] [nvarchar](max) NULL
+);
+
+CREATE TABLE [dbo].[mnrBillItem] (
+    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [mnrBillID]  [uniqueidentifier] NULL,
+    [MatID]      [uniqueidentifier] NULL,
+    [Qty1]       [float] NULL,
+    [SourceName] [nvarchar](250) NULL,
+    [SourceCode] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrMaterial] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [NewCode] [nvarchar](100) NULL
+);
+
+CREATE TABLE [dbo].[mnrCust] (
+    [ID]              [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]            [nvarchar](250) NULL,
+    [RegistrationNum] [nvarchar](100) NULL,
+    [CustType]        [int] NOT NULL DEFAULT 0
+);
+
+CREATE TABLE [dbo].[mnrCurrency] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ISOCode] [nvarchar](10) NULL
+);
+
+-- mnrBillTax: a bill's taxes (code and amount).
+CREATE TABLE [dbo].[mnrBillTax] (
+    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [BillID]  [uniqueidentifier] NOT NULL,
+    [TaxCode] [nvarchar](50) NULL,
+    [Value]   [float] NOT NULL DEFAULT 0
+);
+
+-- mnrBillIntegration: one row per bill and outside system (SystemFlag 4 Syrian tax service); Status 1 accepted.
+CREATE TABLE [dbo].[mnrBillIntegration] (
+    [ID]              [uniqueidentifier] NOT NULL PRIMARY KEY,
+    [Number]          [int] NULL,
+    [BillID]          [uniqueidentifier] NULL,
+    [Date]            [datetime] NULL,
+    [SystemFlag]      [int] NULL,
+    [BillApiResponse] [nvarchar](max) NULL,
+    [Status]          [int] NULL,
+    [Response]        [nvarchar](max) NULL,
+    [BillType]        [int] NULL,
+    [StatusResponse]  [nvarchar](250) NULL
+);
+
+-- ==== Vertex ====
+
+-- The shop settings (address, token in TokenAPI, prices, VAT class, sync dates), import and export options;
+-- tables other sections declare too get the columns the Vertex sync adds.
+CREATE TABLE [dbo].[mnrVertexSetting] (
+    [BaseDomain] [nvarchar](max) NULL,
+    [SpecialPrice] [int] NULL,
+    [SpecialPriceDate] [datetime] NULL,
+    [VatType] [nvarchar](100) NULL,
+    [GrpSyncDate] [datetime] NULL,
+    [MatSyncDate] [datetime] NULL,
+    [ImgSyncDate] [datetime] NULL
+);
+CREATE TABLE [dbo].[mnrVertexImport] (
+    [bCustomers] [bit] NULL,
+    [UnKnownMatID] [uniqueidentifier] NULL,
+    [UnKnownMtName] [nvarchar](250) NULL
+);
+
+-- mnrVertexStore: the shop's stores by name and the ERP store their orders go to.
+CREATE TABLE [dbo].[mnrVertexStore] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Name]      [nvarchar](250) NULL,
+    [mnrStorID] [uniqueidentifier] NULL
+);
+
+CREATE TABLE [dbo].[mnrVertexExport] (
+    [ID]               [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [bGrpMat]          [bit] NULL,
+    [bExpQty]          [bit] NULL,
+    [bNewGrp]          [bit] NULL,
+    [bNew]             [bit] NULL,
+    [bUpdate]          [bit] NULL,
+    [bExpImage]        [bit] NULL,
+    [bEmptyMat]        [bit] NULL,
+    [bConsumMat]       [bit] NULL,
+    [bNewBranchGrpExp] [bit] NULL,
+    [StoreName]        [nvarchar](250) NULL
+);
+
+-- mnrVertexGroup: the groups exported when not all are (bGrpMat 0).
+CREATE TABLE [dbo].[mnrVertexGroup] (
+    [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [GrpID]       [uniqueidentifier] NULL,
+    [GrpSyncDate] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[mnrVertexCustmLang] (
+    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Lang]       [nvarchar](50) NULL,
+    [VertexLang] [nvarchar](50) NULL,
+    [LangNumber] [int] NULL,
+    [Type]       [int] NULL
+);
+
+-- mnrFileOption: the ERP's options; Number 65648 lists the languages (0 the basic one) as "ar,en,fr,tr" flags.
+CREATE TABLE [dbo].[mnrFileOption] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [Number]    [int] NULL,
+    [StrValue1] [nvarchar](max) NULL
+);
+
+-- mnrMatPicture: the materials' pictures (ImageType 2 gif, 3 jpeg, 4 png, 5 tiff).
+CREATE TABLE [dbo].[mnrMatPicture] (
+    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
+    [ParentID]  [uniqueidentifier] NULL,
+    [Picture]   [image] NULL,
+    [ImageType] [int] NULL,
+    [Notes]     [nvarchar](250) NULL
+);
+
+CREATE TABLE [dbo].[mnrCust] (
+    [Telex] [nvarchar](250) NULL,
+    [Phone1] [nvarchar](100) NULL,
+    [Prefix] [nvarchar](250) NULL,
+    [Nationality] [nvarchar](250) NULL,
+    [Area] [nvarchar](250) NULL
+);
+CREATE TABLE [dbo].[mnrAcc] (
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [FinalAccID] [uniqueidentifier] NULL,
+    [ActivityID] [uniqueidentifier] NULL,
+    [CreatedAt] [datetime] NULL
+);
+CREATE TABLE [dbo].[mnrMaterial] (
+    [GrpID] [uniqueidentifier] NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Type] [int] NULL,
+    [Shasseh] [int] NULL,
+    [Spec] [nvarchar](250) NULL,
+    [Company] [nvarchar](250) NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [Quality] [nvarchar](250) NULL,
+    [Provenance] [nvarchar](250) NULL,
+    [Location] [nvarchar](250) NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Weight] [float] NULL,
+    [Brand] [nvarchar](250) NULL,
+    [Notes] [nvarchar](max) NULL
+);
+CREATE TABLE [dbo].[mnrBill] (
+    [Profits] [float] NULL,
+    [Status] [int] NULL,
+    [BranchID] [uniqueidentifier] NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [Class] [nvarchar](250) NULL,
+    [Str1] [nvarchar](250) NULL,
+    [Str2] [nvarchar](250) NULL,
+    [Str3] [nvarchar](250) NULL,
+    [Str4] [nvarchar](250) NULL,
+    [Str5] [nvarchar](250) NULL,
+    [Date1] [datetime] NULL,
+    [Date2] [datetime] NULL,
+    [Date3] [datetime] NULL,
+    [InsuranceID] [uniqueidentifier] NULL,
+    [InsurCardNum] [nvarchar](100) NULL,
+    [InsurExpDate] [datetime] NULL,
+    [InsurRate] [float] NULL,
+    [InsurMaxVal] [float] NULL,
+    [InsurClass] [nvarchar](100) NULL,
+    [InsurNetwork] [nvarchar](100) NULL,
+    [InsurNotes] [nvarchar](max) NULL
+);
+CREATE TABLE [dbo].[mnrBillItem] (
+    [Extra] [float] NULL,
+    [Bonus1] [float] NULL,
+    [Bonus2] [float] NULL,
+    [Bonus3] [float] NULL,
+    [Bonus4] [float] NULL,
+    [Bonus5] [float] NULL,
+    [CostItem] [float] NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Class] [nvarchar](250) NULL,
+    [Cnt] [int] NULL,
+    [RelNum] [int] NULL,
+    [Status] [int] NULL,
+    [ExpireDate] [datetime] NULL,
+    [ProductDate] [datetime] NULL,
+    [ProvideDate] [datetime] NULL
+);
+
 -- ==== Saudi ====
 -- ZATCA_SETTING: one row, the CSR configuration (ENVIRONMENT 0 non-production, 1 simulation, 2 production),
 -- the ZATCA API base URL and OTP, and the seller's address and CRN.
@@ -295,5 +1048,11 @@ CREATE TABLE [dbo].[mnrBillIntegration] (
     [Response] [nvarchar](max) NULL, [BillType] [int] NULL, [StatusResponse] [nvarchar](250) NULL
 );
 
-ALTER TABLE mnrBill ADD [EFaturaNumber] [nvarchar](max) NULL;
-ALTER TABLE mnrCust ADD [TaxNumber] [nvarchar](50) NULL;
+-- mnrBill gets a cleared invoice's QR in EFaturaNumber; a customer with a TaxNumber (VAT number) gets standard invoices.
+CREATE TABLE [dbo].[mnrBill] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [EFaturaNumber] [nvarchar](max) NULL
+);
+
+CREATE TABLE [dbo].[mnrCust] (
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [TaxNumber] [nvarchar](50) NULL
+);
