@@ -51,7 +51,7 @@ namespace Tests
                 INSERT INTO mnrBillType (ID, Name, bIsInput) VALUES (@Sale, 'Sales', 0);
                 INSERT INTO mnrBillType (ID, Name, bIsInput) VALUES (@Ret, 'Sales return', 1);
                 INSERT INTO mnrCust (ID, Name) VALUES (@WalkIn, 'Walk-in customer');
-                INSERT INTO mnrCust (ID, Name, TaxNumber) VALUES (@Company, 'Buyer Co', '300000000000003');
+                INSERT INTO mnrCust (ID, Name, RegistrationNum) VALUES (@Company, 'Buyer Co', '300000000000003');
                 INSERT INTO mnrMaterial (ID, Name) VALUES (@Item, 'Coffee');
                 INSERT INTO mnrBill (ID, Number, Date, BillTypeID, CustID, TotalDisc, TotalExtra, VAT) VALUES (@B1, 1, '2026-01-01 10:00:00', @Sale, @WalkIn, 0, 0, 15);
                 INSERT INTO mnrBill (ID, Number, Date, BillTypeID, CustID, TotalDisc, TotalExtra, VAT) VALUES (@B2, 2, '2026-01-01 11:00:00', @Sale, @Company, 10, 0, 28.5);

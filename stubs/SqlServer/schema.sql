@@ -1048,11 +1048,11 @@ CREATE TABLE [dbo].[mnrBillIntegration] (
     [Response] [nvarchar](max) NULL, [BillType] [int] NULL, [StatusResponse] [nvarchar](250) NULL
 );
 
--- mnrBill gets a cleared invoice's QR in EFaturaNumber; a customer with a TaxNumber (VAT number) gets standard invoices.
+-- mnrBill gets a cleared invoice's QR in EFaturaNumber; a customer with a RegistrationNum (VAT number) gets standard invoices.
 CREATE TABLE [dbo].[mnrBill] (
     [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [EFaturaNumber] [nvarchar](max) NULL
 );
 
 CREATE TABLE [dbo].[mnrCust] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [TaxNumber] [nvarchar](50) NULL
+    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [RegistrationNum] [nvarchar](100) NULL
 );

@@ -127,7 +127,7 @@ namespace SaudiIntService
         public static void GetBillsInfo()
         {
             InvoiceList = new List<Invoice>();
-            string query = "SELECT b.ID, b.Number, b.Date, b.TimeIn, b.Notes, b.TotalDisc, b.TotalExtra, b.VAT, t.bIsInput, c.Name AS CustName, c.TaxNumber, cur.ISOCode " +
+            string query = "SELECT b.ID, b.Number, b.Date, b.TimeIn, b.Notes, b.TotalDisc, b.TotalExtra, b.VAT, t.bIsInput, c.Name AS CustName, c.RegistrationNum, cur.ISOCode " +
                 "FROM mnrBill b JOIN mnrBillType t ON t.ID = b.BillTypeID LEFT JOIN mnrCust c ON c.ID = b.CustID LEFT JOIN mnrCurrency cur ON cur.ID = b.CurrencyID " +
                 "WHERE NOT EXISTS (SELECT 1 FROM mnrBillIntegration i WHERE i.BillID = b.ID AND i.SystemFlag = @SystemFlag) ORDER BY b.Date, b.Number";
             using (var command = new SqlCommand(query, connection))
@@ -139,7 +139,7 @@ namespace SaudiIntService
                     {
                         DateTime date = reader["TimeIn"] != DBNull.Value ? (DateTime)reader["TimeIn"] : (DateTime)reader["Date"];
                         bool isReturn = reader["bIsInput"] != DBNull.Value && Convert.ToBoolean(reader["bIsInput"]);
-                        string vat = Str(reader, "TaxNumber");
+                        string vat = Str(reader, "RegistrationNum");
                         var invoice = new Invoice
                         {
                             UUID = reader["ID"].ToString(),
