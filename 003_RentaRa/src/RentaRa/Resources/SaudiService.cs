@@ -171,11 +171,11 @@ namespace RentaRa.Resources
                 ExportStartTime.CustomFormat = "hh:mm tt";
                 // Expects the time-of-day text that SaveSaudiPage writes, such as "14:30:00",
                 // which the picker then shows as 02:30 PM.
-                ExportStartTime.Text = JsonSettingInfo.FormInfo.ExportStartTime.ToString();
+                ExportStartTime.Value = JsonSettingInfo.FormInfo.ExportStartTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportStartTime);
 
                 ExportEndTime.Format = DateTimePickerFormat.Custom;
                 ExportEndTime.CustomFormat = "hh:mm tt";
-                ExportEndTime.Text = JsonSettingInfo.FormInfo.ExportEndTime.ToString();
+                ExportEndTime.Value = JsonSettingInfo.FormInfo.ExportEndTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportEndTime);
                 #endregion
 
 

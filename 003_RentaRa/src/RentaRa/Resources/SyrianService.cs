@@ -124,11 +124,11 @@ namespace RentaRa.Resources
                 ExportStartTime.CustomFormat = "hh:mm tt";
                 // The stored value is the TimeOfDay string written by SaveSyrianPage, e.g.
                 // "23:59:00", which the picker parses and shows as 11:59 PM.
-                ExportStartTime.Text = JsonSettingInfo.FormInfo.ExportStartTime.ToString();
+                ExportStartTime.Value = JsonSettingInfo.FormInfo.ExportStartTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportStartTime);
 
                 ExportEndTime.Format = DateTimePickerFormat.Custom;
                 ExportEndTime.CustomFormat = "hh:mm tt";
-                ExportEndTime.Text = JsonSettingInfo.FormInfo.ExportEndTime.ToString();
+                ExportEndTime.Value = JsonSettingInfo.FormInfo.ExportEndTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportEndTime);
 
                 ConnectionType.Checked = JsonSettingInfo.FormInfo.ConnectionType;
                 ServerComboBox.Text = JsonSettingInfo.FormInfo.Servername;

@@ -111,11 +111,11 @@ namespace RentaRa.Resources
                 }
                 // SaveVertexPage stores TimeSpan strings such as 23:59:00; each picker is set to
                 // that time of day (Mono's picker does not parse such text assigned to Text).
-                ExportStartTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ExportStartTime);
-                ExportEndTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ExportEndTime);
+                ExportStartTime.Value = JsonSettingInfo.FormInfo.ExportStartTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportStartTime);
+                ExportEndTime.Value = JsonSettingInfo.FormInfo.ExportEndTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ExportEndTime);
 
-                ImportStartTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ImportStartTime);
-                ImportEndTime.Value = DateTime.Today + TimeSpan.Parse(JsonSettingInfo.FormInfo.ImportEndTime);
+                ImportStartTime.Value = JsonSettingInfo.FormInfo.ImportStartTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ImportStartTime);
+                ImportEndTime.Value = JsonSettingInfo.FormInfo.ImportEndTime == "" ? DateTime.Now : DateTime.Parse(JsonSettingInfo.FormInfo.ImportEndTime);
 
                 // Setting Checked raises ConnectionType_CheckedChanged_1 when the value changes,
                 // which enables or disables the login fields and clears the database list.
