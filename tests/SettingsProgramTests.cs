@@ -6,7 +6,10 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Extensions.Logging.Abstractions;
+using System.Reflection;
+using settings::RentaRa;
 using settings::RentaRa.Resources.Services;
+using RegKey = settings::ServiceSetting.RegKey;
 using Xunit;
 
 namespace Tests
@@ -44,6 +47,36 @@ namespace Tests
                 Assert.Equal(0, (int)new SqlCommand("SELECT COUNT(*) FROM mnrRepSubscribers", connection).ExecuteScalar());
             }
             Assert.True(new FileInfoInserter(NullLogger.Instance).Check_App_Version(cs, "9.1"));
+        }
+
+        [Fact]
+        public void SavedSettingsReadBackWithEachFieldEncryptedOnce()
+        {
+            const string dir = @"C:\Program Files (x86)\Ralvarex Integration/";
+            Directory.CreateDirectory(dir);
+            File.Delete(dir + "Authorize.json");
+            var regKey = new RegKey();
+            regKey.CreateFile(dir + "Setting.json");
+            var stored = regKey.ReadJsonInfo(dir + "Setting.json");
+            stored.SettingInfoList[0].FormInfo.CompanyName = "Demo Company";
+            stored.SettingInfoList[0].FormInfo.BaseUrl = ClassLibrary.Cryptography.EncryptPlainTextToCipherText(stored.SettingInfoList[0].FormInfo.BaseUrl);
+            stored.Authentication.userName = ClassLibrary.Cryptography.EncryptPlainTextToCipherText("manager-user");
+            stored.Authentication.password = ClassLibrary.Cryptography.EncryptPlainTextToCipherText(stored.Authentication.password);
+            regKey.SaveUserInfo(stored, dir + "Setting.json");
+
+            using (var form = new SettingForm(NullLogger<SettingForm>.Instance))
+            {
+                MethodInfo load = typeof(SettingForm).GetMethod("SettingForm_Load", BindingFlags.NonPublic | BindingFlags.Instance);
+                load.Invoke(form, new object[] { null, EventArgs.Empty });
+                form.SaveSettings();
+                form.SaveSettings();
+            }
+
+            var saved = regKey.ReadJsonInfo(dir + "Setting.json");
+            Assert.Equal(8, saved.SettingInfoList.Count);
+            Assert.Equal("Demo Company", saved.SettingInfoList[0].FormInfo.CompanyName);
+            Assert.Equal("https://subscriptions.example", saved.SettingInfoList[0].FormInfo.BaseUrl);
+            Assert.Equal("manager-user", saved.Authentication.userName);
         }
 
         [Fact]

@@ -144,8 +144,8 @@ namespace RentaRa
                     }
                 }
 
-                // The credentials are encrypted in place on UserInfoobj, so after a save the
-                // in-memory object holds cipher text.
+                // The credentials are encrypted in place on UserInfoobj for the file and turned back
+                // into plain text after it is written, since the form stays open.
                 UserInfoobj.Authentication.userName = ClassLibrary.Cryptography.EncryptPlainTextToCipherText(UserInfoobj.Authentication.userName);
                 UserInfoobj.Authentication.password = ClassLibrary.Cryptography.EncryptPlainTextToCipherText(UserInfoobj.Authentication.password);
 
@@ -239,6 +239,14 @@ namespace RentaRa
                 }
 
                 regKeyobj.SaveUserInfo(UserInfoobj, SettingFilePath);
+                UserInfoobj.Authentication.userName = ClassLibrary.Cryptography.DecryptCipherTextToPlainText(UserInfoobj.Authentication.userName);
+                UserInfoobj.Authentication.password = ClassLibrary.Cryptography.DecryptCipherTextToPlainText(UserInfoobj.Authentication.password);
+                UserInfoobj.SettingInfoList[0].FormInfo.BaseUrl = ClassLibrary.Cryptography.DecryptCipherTextToPlainText(UserInfoobj.SettingInfoList[0].FormInfo.BaseUrl);
+                if (SubscribeTemp.OId.Contains(1007))
+                {
+                    UserInfoobj.SallaOAuth2.client_id = ClassLibrary.Cryptography.DecryptCipherTextToPlainText(UserInfoobj.SallaOAuth2.client_id);
+                    UserInfoobj.SallaOAuth2.client_secret = ClassLibrary.Cryptography.DecryptCipherTextToPlainText(UserInfoobj.SallaOAuth2.client_secret);
+                }
             }
             catch (Exception ex)
             {
@@ -806,7 +814,9 @@ namespace RentaRa
             // The dropdown is cleared before it is rebuilt. The item handlers call this method
             // again, and without the clear the items would pile up.
             startServiceToolStripMenuItem.DropDownItems.Clear();
-            serviceRunning = Service.Status.Equals(ServiceControllerStatus.Running);
+            // A service the service manager does not know reads as stopped, as on the General page.
+            try { serviceRunning = Service.Status.Equals(ServiceControllerStatus.Running); }
+            catch (Exception ex) { serviceRunning = false; _logger.LogError("Error checking service: " + ex.Message); }
             if (serviceRunning)
             {
                 startServiceToolStripMenuItem.Text = "Status (Running)";
