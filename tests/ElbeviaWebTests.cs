@@ -28,11 +28,10 @@ namespace Tests
         public ElbeviaWebTests(StandIns standIns)
         {
             this.standIns = standIns;
-            // The Windows folders the code names: under Mono each is a folder below the working
-            // directory, reached both by its name with backslashes and, mapped by MONO_IOMAP, with slashes.
+            // WinRAR where the code names it: under Mono a folder below the working directory (the
+            // install folder is made by StandIns), reached by its name with backslashes and with slashes.
             string winRar = Directory.GetFiles(Path.Combine(StandIns.Root, "stubs", "WinRar", "bin"), "WinRAR.exe", SearchOption.AllDirectories).OrderBy(File.GetLastWriteTime).Last();
-            Shell(@"mkdir -p 'C:/Program Files (x86)/Ralvarex Integration' 'C:/Program Files/WinRAR'
-[ -L 'C:\Program Files (x86)\Ralvarex Integration' ] || { rm -rf 'C:\Program Files (x86)\Ralvarex Integration'; ln -s 'C:/Program Files (x86)/Ralvarex Integration' 'C:\Program Files (x86)\Ralvarex Integration'; }
+            Shell(@"mkdir -p 'C:/Program Files/WinRAR'
 cp '" + winRar + @"' 'C:/Program Files/WinRAR/WinRAR.exe'; chmod +x 'C:/Program Files/WinRAR/WinRAR.exe'
 ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'");
             config = JsonConvert.SerializeObject(new { MaxRequestSize = 2, PointExport = "0", CureentServer = new { TokenBaseAddress = standIns.WebApisUrl + "/", ApiBaseUrl = standIns.WebApisUrl + "/" } });

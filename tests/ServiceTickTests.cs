@@ -27,7 +27,6 @@ namespace Tests
         public ServiceTickTests(StandIns standIns)
         {
             this.standIns = standIns;
-            Directory.CreateDirectory(Dir);
             File.Delete(Dir + "Authorize.json");
         }
 

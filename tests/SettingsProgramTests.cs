@@ -53,7 +53,6 @@ namespace Tests
         public void SavedSettingsReadBackWithEachFieldEncryptedOnce()
         {
             const string dir = @"C:\Program Files (x86)\Ralvarex Integration/";
-            Directory.CreateDirectory(dir);
             File.Delete(dir + "Authorize.json");
             var regKey = new RegKey();
             regKey.CreateFile(dir + "Setting.json");

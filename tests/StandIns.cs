@@ -25,6 +25,9 @@ namespace Tests
         {
             int port = FreePort();
             WebApisUrl = "http://127.0.0.1:" + port;
+            // The install folder the code names: under Mono a folder below the working directory,
+            // reached by its name with backslashes (a link) and, mapped by MONO_IOMAP, with slashes.
+            Process.Start("sh", "-c \"mkdir -p 'C:/Program Files (x86)/Ralvarex Integration'; [ -L 'C:\\Program Files (x86)\\Ralvarex Integration' ] || { rm -rf 'C:\\Program Files (x86)\\Ralvarex Integration'; ln -s 'C:/Program Files (x86)/Ralvarex Integration' 'C:\\Program Files (x86)\\Ralvarex Integration'; }\"").WaitForExit();
             webApis = Start(Path.Combine(Root, "stubs", "WebApis"), "WebApis.dll", "--urls " + WebApisUrl + " --ElbeviaWeb:Subscribers=ElbeviaTest");
             int sqlPort = FreePort();
             SqlServerName = "127.0.0.1," + sqlPort;
