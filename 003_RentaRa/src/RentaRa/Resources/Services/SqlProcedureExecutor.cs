@@ -24,13 +24,14 @@ namespace RentaRa.Resources.Services
         private static readonly Regex CreatedObject = new Regex(@"CREATE\s+(?:OR\s+ALTER\s+)?(?:PROCEDURE|PROC|FUNCTION|VIEW|TRIGGER)\s+((?:\[?\w+\]?\.)?\[?(\w+)\]?)", RegexOptions.IgnoreCase);
 
         private readonly ILogger _logger;
-        private readonly string _appSqlDir;
         private readonly string _connectionString;
 
+        /// <summary>
+        /// appSqlDir is the service's script folder, which GeneralService also hands to each call.
+        /// </summary>
         public SqlProcedureExecutor(ILogger logger, string appSqlDir, string connectionString)
         {
             _logger = logger;
-            _appSqlDir = appSqlDir;
             _connectionString = connectionString;
         }
 
