@@ -181,42 +181,9 @@ public sealed partial class Session : IDisposable
 
     void Exec(string sql) { using var c = Db.CreateCommand(); c.CommandText = sql; c.ExecuteNonQuery(); }
 
-    /// <summary>
-    /// While schema.sql runs, each integration's section may declare a table another section
-    /// declared too: the later declaration adds the columns the table lacks.
-    /// </summary>
-    bool MergingSchema;
-
-    bool MergeTable(string create)
-    {
-        string name = create.Substring(0, create.IndexOf('(')).Trim();
-        name = name.Substring(name.LastIndexOf(' ') + 1).Replace("[", "").Replace("]", "").Replace("\"", "");
-        name = name.Substring(name.LastIndexOf('.') + 1);
-        var columns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-        using (var c = Db.CreateCommand())
-        {
-            c.CommandText = "SELECT name FROM pragma_table_info($t)";
-            c.Parameters.AddWithValue("$t", name);
-            using var r = c.ExecuteReader();
-            while (r.Read()) columns.Add(r.GetString(0));
-        }
-        if (columns.Count == 0) return false;
-        string body = create.Substring(create.IndexOf("(\n", StringComparison.Ordinal) + 4);
-        foreach (string def in body.Substring(0, body.LastIndexOf("\n)", StringComparison.Ordinal)).Split(",\n  "))
-        {
-            if (!def.StartsWith('"')) continue;
-            string column = def.Substring(1, def.IndexOf('"', 1) - 1);
-            if (columns.Contains(column)) continue;
-            string added = System.Text.RegularExpressions.Regex.Replace(def, @"\b(NOT NULL|PRIMARY KEY|UNIQUE|AUTOINCREMENT)\b", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-            try { Exec("ALTER TABLE \"" + name + "\" ADD COLUMN " + added); } catch (Exception e) { throw new Exception("ALTER TABLE " + name + " ADD COLUMN " + added + ": " + e.Message); }
-        }
-        return true;
-    }
-
     /// <summary>Runs a T-SQL script (schema.sql), failing on the first error.</summary>
     public void RunScript(string sql)
     {
-        MergingSchema = true;
         var w = new TokenWriter();
         if (!RunBatch(sql, new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase), w, TokenWriter.DoneTok, out var err))
             throw new InvalidOperationException("schema script failed: " + err);
@@ -499,12 +466,7 @@ public sealed partial class Session : IDisposable
                 {
                     int j = 1; if (k1 == "OR") j = 3;
                     string what = s.Count > j ? s[j].Text.ToUpperInvariant() : "";
-                    if (what == "TABLE")
-                    {
-                        string create = TSql.CreateTable(stmt);
-                        if (!(MergingSchema && MergeTable(create))) RunText(create, vars, w, doneTok);
-                        return;
-                    }
+                    if (what == "TABLE") { RunText(TSql.CreateTable(stmt), vars, w, doneTok); return; }
                     if (what is "INDEX" or "UNIQUE" or "CLUSTERED" or "NONCLUSTERED") { CreateIndex(s, vars, w, doneTok); return; }
                     if (what == "VIEW") { RunText(TSql.Join(stmt), vars, w, doneTok); return; }
                     return; // procedures, functions, triggers, schemas, users, types: the stand-in's procedures are C# (Procedures/)

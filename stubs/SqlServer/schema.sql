@@ -72,7 +72,14 @@ CREATE TABLE [dbo].[mnrVertexSetting] (
     [RefreshToken] [nvarchar](max) NULL,
     [VrtxMatRef]   [int] NULL,
     [MnaraMatRef]  [int] NULL,
-    [MatPrice]     [int] NULL
+    [MatPrice]     [int] NULL,
+    [BaseDomain] [nvarchar](max) NULL,
+    [SpecialPrice] [int] NULL,
+    [SpecialPriceDate] [datetime] NULL,
+    [VatType] [nvarchar](100) NULL,
+    [GrpSyncDate] [datetime] NULL,
+    [MatSyncDate] [datetime] NULL,
+    [ImgSyncDate] [datetime] NULL
 );
 
 -- mnrVertexImport: the shop import options (Utility.GetMnrImport).
@@ -87,7 +94,10 @@ CREATE TABLE [dbo].[mnrVertexImport] (
     [CostjobID]     [uniqueidentifier] NULL,
     [SellmanID]     [uniqueidentifier] NULL,
     [BSellType]     [uniqueidentifier] NULL,
-    [BReSellType]   [uniqueidentifier] NULL
+    [BReSellType]   [uniqueidentifier] NULL,
+    [bCustomers] [bit] NULL,
+    [UnKnownMatID] [uniqueidentifier] NULL,
+    [UnKnownMtName] [nvarchar](250) NULL
 );
 
 -- mnrBillStatus: the Salla order statuses (slugs) imported; empty means invoices are imported.
@@ -130,7 +140,20 @@ CREATE TABLE [dbo].[mnrCurrency] (
 CREATE TABLE [dbo].[mnrStore] (
     [ID]   [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
     [Code] [nvarchar](100) NULL,
-    [Name] [nvarchar](250) NULL
+    [Name] [nvarchar](250) NULL,
+    [Number] [int] NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [ParentID] [uniqueidentifier] NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Weight] [float] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [AccID] [uniqueidentifier] NULL,
+    [ExSMask1] [float] NULL,
+    [ExSMask2] [float] NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
 
 CREATE TABLE [dbo].[mnrCust] (
@@ -146,7 +169,14 @@ CREATE TABLE [dbo].[mnrCust] (
     [Country]   [nvarchar](250) NULL,
     [Barcode]   [nvarchar](100) NULL,
     [CreatedAt] [datetime] NULL,
-    [UpdatedAt] [datetime] NULL
+    [UpdatedAt] [datetime] NULL,
+    [RegistrationNum] [nvarchar](100) NULL,
+    [CustType]        [int] DEFAULT 0,
+    [Telex] [nvarchar](250) NULL,
+    [Phone1] [nvarchar](100) NULL,
+    [Prefix] [nvarchar](250) NULL,
+    [Nationality] [nvarchar](250) NULL,
+    [Area] [nvarchar](250) NULL
 );
 
 CREATE TABLE [dbo].[mnrAcc] (
@@ -156,7 +186,31 @@ CREATE TABLE [dbo].[mnrAcc] (
     [Name]      [nvarchar](250) NULL,
     [ParentID]  [uniqueidentifier] NULL,
     [CustID]    [uniqueidentifier] NULL,
-    [UpdatedAt] [datetime] NULL
+    [UpdatedAt] [datetime] NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Notes] [nvarchar](250) NULL,
+    [FinalAccID] [uniqueidentifier] NULL,
+    [Type] [int] NULL,
+    [BudgetType] [int] NULL,
+    [Budget] [float] NULL,
+    [MatchDate] [datetime] NULL,
+    [DeBIT] [float] NULL,
+    [Credit] [float] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [ActivityID] [uniqueidentifier] NULL,
+    [NSons] [int] NULL,
+    [UseFlage] [int] NULL,
+    [Balanced] [int] NULL,
+    [DirType] [int] NULL,
+    [ExSMask1] [bigint] NULL,
+    [ExSMask2] [bigint] NULL,
+    [bEnterCostJob] [bit] NULL,
+    [TaxAccID] [uniqueidentifier] NULL,
+    [bUseTax] [bit] NULL,
+    [bTaxFixed] [bit] NULL,
+    [TaxValue] [float] NULL,
+    [CreatedAt] [datetime] NULL
 );
 
 -- mnrMaterial: materials, their units (rates to unit 1) and price columns (per unit 1..5, then single prices).
@@ -178,7 +232,24 @@ CREATE TABLE [dbo].[mnrMaterial] (
     [General1] [float] NULL, [General2] [float] NULL, [General3] [float] NULL, [General4] [float] NULL, [General5] [float] NULL,
     [Vendor1] [float] NULL, [Vendor2] [float] NULL, [Vendor3] [float] NULL, [Vendor4] [float] NULL, [Vendor5] [float] NULL,
     [SellPrice] [float] NULL, [LastSellPrice] [float] NULL, [LastPurchasePrice] [float] NULL, [AvgCostPrice] [float] NULL,
-    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE(),
+    [NewCode] [nvarchar](100) NULL,
+    [GrpID] [uniqueidentifier] NULL,
+    [LatinName] [nvarchar](250) NULL,
+    [Type] [int] NULL,
+    [Shasseh] [int] NULL,
+    [Spec] [nvarchar](250) NULL,
+    [Company] [nvarchar](250) NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [Quality] [nvarchar](250) NULL,
+    [Provenance] [nvarchar](250) NULL,
+    [Location] [nvarchar](250) NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Weight] [float] NULL,
+    [Brand] [nvarchar](250) NULL,
+    [Notes] [nvarchar](max) NULL
 );
 
 CREATE TABLE [dbo].[mnrBill] (
@@ -210,7 +281,33 @@ CREATE TABLE [dbo].[mnrBill] (
     [TotalPaid]    [float] NULL,
     [EBillType]    [int] NULL,
     [Str6]         [nvarchar](250) NULL,
-    [CustID]       [uniqueidentifier] NULL
+    [CustID]       [uniqueidentifier] NULL,
+    [BillType]      [int] DEFAULT 1,
+    [ExpenseType]   [nvarchar](100) NULL,
+    [LinkID]        [uniqueidentifier] NULL,
+    [QrCode]        [nvarchar](100) NULL,
+    [EFaturaNumber] [nvarchar](max) NULL,
+    [Profits] [float] NULL,
+    [Status] [int] NULL,
+    [BranchID] [uniqueidentifier] NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [Class] [nvarchar](250) NULL,
+    [Str1] [nvarchar](250) NULL,
+    [Str2] [nvarchar](250) NULL,
+    [Str3] [nvarchar](250) NULL,
+    [Str4] [nvarchar](250) NULL,
+    [Str5] [nvarchar](250) NULL,
+    [Date1] [datetime] NULL,
+    [Date2] [datetime] NULL,
+    [Date3] [datetime] NULL,
+    [InsuranceID] [uniqueidentifier] NULL,
+    [InsurCardNum] [nvarchar](100) NULL,
+    [InsurExpDate] [datetime] NULL,
+    [InsurRate] [float] NULL,
+    [InsurMaxVal] [float] NULL,
+    [InsurClass] [nvarchar](100) NULL,
+    [InsurNetwork] [nvarchar](100) NULL,
+    [InsurNotes] [nvarchar](max) NULL
 );
 
 CREATE TABLE [dbo].[mnrBillItem] (
@@ -227,7 +324,27 @@ CREATE TABLE [dbo].[mnrBillItem] (
     [Notes]      [nvarchar](max) NULL,
     [SalesmanID] [uniqueidentifier] NULL,
     [VAT]        [float] NULL,
-    [VATRatio]   [float] NULL
+    [VATRatio]   [float] NULL,
+    [SourceName] [nvarchar](250) NULL,
+    [SourceCode] [nvarchar](100) NULL,
+    [Extra] [float] NULL,
+    [Bonus1] [float] NULL,
+    [Bonus2] [float] NULL,
+    [Bonus3] [float] NULL,
+    [Bonus4] [float] NULL,
+    [Bonus5] [float] NULL,
+    [CostItem] [float] NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [Length] [float] NULL,
+    [Width] [float] NULL,
+    [Height] [float] NULL,
+    [Class] [nvarchar](250) NULL,
+    [Cnt] [int] NULL,
+    [RelNum] [int] NULL,
+    [Status] [int] NULL,
+    [ExpireDate] [datetime] NULL,
+    [ProductDate] [datetime] NULL,
+    [ProvideDate] [datetime] NULL
 );
 
 CREATE TABLE [dbo].[mnrBillDisc] (
@@ -266,7 +383,24 @@ CREATE TABLE [dbo].[mnrEntryItem] (
     [AccID]    [uniqueidentifier] NULL,
     [Debit]    [float] NULL,
     [Credit]   [float] NULL,
-    [Notes]    [nvarchar](max) NULL
+    [Notes]    [nvarchar](max) NULL,
+    [mnrEntryID] [uniqueidentifier] NULL,
+    [CurrencyID] [uniqueidentifier] NULL,
+    [CurrencyVal] [float] NULL,
+    [SalesmanID] [uniqueidentifier] NULL,
+    [CostJobID] [uniqueidentifier] NULL,
+    [ContraAccID] [uniqueidentifier] NULL,
+    [Date] [datetime] NULL,
+    [Class] [nvarchar](250) NULL,
+    [Vendor] [nvarchar](250) NULL,
+    [CurrencyVal2] [float] NULL,
+    [ItemType] [int] NULL,
+    [TaxType] [int] NULL,
+    [Tax] [float] NULL,
+    [EntityName] [nvarchar](250) NULL,
+    [TaxNum] [nvarchar](250) NULL,
+    [InvoiceNum] [nvarchar](250) NULL,
+    [TaxAccID] [uniqueidentifier] NULL
 );
 
 -- ==== MDS ====
@@ -295,38 +429,6 @@ CREATE TABLE [dbo].[mnrDistMultiAnswer] (
     [ParentID] [uniqueidentifier] NULL,
     [ParentItemID] [uniqueidentifier] NULL,
     [Answer] [nvarchar](250) NULL,
-    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
-);
-CREATE TABLE [dbo].[mnrAcc] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Number] [int] NULL,
-    [Name] [nvarchar](250) NULL,
-    [LatinName] [nvarchar](250) NULL,
-    [Code] [nvarchar](250) NULL,
-    [Notes] [nvarchar](250) NULL,
-    [ParentID] [uniqueidentifier] NULL,
-    [FinalAccID] [uniqueidentifier] NULL,
-    [Type] [int] NULL,
-    [BudgetType] [int] NULL,
-    [Budget] [float] NULL,
-    [MatchDate] [datetime] NULL,
-    [DeBIT] [float] NULL,
-    [Credit] [float] NULL,
-    [CurrencyID] [uniqueidentifier] NULL,
-    [CurrencyVal] [float] NULL,
-    [CustID] [uniqueidentifier] NULL,
-    [ActivityID] [uniqueidentifier] NULL,
-    [NSons] [int] NULL,
-    [UseFlage] [int] NULL,
-    [Balanced] [int] NULL,
-    [DirType] [int] NULL,
-    [ExSMask1] [bigint] NULL,
-    [ExSMask2] [bigint] NULL,
-    [bEnterCostJob] [bit] NULL,
-    [TaxAccID] [uniqueidentifier] NULL,
-    [bUseTax] [bit] NULL,
-    [bTaxFixed] [bit] NULL,
-    [TaxValue] [float] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
 CREATE TABLE [dbo].[mnrAccItem] (
@@ -391,6 +493,8 @@ CREATE TABLE [dbo].[mnrCurHistory] (
     [Date] [datetime] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
+
+-- mnrFileOption: the ERP's options; Number 65648 lists the languages (0 the basic one) as "ar,en,fr,tr" flags.
 CREATE TABLE [dbo].[mnrFileOption] (
     [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
     [Number] [int] NULL,
@@ -472,6 +576,8 @@ CREATE TABLE [dbo].[mnrUserDiscSec] (
     [MaxDisc] [float] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
+
+-- mnrImage: the pictures ImageExporter adds to the export archive (ImageType: 1 bmp ... 5 png ... 18 pdf).
 CREATE TABLE [dbo].[mnrImage] (
     [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
     [ObjID] [uniqueidentifier] NULL,
@@ -480,7 +586,8 @@ CREATE TABLE [dbo].[mnrImage] (
     [Notes] [nvarchar](250) NULL,
     [ImageType] [int] NULL,
     [CreateDate] [datetime] NULL,
-    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
+    [UpdatedAt] [datetime] NULL DEFAULT GETDATE(),
+    [Picture]   [varbinary](max) NULL
 );
 CREATE TABLE [dbo].[mnrDistSMS] (
     [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
@@ -522,24 +629,6 @@ CREATE TABLE [dbo].[mnrDistUnitLocation] (
     [Date] [datetime] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
 );
-CREATE TABLE [dbo].[mnrStore] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Number] [int] NULL,
-    [Name] [nvarchar](250) NULL,
-    [LatinName] [nvarchar](250) NULL,
-    [Code] [nvarchar](250) NULL,
-    [Notes] [nvarchar](250) NULL,
-    [ParentID] [uniqueidentifier] NULL,
-    [Length] [float] NULL,
-    [Width] [float] NULL,
-    [Height] [float] NULL,
-    [Weight] [float] NULL,
-    [CostJobID] [uniqueidentifier] NULL,
-    [AccID] [uniqueidentifier] NULL,
-    [ExSMask1] [float] NULL,
-    [ExSMask2] [float] NULL,
-    [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
-);
 CREATE TABLE [dbo].[mdsversion] (
     [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
     [Version] [int] NULL,
@@ -557,31 +646,6 @@ CREATE TABLE [dbo].[mnrDistPaths] (
     [ExSMask2] [float] NULL,
     [IsActive] [int] NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
-);
-CREATE TABLE [dbo].[mnrEntryItem] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [mnrEntryID] [uniqueidentifier] NULL,
-    [Number] [int] NULL,
-    [AccID] [uniqueidentifier] NULL,
-    [DeBIT] [float] NULL,
-    [Credit] [float] NULL,
-    [CurrencyID] [uniqueidentifier] NULL,
-    [CurrencyVal] [float] NULL,
-    [Notes] [nvarchar](250) NULL,
-    [SalesmanID] [uniqueidentifier] NULL,
-    [CostJobID] [uniqueidentifier] NULL,
-    [ContraAccID] [uniqueidentifier] NULL,
-    [Date] [datetime] NULL,
-    [Class] [nvarchar](250) NULL,
-    [Vendor] [nvarchar](250) NULL,
-    [CurrencyVal2] [float] NULL,
-    [ItemType] [int] NULL,
-    [TaxType] [int] NULL,
-    [Tax] [float] NULL,
-    [EntityName] [nvarchar](250) NULL,
-    [TaxNum] [nvarchar](250) NULL,
-    [InvoiceNum] [nvarchar](250) NULL,
-    [TaxAccID] [uniqueidentifier] NULL
 );
 CREATE TABLE [dbo].[mnrPay] (
     [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
@@ -607,43 +671,6 @@ CREATE TABLE [dbo].[mnrPayTerm] (
     [Cnt] [int] NULL,
     [Notes] [nvarchar](250) NULL,
     [UpdatedAt] [datetime] NULL DEFAULT GETDATE()
-);
-CREATE TABLE [dbo].[mnrBill] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Number] [int] NULL,
-    [Date] [datetime] NULL,
-    [BillTypeID] [uniqueidentifier] NULL,
-    [CustID] [uniqueidentifier] NULL,
-    [AccCustID] [uniqueidentifier] NULL,
-    [StoreID] [uniqueidentifier] NULL,
-    [CurrencyID] [uniqueidentifier] NULL,
-    [CurrencyVal] [float] NULL,
-    [Total] [float] NULL,
-    [Notes] [nvarchar](250) NULL,
-    [UserID] [uniqueidentifier] NULL
-);
-CREATE TABLE [dbo].[mnrBillItem] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [mnrBillID] [uniqueidentifier] NULL,
-    [Number] [int] NULL,
-    [MatID] [uniqueidentifier] NULL,
-    [StoreID] [uniqueidentifier] NULL,
-    [Qty1] [float] NULL,
-    [Unit] [int] NULL,
-    [Price] [float] NULL,
-    [Disc] [float] NULL,
-    [Notes] [nvarchar](250) NULL
-);
-CREATE TABLE [dbo].[mnrBillDisc] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [mnrBillID] [uniqueidentifier] NULL,
-    [Number] [int] NULL,
-    [AccID] [uniqueidentifier] NULL,
-    [Disc] [float] NULL,
-    [Extra] [float] NULL,
-    [CurrencyID] [uniqueidentifier] NULL,
-    [CurrencyVal] [float] NULL,
-    [Notes] [nvarchar](250) NULL
 );
 CREATE TABLE [dbo].[mnrAndBill] (
     [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
@@ -739,13 +766,6 @@ CREATE TABLE [dbo].[mnrDTTSBillItem] (
 
 -- ==== ElbeviaWeb (replication) ====
 
--- mnrImage: the pictures ImageExporter adds to the export archive (ImageType: 1 bmp ... 5 png ... 18 pdf).
-CREATE TABLE [dbo].[mnrImage] (
-    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Picture]   [varbinary](max) NULL,
-    [ImageType] [int] NULL
-);
-
 CREATE TABLE [dbo].[mnrRepSubscribers] (
     [ID]          [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
     [Name]        [nvarchar](250) NULL,
@@ -811,47 +831,10 @@ CREATE TABLE [dbo].[mnrrepnextfileimport] (
 
 -- mnrBill: BillType is the kind the tax service is told (2 expense, 5 returned, others sales); LinkID the bill
 -- a return refers to; EFaturaNumber gets the tax verification text.
-CREATE TABLE [dbo].[mnrBill] (
-    [ID]            [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Number]        [float] NULL,
-    [Date]          [datetime] NULL,
-    [TimeIn]        [datetime] NULL,
-    [TotalItem]     [float] NULL,
-    [PayType]       [int] NULL,
-    [CurrencyID]    [uniqueidentifier] NULL,
-    [CustID]        [uniqueidentifier] NULL,
-    [BillType]      [int] NOT NULL DEFAULT 1,
-    [ExpenseType]   [nvarchar](100) NULL,
-    [LinkID]        [uniqueidentifier] NULL,
-    [QrCode]        [nvarchar](100) NULL,
-    [EFaturaNumber] [nvarchar](max) NULL
-);
 
-CREATE TABLE [dbo].[mnrBillItem] (
-    [ID]         [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [mnrBillID]  [uniqueidentifier] NULL,
-    [MatID]      [uniqueidentifier] NULL,
-    [Qty1]       [float] NULL,
-    [SourceName] [nvarchar](250) NULL,
-    [SourceCode] [nvarchar](100) NULL
-);
 
-CREATE TABLE [dbo].[mnrMaterial] (
-    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [NewCode] [nvarchar](100) NULL
-);
 
-CREATE TABLE [dbo].[mnrCust] (
-    [ID]              [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Name]            [nvarchar](250) NULL,
-    [RegistrationNum] [nvarchar](100) NULL,
-    [CustType]        [int] NOT NULL DEFAULT 0
-);
 
-CREATE TABLE [dbo].[mnrCurrency] (
-    [ID]      [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [ISOCode] [nvarchar](10) NULL
-);
 
 -- mnrBillTax: a bill's taxes (code and amount).
 CREATE TABLE [dbo].[mnrBillTax] (
@@ -862,6 +845,7 @@ CREATE TABLE [dbo].[mnrBillTax] (
 );
 
 -- mnrBillIntegration: one row per bill and outside system (SystemFlag 4 Syrian tax service); Status 1 accepted.
+-- mnrBillIntegration: each bill's result at an outside tax service (SystemFlag 5 = ZATCA).
 CREATE TABLE [dbo].[mnrBillIntegration] (
     [ID]              [uniqueidentifier] NOT NULL PRIMARY KEY,
     [Number]          [int] NULL,
@@ -879,20 +863,6 @@ CREATE TABLE [dbo].[mnrBillIntegration] (
 
 -- The shop settings (address, token in TokenAPI, prices, VAT class, sync dates), import and export options;
 -- tables other sections declare too get the columns the Vertex sync adds.
-CREATE TABLE [dbo].[mnrVertexSetting] (
-    [BaseDomain] [nvarchar](max) NULL,
-    [SpecialPrice] [int] NULL,
-    [SpecialPriceDate] [datetime] NULL,
-    [VatType] [nvarchar](100) NULL,
-    [GrpSyncDate] [datetime] NULL,
-    [MatSyncDate] [datetime] NULL,
-    [ImgSyncDate] [datetime] NULL
-);
-CREATE TABLE [dbo].[mnrVertexImport] (
-    [bCustomers] [bit] NULL,
-    [UnKnownMatID] [uniqueidentifier] NULL,
-    [UnKnownMtName] [nvarchar](250) NULL
-);
 
 -- mnrVertexStore: the shop's stores by name and the ERP store their orders go to.
 CREATE TABLE [dbo].[mnrVertexStore] (
@@ -930,13 +900,6 @@ CREATE TABLE [dbo].[mnrVertexCustmLang] (
     [Type]       [int] NULL
 );
 
--- mnrFileOption: the ERP's options; Number 65648 lists the languages (0 the basic one) as "ar,en,fr,tr" flags.
-CREATE TABLE [dbo].[mnrFileOption] (
-    [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
-    [Number]    [int] NULL,
-    [StrValue1] [nvarchar](max) NULL
-);
-
 -- mnrMatPicture: the materials' pictures (ImageType 2 gif, 3 jpeg, 4 png, 5 tiff).
 CREATE TABLE [dbo].[mnrMatPicture] (
     [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
@@ -946,81 +909,6 @@ CREATE TABLE [dbo].[mnrMatPicture] (
     [Notes]     [nvarchar](250) NULL
 );
 
-CREATE TABLE [dbo].[mnrCust] (
-    [Telex] [nvarchar](250) NULL,
-    [Phone1] [nvarchar](100) NULL,
-    [Prefix] [nvarchar](250) NULL,
-    [Nationality] [nvarchar](250) NULL,
-    [Area] [nvarchar](250) NULL
-);
-CREATE TABLE [dbo].[mnrAcc] (
-    [CurrencyID] [uniqueidentifier] NULL,
-    [CurrencyVal] [float] NULL,
-    [FinalAccID] [uniqueidentifier] NULL,
-    [ActivityID] [uniqueidentifier] NULL,
-    [CreatedAt] [datetime] NULL
-);
-CREATE TABLE [dbo].[mnrMaterial] (
-    [GrpID] [uniqueidentifier] NULL,
-    [LatinName] [nvarchar](250) NULL,
-    [Type] [int] NULL,
-    [Shasseh] [int] NULL,
-    [Spec] [nvarchar](250) NULL,
-    [Company] [nvarchar](250) NULL,
-    [Vendor] [nvarchar](250) NULL,
-    [Quality] [nvarchar](250) NULL,
-    [Provenance] [nvarchar](250) NULL,
-    [Location] [nvarchar](250) NULL,
-    [Length] [float] NULL,
-    [Width] [float] NULL,
-    [Height] [float] NULL,
-    [Weight] [float] NULL,
-    [Brand] [nvarchar](250) NULL,
-    [Notes] [nvarchar](max) NULL
-);
-CREATE TABLE [dbo].[mnrBill] (
-    [Profits] [float] NULL,
-    [Status] [int] NULL,
-    [BranchID] [uniqueidentifier] NULL,
-    [Vendor] [nvarchar](250) NULL,
-    [Class] [nvarchar](250) NULL,
-    [Str1] [nvarchar](250) NULL,
-    [Str2] [nvarchar](250) NULL,
-    [Str3] [nvarchar](250) NULL,
-    [Str4] [nvarchar](250) NULL,
-    [Str5] [nvarchar](250) NULL,
-    [Date1] [datetime] NULL,
-    [Date2] [datetime] NULL,
-    [Date3] [datetime] NULL,
-    [InsuranceID] [uniqueidentifier] NULL,
-    [InsurCardNum] [nvarchar](100) NULL,
-    [InsurExpDate] [datetime] NULL,
-    [InsurRate] [float] NULL,
-    [InsurMaxVal] [float] NULL,
-    [InsurClass] [nvarchar](100) NULL,
-    [InsurNetwork] [nvarchar](100) NULL,
-    [InsurNotes] [nvarchar](max) NULL
-);
-CREATE TABLE [dbo].[mnrBillItem] (
-    [Extra] [float] NULL,
-    [Bonus1] [float] NULL,
-    [Bonus2] [float] NULL,
-    [Bonus3] [float] NULL,
-    [Bonus4] [float] NULL,
-    [Bonus5] [float] NULL,
-    [CostItem] [float] NULL,
-    [Vendor] [nvarchar](250) NULL,
-    [Length] [float] NULL,
-    [Width] [float] NULL,
-    [Height] [float] NULL,
-    [Class] [nvarchar](250) NULL,
-    [Cnt] [int] NULL,
-    [RelNum] [int] NULL,
-    [Status] [int] NULL,
-    [ExpireDate] [datetime] NULL,
-    [ProductDate] [datetime] NULL,
-    [ProvideDate] [datetime] NULL
-);
 
 -- ==== Saudi ====
 -- ZATCA_SETTING: one row, the CSR configuration (ENVIRONMENT 0 non-production, 1 simulation, 2 production),
@@ -1041,18 +929,6 @@ CREATE TABLE [dbo].[ZATCA_EGS_DETAILS] (
     [PRIVATE_KEY] [nvarchar](max) NULL, [BINARY_SECURITY_TOKEN] [nvarchar](max) NULL, [SECRET] [nvarchar](250) NULL
 );
 
--- mnrBillIntegration: each bill's result at an outside tax service (SystemFlag 5 = ZATCA).
-CREATE TABLE [dbo].[mnrBillIntegration] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [Number] [int] NULL, [BillID] [uniqueidentifier] NULL,
-    [Date] [datetime] NULL, [SystemFlag] [int] NULL, [BillApiResponse] [nvarchar](max) NULL, [Status] [int] NULL,
-    [Response] [nvarchar](max) NULL, [BillType] [int] NULL, [StatusResponse] [nvarchar](250) NULL
-);
 
 -- mnrBill gets a cleared invoice's QR in EFaturaNumber; a customer with a RegistrationNum (VAT number) gets standard invoices.
-CREATE TABLE [dbo].[mnrBill] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [EFaturaNumber] [nvarchar](max) NULL
-);
 
-CREATE TABLE [dbo].[mnrCust] (
-    [ID] [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY, [RegistrationNum] [nvarchar](100) NULL
-);

@@ -7,7 +7,14 @@ CREATE TABLE [dbo].[mnrVertexSetting] (
     [RefreshToken] [nvarchar](max) NULL,
     [VrtxMatRef]   [int] NULL,
     [MnaraMatRef]  [int] NULL,
-    [MatPrice]     [int] NULL
+    [MatPrice]     [int] NULL,
+    [BaseDomain] [nvarchar](max) NULL,
+    [SpecialPrice] [int] NULL,
+    [SpecialPriceDate] [datetime] NULL,
+    [VatType] [nvarchar](100) NULL,
+    [GrpSyncDate] [datetime] NULL,
+    [MatSyncDate] [datetime] NULL,
+    [ImgSyncDate] [datetime] NULL
 );
 GO
 
@@ -22,7 +29,10 @@ CREATE TABLE [dbo].[mnrVertexImport] (
     [CostjobID]     [uniqueidentifier] NULL,
     [SellmanID]     [uniqueidentifier] NULL,
     [BSellType]     [uniqueidentifier] NULL,
-    [BReSellType]   [uniqueidentifier] NULL
+    [BReSellType]   [uniqueidentifier] NULL,
+    [bCustomers] [bit] NULL,
+    [UnKnownMatID] [uniqueidentifier] NULL,
+    [UnKnownMtName] [nvarchar](250) NULL
 );
 GO
 
