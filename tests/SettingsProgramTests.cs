@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using Microsoft.Extensions.Logging.Abstractions;
 using System.Reflection;
 using settings::RentaRa;
+using settings::RentaRa.Resources;
 using settings::RentaRa.Resources.Services;
 using RegKey = settings::ServiceSetting.RegKey;
 using Xunit;
@@ -76,6 +77,38 @@ namespace Tests
             Assert.Equal("Demo Company", saved.SettingInfoList[0].FormInfo.CompanyName);
             Assert.Equal("https://subscriptions.example", saved.SettingInfoList[0].FormInfo.BaseUrl);
             Assert.Equal("manager-user", saved.Authentication.userName);
+        }
+
+        [Fact]
+        public void DatabaseListsConnectWithTheLoginOnThePage()
+        {
+            // Salla's list asks for flag 1's cached connection, ElbeviaWeb's for flag 4's; another
+            // page has left each cached with the right password.
+            var salla = new SallaService(NullLogger.Instance);
+            var elbevia = new ElbeviaWebService(NullLogger.Instance);
+            ElbeviaWebService.JsonSettingInfo.FormInfo.Servername = standIns.SqlServerName;
+            foreach (var page in new Tuple<UserControl, int, string>[] { Tuple.Create((UserControl)salla, 1, "Databaserefresh_Click"), Tuple.Create((UserControl)elbevia, 4, "DatabasecomboBox_Click") })
+            {
+                ClassLibrary.DBConnection.SqlConnection(NullLogger.Instance, page.Item2, standIns.Setting("master"));
+                foreach (string password in new[] { "wrong", StandIns.SqlPassword })
+                {
+                    Field<ComboBox>(page.Item1, "ServerComboBox").Text = standIns.SqlServerName;
+                    Field<TextBox>(page.Item1, "textUsername").Text = StandIns.SqlUser;
+                    Field<TextBox>(page.Item1, "textPassword").Text = password;
+                    var closer = new Timer { Interval = 200 };
+                    closer.Tick += (s, e) => { foreach (Form open in Application.OpenForms) if (open.Modal) { open.Close(); break; } };
+                    closer.Start();
+                    page.Item1.GetType().GetMethod(page.Item3, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page.Item1, new object[] { null, EventArgs.Empty });
+                    closer.Dispose();
+                    Assert.Equal(password != "wrong", Field<ComboBox>(page.Item1, "DatabasecomboBox").Items.Contains("master"));
+                }
+            }
+            ElbeviaWebService.DatabasesList.Clear();
+        }
+
+        private static T Field<T>(object page, string name)
+        {
+            return (T)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
         }
 
         [Fact]

@@ -467,7 +467,7 @@ namespace RentaRa.Resources
                     {
                         JsonSettingInfo JsonSettingInfo_temp = JsonConvert.DeserializeObject<JsonSettingInfo>(JsonConvert.SerializeObject(JsonSettingInfo));
                         JsonSettingInfo_temp.FormInfo.DbSql = "master";
-                        DBConnection.instance = null;
+                        DBConnection.Syrianinstance = null;
                         Con = DBConnection.SqlConnection(_logger, 4, JsonSettingInfo_temp);
                         Con.Open();
                         SqlCommand cmd = new SqlCommand("SELECT Name from sys.databases", Con);

@@ -177,7 +177,7 @@ namespace RentaRa.Resources
             DatabasecomboBox.Items.Clear();
             try
             {
-                DBConnection.instance = null;
+                DBConnection.Vertexinstance = null;
                 SqlConnection con = DBConnection.SqlConnection(_logger, 1, setting);
                 con.Open();
                 using (var reader = new SqlCommand("SELECT Name from sys.databases", con).ExecuteReader())
