@@ -34,6 +34,8 @@ namespace Tests
                 string cert = Path.Combine(dir, "bin", "https", "mds");
                 webApis = StandIns.Start(dir, "WebApis.dll", "--urls \"https://localhost:56086;https://localhost:44359;https://mds-dev-api.example:443\""
                     + " --Kestrel:Certificates:Default:Path=\"" + cert + ".crt\" --Kestrel:Certificates:Default:KeyPath=\"" + cert + ".key\"");
+                var account = new StringContent("{\"accounts\":{\"mds\":\"secret\"}}", Encoding.UTF8, "application/json");
+                new HttpClient().PostAsync("https://localhost:44359/mds/seed", account).Result.EnsureSuccessStatusCode();
             }
 
             public void Dispose()
@@ -123,7 +125,8 @@ namespace Tests
         [Fact]
         public async Task RefusedLoginAndBrokenBatchAreRecordedAsFailures()
         {
-            // No mnrDistOptions row: the login goes out without a user and MDS refuses it.
+            // A wrong password in the mnrDistOptions row: MDS refuses the login.
+            Sql("INSERT INTO mnrDistOptions (flag, username, password) VALUES (2, 'mds', 'wrong')");
             int sent = (await new MDSServiceApi().MnrToMds(NullLogger.Instance)).Count;
             Guid bill = Guid.NewGuid();
             await SeedBills(new

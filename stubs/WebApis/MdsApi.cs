@@ -1,7 +1,8 @@
 // Stand-in for the MDS distribution API (not the real service). The code reaches it at the
 // addresses it names (https://mds-dev-api.example for the login, https://localhost:56086 and
 // https://localhost:44359 for data); https-setup.sh beside this file maps the name and makes the
-// certificate. Login hands out a token for any non-empty company, user and password; MnrToMds
+// certificate. Accounts are seeded with POST /mds/seed {"accounts":{"user":"password"}}; login
+// hands out a token for a non-empty company and a known user with the right password; MnrToMds
 // bodies are kept (POST, with that token) and read back (GET); bill batches posted to
 // /api/data/MdsToMnr are kept and handed over once by the GET.
 using System.Collections.Concurrent;
@@ -9,17 +10,25 @@ using System.Text.Json;
 
 public static class MdsApi
 {
+    static readonly ConcurrentDictionary<string, string> Accounts = new();
     static readonly ConcurrentDictionary<string, string> Tokens = new();
     static readonly ConcurrentQueue<JsonElement> Received = new();
     static readonly ConcurrentQueue<JsonElement> Bills = new();
 
+    record Seed(Dictionary<string, string> Accounts);
+
     public static void Map(WebApplication app)
     {
+        app.MapPost("/mds/seed", (Seed seed) =>
+        {
+            foreach (var a in seed.Accounts ?? new()) Accounts[a.Key] = a.Value;
+            return Results.Ok();
+        });
         app.MapPost("/api/User/authenticate", async (HttpRequest request) =>
         {
             var form = await request.ReadFormAsync();
-            if (new[] { "company", "username", "password" }.Any(key => string.IsNullOrEmpty(form[key])))
-                return Results.Text("company, username and password are required", statusCode: 401);
+            if (string.IsNullOrEmpty(form["company"]) || !Accounts.TryGetValue(form["username"].ToString(), out var password) || password != form["password"].ToString())
+                return Results.Text("company required; unknown user or wrong password", statusCode: 401);
             string token = Guid.NewGuid().ToString("N");
             Tokens[token] = form["company"] + "/" + form["username"];
             return Results.Json(new { Token = token });
