@@ -39,7 +39,7 @@ namespace Tests
         private Task Seed() => Dtts("/dtts/seed", "{\"accounts\":{\"main\":\"main-pw\",\"branch1\":\"pw1\",\"branch2\":\"pw2\"},"
             + "\"drugs\":{\"" + Panadol + "\":\"Panadol\",\"" + Brufen + "\":\"Brufen\"}}");
 
-        private const string Unknown = "06285074999999", Later = "06285074000314", GlnA = "6285000000017", GlnB = "6285000000024";
+        private const string Unknown = "06285074999999", Later = "06285074000314", GlnA = "6285000000017", GlnB = "6285000000024", GlnC = "6285000000031";
         private readonly Guid storeA = Guid.NewGuid(), storeB = Guid.NewGuid();
 
         private static object Sql(string cs, string sql, params object[] values)
@@ -56,9 +56,9 @@ namespace Tests
 
         /// <summary>
         /// A new catalog with the DTTS account (branches on), two branch accounts, and the given packs
-        /// as (bill, type, bInOut, store, GTIN, SN, patient ID).
+        /// as (bill, type, bInOut, store, GTIN, SN, patient ID, GLN of the party the notification names).
         /// </summary>
-        private string Database(params (Guid, int, int, Guid, string, string, long)[] packs)
+        private string Database(params (Guid, int, int, Guid, string, string, long, string)[] packs)
         {
             string catalog = "Dtts" + Guid.NewGuid().ToString("N").Substring(0, 8), cs = standIns.ConnectionString(catalog);
             Sql(cs, "INSERT INTO mnrDTTSSetting (URL, bBranches, Account, Password) VALUES (@p0, 1, 'main', 'main-pw')", standIns.WebApisUrl);
@@ -66,9 +66,9 @@ namespace Tests
             Sql(cs, "INSERT INTO mnrDTTSStore (StoreID, GLN, UserName, Password) VALUES (@p0, @p1, 'branch2', 'pw2')", storeB, GlnB);
             for (int i = 0; i < packs.Length; i++)
             {
-                var (bill, type, inOut, store, gtin, sn, patient) = packs[i];
-                Sql(cs, "INSERT INTO mnrDTTSBillItem (ID, BillID, Number, BillType, bInOut, BillDate, StoreID, GTIN, SN, BN, XD, PatientNationalID, PrescriptionID)"
-                    + " VALUES (NEWID(), @p0, @p1, @p2, @p3, '2026-12-01', @p4, @p5, @p6, 'B7', '2027-05-31 00:00:00', @p7, 'RX-9')", bill, i, type, inOut, store, gtin, sn, patient);
+                var (bill, type, inOut, store, gtin, sn, patient, gln) = packs[i];
+                Sql(cs, "INSERT INTO mnrDTTSBillItem (ID, BillID, Number, BillType, bInOut, BillDate, StoreID, GTIN, SN, BN, XD, GLN, PatientNationalID, PrescriptionID)"
+                    + " VALUES (NEWID(), @p0, @p1, @p2, @p3, '2026-12-01', @p4, @p5, @p6, 'B7', '2027-05-31 00:00:00', @p8, @p7, 'RX-9')", bill, i, type, inOut, store, gtin, sn, patient, gln);
             }
             return catalog;
         }
@@ -100,9 +100,10 @@ namespace Tests
         public async Task JobDownloadsTheDrugListAndNotifiesEachBillUnderItsBranch()
         {
             await Seed();
-            Guid sale = Guid.NewGuid(), transfer = Guid.NewGuid();
-            string catalog = Database((sale, 3, 0, storeA, Panadol, "SN-J1", 1012345678), (sale, 3, 0, storeA, Brufen, "SN-J2", 1012345678),
-                (transfer, 8, -1, storeB, Panadol, "SN-J3", 0), (transfer, 8, -1, storeB, Unknown, "SN-J4", 0));
+            Guid sale = Guid.NewGuid(), transfer = Guid.NewGuid(), accept = Guid.NewGuid();
+            // Each pack names the other party: the sale's GLN, branch A receiving B's transfer, B sending what A accepts.
+            string catalog = Database((sale, 3, 0, storeA, Panadol, "SN-J1", 1012345678, GlnC), (sale, 3, 0, storeA, Brufen, "SN-J2", 1012345678, GlnC),
+                (transfer, 8, -1, storeB, Panadol, "SN-J3", 0, GlnA), (transfer, 8, -1, storeB, Unknown, "SN-J4", 0, GlnA), (accept, 8, 1, storeA, Brufen, "SN-J5", 0, GlnB));
 
             var packs = await Run(catalog, 2);
 
@@ -114,7 +115,7 @@ namespace Tests
             var saleSent = await Notification(packs["SN-J1"].NotificationID);
             Assert.Equal("PharmacySaleService", (string)saleSent["service"]);
             Assert.Equal("branch1", (string)saleSent["account"]);
-            Assert.Equal(GlnA, (string)saleSent["fields"]["GLN"]);
+            Assert.Equal(GlnC, (string)saleSent["fields"]["GLN"]);
             Assert.Equal(new[] { "SN-J1", "SN-J2" }, saleSent["products"].Select(p => (string)p["sn"]));
 
             // The pack whose drug is not on the drug list is held back; the rest of its bill is sent.
@@ -122,15 +123,18 @@ namespace Tests
             var transferSent = await Notification(packs["SN-J3"].NotificationID);
             Assert.Equal("TransferService", (string)transferSent["service"]);
             Assert.Equal("branch2", (string)transferSent["account"]);
-            Assert.Equal(GlnB, (string)transferSent["fields"]["TOGLN"]);
+            Assert.Equal(GlnA, (string)transferSent["fields"]["TOGLN"]);
             Assert.Single(transferSent["products"]);
+            var acceptSent = await Notification(packs["SN-J5"].NotificationID);
+            Assert.Equal("AcceptService", (string)acceptSent["service"]);
+            Assert.Equal(GlnB, (string)acceptSent["fields"]["FROMGLN"]);
         }
 
         [Fact]
         public async Task HeldBackPackIsSentOnceItsDrugIsListedAndExtraBranchesUseTheMainAccount()
         {
             await Seed();
-            string catalog = Database((Guid.NewGuid(), 5, 0, storeB, Later, "SN-H1", 1012345678));
+            string catalog = Database((Guid.NewGuid(), 5, 0, storeB, Later, "SN-H1", 1012345678, GlnC));
             // A drug list already there is not downloaded again.
             Sql(standIns.ConnectionString(catalog), "INSERT INTO mnrAvailableDrug (ID, GTIN, DrugName) VALUES (NEWID(), @p0, 'Panadol')", Panadol);
             Assert.Equal((2, (string)null), (await Run(catalog, 1))["SN-H1"]);
@@ -150,7 +154,7 @@ namespace Tests
         {
             await Seed();
             // A national ID of the wrong length makes the service refuse that bill.
-            string catalog = Database((Guid.NewGuid(), 3, 0, storeA, Panadol, "SN-R1", 12), (Guid.NewGuid(), 3, 0, storeA, Brufen, "SN-R2", 1012345678));
+            string catalog = Database((Guid.NewGuid(), 3, 0, storeA, Panadol, "SN-R1", 12, GlnC), (Guid.NewGuid(), 3, 0, storeA, Brufen, "SN-R2", 1012345678, GlnC));
             var packs = await Run(catalog, 2);
             Assert.Equal((0, (string)null), packs["SN-R1"]);
             Assert.Equal(1, packs["SN-R2"].Status);

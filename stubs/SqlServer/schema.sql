@@ -722,7 +722,9 @@ CREATE TABLE [dbo].[mnrDistOptions] (
 
 -- ==== DTTS ====
 -- The track-and-trace account and address, branch accounts, the drug list and the packs of each
--- bill (Status 0 pending, 1 notified, 2 held back: drug not on the drug list).
+-- bill (Status 0 pending, 1 notified, 2 held back: drug not on the drug list). A pack's GLN is the
+-- party its notification names: the receiver of a transfer, the sender of an accepted pack, the
+-- GLN a sale carries.
 CREATE TABLE [dbo].[mnrDTTSSetting] (
     [ID]        [uniqueidentifier] NOT NULL DEFAULT NEWID() PRIMARY KEY,
     [URL]       [nvarchar](250) NULL,
@@ -756,6 +758,7 @@ CREATE TABLE [dbo].[mnrDTTSBillItem] (
     [SN]                [nvarchar](50) NULL,
     [BN]                [nvarchar](50) NULL,
     [XD]                [datetime] NULL,
+    [GLN]               [nvarchar](13) NULL,
     [PatientNationalID] [bigint] NULL,
     [PrescriptionID]    [nvarchar](50) NULL,
     [DR]                [nvarchar](10) NULL,

@@ -25,10 +25,10 @@ namespace DTTSIntService
         public static int UserCount;
         public static string EmailTo = "";
 
-        const string BillItemSelect = "SELECT i.ID, i.BillID, i.BillType, i.bInOut, i.BillDate, i.StoreID, i.GTIN, i.SN, i.BN, i.XD, ISNULL(s.GLN, '') AS GLN,"
+        const string BillItemSelect = "SELECT i.ID, i.BillID, i.BillType, i.bInOut, i.BillDate, i.StoreID, i.GTIN, i.SN, i.BN, i.XD, ISNULL(i.GLN, '') AS GLN,"
             + " i.PatientNationalID, i.PrescriptionID, i.DR, i.Explanation,"
             + " (SELECT COUNT(*) FROM mnrAvailableDrug a WHERE a.GTIN = i.GTIN) AS Available"
-            + " FROM mnrDTTSBillItem i LEFT JOIN mnrDTTSStore s ON s.StoreID = i.StoreID ";
+            + " FROM mnrDTTSBillItem i ";
 
         public static int mnrAvailableDrugCount
         {
