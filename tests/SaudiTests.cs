@@ -1,8 +1,10 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using ClassLibrary;
 using Microsoft.Extensions.Logging.Abstractions;
 using SaudiIntClassLibrary;
@@ -36,34 +38,38 @@ namespace Tests
         }
 
         /// <summary>
-        /// A catalog at the app's version with the ZATCA settings row and three bills: a simplified
-        /// sale, a standard sale (its customer has a VAT number) and a return, one price with three
-        /// decimals that the sync rounds.
+        /// A catalog at the app's version with the ZATCA settings row and four bills: a simplified
+        /// sale, a standard sale (its customer has a VAT number), a return of the first sale (LinkID)
+        /// and a purchase from a supplier with a VAT number, one price with three decimals that the
+        /// sync rounds.
         /// </summary>
         private JsonSettingInfo Seed(string otp, string version = "9.1")
         {
             string catalog = "Db" + Guid.NewGuid().ToString("N").Substring(0, 8);
             if (version != null)
                 new FileInfoInserter(NullLogger.Instance).InsertFileInfo(standIns.ConnectionString(catalog), version);
-            Guid sale = Guid.NewGuid(), ret = Guid.NewGuid(), walkIn = Guid.NewGuid(), company = Guid.NewGuid(), item = Guid.NewGuid();
+            Guid sale = Guid.NewGuid(), ret = Guid.NewGuid(), purchase = Guid.NewGuid(), walkIn = Guid.NewGuid(), company = Guid.NewGuid(), item = Guid.NewGuid();
             string sql = @"INSERT INTO ZATCA_SETTING (ID, GENERATE_CERTIFICATE, ENVIRONMENT, IS_HOTEL, BASE_URL, OTP, COMMON_NAME, SERIAL_NUMBER, ORGANIZATION_IDENTIFIER, ORGANIZATION_UNIT_NAME, ORGANIZATION_NAME, COUNTRY_NAME, INVOICE_TYPE, LOCATION_ADDRESS, INDUSTRY_BUSINESS_CATEGORY, CRN, STREET_NAME, BUILDING_NUMBER, CITY_SUBDIVISION_NAME, CITY_NAME, POSTAL_ZONE)
                 VALUES (1, 1, 0, 0, @Url, @Otp, 'EGS1', '1-Ralvarex|2-9.1|3-ed22f1d8', '399999999900003', 'Riyadh Branch', 'Test Trading Co', 'SA', '1100', 'Riyadh', 'Retail', '1010010000', 'King Fahd Road', '1234', 'Olaya', 'Riyadh', '12345');
                 INSERT INTO mnrBillType (ID, Name, bIsInput) VALUES (@Sale, 'Sales', 0);
                 INSERT INTO mnrBillType (ID, Name, bIsInput) VALUES (@Ret, 'Sales return', 1);
+                INSERT INTO mnrBillType (ID, Name, bIsInput) VALUES (@Purchase, 'Purchases', 1);
                 INSERT INTO mnrCust (ID, Name) VALUES (@WalkIn, 'Walk-in customer');
                 INSERT INTO mnrCust (ID, Name, RegistrationNum) VALUES (@Company, 'Buyer Co', '300000000000003');
                 INSERT INTO mnrMaterial (ID, Name) VALUES (@Item, 'Coffee');
                 INSERT INTO mnrBill (ID, Number, Date, BillTypeID, CustID, TotalDisc, TotalExtra, VAT) VALUES (@B1, 1, '2026-01-01 10:00:00', @Sale, @WalkIn, 0, 0, 15);
                 INSERT INTO mnrBill (ID, Number, Date, BillTypeID, CustID, TotalDisc, TotalExtra, VAT) VALUES (@B2, 2, '2026-01-01 11:00:00', @Sale, @Company, 10, 0, 28.5);
-                INSERT INTO mnrBill (ID, Number, Date, BillTypeID, CustID, TotalDisc, TotalExtra, VAT, Notes) VALUES (@B3, 3, '2026-01-01 12:00:00', @Ret, @WalkIn, 0, 0, 7.5, '1');
+                INSERT INTO mnrBill (ID, Number, Date, BillTypeID, CustID, TotalDisc, TotalExtra, VAT, Notes, LinkID) VALUES (@B3, 3, '2026-01-01 12:00:00', @Ret, @WalkIn, 0, 0, 7.5, 'till 7', @B1);
+                INSERT INTO mnrBill (ID, Number, Date, BillTypeID, CustID, TotalDisc, TotalExtra, VAT) VALUES (@B4, 4, '2026-01-01 11:30:00', @Purchase, @Company, 0, 0, 30);
                 INSERT INTO mnrBillItem (ID, mnrBillID, Number, MatID, Qty1, Price, Disc, VAT, VATRatio) VALUES (NEWID(), @B1, 1, @Item, 3, 33.333, 0, 15, 15);
                 INSERT INTO mnrBillItem (ID, mnrBillID, Number, MatID, Qty1, Price, Disc, VAT, VATRatio) VALUES (NEWID(), @B2, 1, @Item, 2, 100, 0, 28.5, 15);
-                INSERT INTO mnrBillItem (ID, mnrBillID, Number, MatID, Qty1, Price, Disc, VAT, VATRatio) VALUES (NEWID(), @B3, 1, @Item, 1, 50, 0, 7.5, 15);";
+                INSERT INTO mnrBillItem (ID, mnrBillID, Number, MatID, Qty1, Price, Disc, VAT, VATRatio) VALUES (NEWID(), @B3, 1, @Item, 1, 50, 0, 7.5, 15);
+                INSERT INTO mnrBillItem (ID, mnrBillID, Number, MatID, Qty1, Price, Disc, VAT, VATRatio) VALUES (NEWID(), @B4, 1, @Item, 2, 100, 0, 30, 15);";
             using (var connection = new SqlConnection(standIns.ConnectionString(catalog)))
             using (var command = new SqlCommand(sql, connection))
             {
-                foreach (var (name, value) in new (string, object)[] { ("@Url", standIns.WebApisUrl + "/zatca"), ("@Otp", otp), ("@Sale", sale), ("@Ret", ret), ("@WalkIn", walkIn),
-                    ("@Company", company), ("@Item", item), ("@B1", SimplifiedBill), ("@B2", StandardBill), ("@B3", ReturnBill) })
+                foreach (var (name, value) in new (string, object)[] { ("@Url", standIns.WebApisUrl + "/zatca"), ("@Otp", otp), ("@Sale", sale), ("@Ret", ret), ("@Purchase", purchase), ("@WalkIn", walkIn),
+                    ("@Company", company), ("@Item", item), ("@B1", SimplifiedBill), ("@B2", StandardBill), ("@B3", ReturnBill), ("@B4", Guid.NewGuid()) })
                     command.Parameters.AddWithValue(name, value);
                 connection.Open();
                 command.ExecuteNonQuery();
@@ -93,6 +99,11 @@ namespace Tests
             string clearedQr = (string)Scalar(catalog, "SELECT EFaturaNumber FROM mnrBill WHERE ID = '" + StandardBill + "'");
             Assert.Equal(clearedQr, Scalar(catalog, "SELECT BillApiResponse FROM mnrBillIntegration WHERE BillID = '" + StandardBill + "'"));
             Assert.Contains("218.50", Encoding.UTF8.GetString(Convert.FromBase64String(clearedQr)));
+            // The return is a credit note referring to the sale it returns; the purchase is not sent.
+            var creditNote = XElement.Load(Path.Combine(DataPath, "Invoices", ReturnBill + ".xml"));
+            XNamespace cac = "urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2", cbc = "urn:oasis:names:specification:ubl:schema:xsd:CommonBasicComponents-2";
+            Assert.Equal("381", creditNote.Element(cbc + "InvoiceTypeCode").Value);
+            Assert.Equal("1", creditNote.Element(cac + "BillingReference").Descendants(cbc + "ID").Single().Value);
 
             Assert.True(await Sync(setting));
             Assert.Equal(3, Convert.ToInt32(Scalar(catalog, "SELECT COUNT(*) FROM mnrBillIntegration")));

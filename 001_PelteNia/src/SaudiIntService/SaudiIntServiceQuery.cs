@@ -120,16 +120,19 @@ namespace SaudiIntService
         }
 
         /// <summary>
-        /// Fills InvoiceList with the bills that have no Saudi integration row yet, oldest first. A
-        /// bill of an input type (a return) is a credit note; a customer with a VAT number makes it
-        /// a standard (clearance) invoice, otherwise it is simplified (reporting).
+        /// Fills InvoiceList with the bills that have no Saudi integration row yet, oldest first: the
+        /// sales (bills of an output type) and the returns of those sales (input bills whose LinkID
+        /// is a sale), which are credit notes referring to the sale's number; purchases and other
+        /// input bills are left out. A customer with a VAT number makes a bill a standard
+        /// (clearance) invoice, otherwise it is simplified (reporting).
         /// </summary>
         public static void GetBillsInfo()
         {
             InvoiceList = new List<Invoice>();
-            string query = "SELECT b.ID, b.Number, b.Date, b.TimeIn, b.Notes, b.TotalDisc, b.TotalExtra, b.VAT, t.bIsInput, c.Name AS CustName, c.RegistrationNum, cur.ISOCode " +
+            string query = "SELECT b.ID, b.Number, b.Date, b.TimeIn, b.TotalDisc, b.TotalExtra, b.VAT, t.bIsInput, c.Name AS CustName, c.RegistrationNum, cur.ISOCode, s.Number AS SaleNumber " +
                 "FROM mnrBill b JOIN mnrBillType t ON t.ID = b.BillTypeID LEFT JOIN mnrCust c ON c.ID = b.CustID LEFT JOIN mnrCurrency cur ON cur.ID = b.CurrencyID " +
-                "WHERE NOT EXISTS (SELECT 1 FROM mnrBillIntegration i WHERE i.BillID = b.ID AND i.SystemFlag = @SystemFlag) ORDER BY b.Date, b.Number";
+                "LEFT JOIN mnrBill s ON s.ID = b.LinkID LEFT JOIN mnrBillType st ON st.ID = s.BillTypeID " +
+                "WHERE (ISNULL(t.bIsInput, 0) = 0 OR ISNULL(st.bIsInput, 1) = 0) AND NOT EXISTS (SELECT 1 FROM mnrBillIntegration i WHERE i.BillID = b.ID AND i.SystemFlag = @SystemFlag) ORDER BY b.Date, b.Number";
             using (var command = new SqlCommand(query, connection))
             {
                 command.Parameters.AddWithValue("@SystemFlag", SystemFlag);
@@ -147,7 +150,7 @@ namespace SaudiIntService
                             IssueDate = date,
                             ishotel = IsHotel,
                             Currency = Str(reader, "ISOCode") == "" ? "SAR" : Str(reader, "ISOCode"),
-                            BillingReference = isReturn ? Str(reader, "Notes") : "",
+                            BillingReference = isReturn ? Dec(reader, "SaleNumber").ToString("0") : "",
                             invoiceTypeCode = new InvoiceTypeCode { id = isReturn ? "381" : "388", Name = vat == "" ? "0200000" : "0100000" },
                             SupplierParty = Supplier,
                             CustomerName = Str(reader, "CustName"),
