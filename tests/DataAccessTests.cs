@@ -63,6 +63,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SettingsConnectionFailsRatherThanHandOnAnotherFlags()
+        {
+            DBConnection.Vertexinstance = null;
+            SqlConnection vertex = DBConnection.SqlConnection(NullLogger.Instance, 1, standIns.Setting(NewCatalog()));
+            Assert.Equal(30, vertex.ConnectionTimeout);
+
+            var setting = standIns.Setting(NewCatalog());
+            setting.FormInfo.Password = "secret";
+            DBConnection.Dttsinstance = null;
+            Assert.Throws<FormatException>(() => DBConnection.SqlConnection(NullLogger.Instance, 2, setting));
+        }
+
+        [Fact]
         public void TransactionCommitsOrRollsBack()
         {
             string catalog = NewCatalog();

@@ -9,8 +9,8 @@ using System.Net;
 namespace ClassLibrary
 {
     /// <summary>
-    /// Holds shared connections as static fields. Each call rewrites the shared connectionString,
-    /// so concurrent callers can race on it outside the lock.
+    /// Holds shared connections as static fields. Each thread builds its connection string in its
+    /// own connectionString, so concurrent callers do not race on it outside the lock.
     /// </summary>
     public sealed class DBConnection
     {
@@ -23,7 +23,7 @@ namespace ClassLibrary
         public static CommonDll.MSQLConnection instance11 = null;
         public static SqlConnection instance = null;
         private static readonly object padlock = new object();
-        static string connectionString = "";
+        [ThreadStatic] static string connectionString;
 
         private DBConnection()
         {
@@ -46,16 +46,17 @@ namespace ClassLibrary
                 {
                     Integrated_Security = "true";
                     connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
-                    + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;"; //0= no timeout
+                    + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;"; //30 seconds, then the open fails
                 }
                 else
                 {
                     connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
-                    + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;"; //0= no timeout
+                    + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;"; //30 seconds, then the open fails
                 }
                 lock (padlock)
                 {
                     instance11 = new CommonDll.MSQLConnection(connectionString);
+                    return instance11;
                 }
             }
             catch (Exception ex)
@@ -63,11 +64,11 @@ namespace ClassLibrary
                 _logger.LogError("connection login faild " + ex.Message);
                 return null;
             }
-            return instance11;
         }
         /// <summary>
         /// Flag 1 to 4 picks one cached connection, created once and reused afterwards. Any other
-        /// flag leaves instance unchanged, so the previous call's connection is returned.
+        /// flag leaves instance unchanged, so the previous call's connection is returned. An error
+        /// is logged and thrown.
         /// </summary>
         public static SqlConnection SqlConnection(ILogger _logger,int Flag, JsonSettingInfo JsonSettingInfo)
         {
@@ -79,12 +80,12 @@ namespace ClassLibrary
                 {
                     Integrated_Security = "true";
                     connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
-                        + "Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;"; //0= no timeout
+                        + "Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;"; //30 seconds, then the open fails
                 }
                 else
                 {
                     connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
-                        + "Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;"; //0= no timeout
+                        + "Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;"; //30 seconds, then the open fails
                 }
 
 
@@ -103,8 +104,7 @@ namespace ClassLibrary
                         else if (Flag == 4)
                             Syrianinstance = new SqlConnection(connectionString);
                     }
-                    // instance is shared too, so it is assigned inside the lock; the return reads
-                    // it after the lock is released.
+                    // instance is shared too, so it is assigned and returned inside the lock.
                     if (Flag == 1)
                         instance = Vertexinstance;
                     else if (Flag == 2)
@@ -113,14 +113,14 @@ namespace ClassLibrary
                         instance = Saudiinstance;
                     else if (Flag == 4)
                         instance = Syrianinstance;
+                    return instance;
                 }
             }
             catch (Exception ex)
             {
                 _logger.LogError("connection login faild " + ex.Message);
+                throw;
             }
-            // On an error this still returns whatever instance held before, not null.
-            return instance;
         }
     }
     
