@@ -54,7 +54,7 @@ namespace Tests
             var service = new Ralvarex_Integration_Service(logger);
             type.GetMethod("Process", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service, new object[] { null });
             var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < TimeSpan.FromSeconds(20) && !logger.Lines.Any(l => l.Contains("zero subsecriber") || l.Contains("in Main thrid") || l.Contains("يرجى تحديث")))
+            while (watch.Elapsed < TimeSpan.FromSeconds(20) && !logger.Lines.Any(l => l.Contains("zero subsecriber") || l.Contains("in Main thrid") || l.StartsWith("DTTSService") || l.Contains("يرجى تحديث")))
                 Thread.Sleep(50);
             Thread.Sleep(200);
             return logger.Lines.ToArray();
@@ -102,6 +102,16 @@ namespace Tests
             string[] log = Tick();
             File.Delete(Dir + "Authorize.json");
             Assert.Equal(new[] { "يرجى تحديث التطبيق إلى النسخة 99 أو أحدث. النسخة الحالية: 9.1." }, log);
+        }
+
+        [Fact]
+        public void FailingIntegrationIsLoggedAndTheServiceLivesOn()
+        {
+            WriteSetting();
+            File.WriteAllText(Dir + "Authorize.json", "{\"SubscriptionName\":\"Demo Company\",\"OId\":[1002],\"CheckAuthorizeDate\":\"" + DateTime.Now.ToString("s") + "\"}");
+            string[] log = Tick();
+            File.Delete(Dir + "Authorize.json");
+            Assert.Contains(log, l => l.StartsWith("DTTSService "));
         }
     }
 }

@@ -378,47 +378,86 @@ namespace StoreService
 
 
         /// <summary>
-        /// Exceptions raised after the first await are not seen by the catch blocks in Process.
+        /// Exceptions of an async void method are not seen by the catch blocks in Process, so each
+        /// integration catches and logs its own.
         /// </summary>
         private async void VertexService(UserInfoDTO UserInfoobj)
         {
-            VertexIntServiceSync._logger = _logger;
-            // Each integration reads a fixed SettingInfoList index: 1 Vertex, 2 DTTS, 5 Saudi, 6
-            // Syrian. The list must reach that index.
-            await VertexIntServiceSync.VertexServiceIntSync(VertexHistoryFilePath, UserInfoobj.SettingInfoList[1]);
+            try
+            {
+                VertexIntServiceSync._logger = _logger;
+                // Each integration reads a fixed SettingInfoList index: 1 Vertex, 2 DTTS, 5 Saudi, 6
+                // Syrian. The list must reach that index.
+                await VertexIntServiceSync.VertexServiceIntSync(VertexHistoryFilePath, UserInfoobj.SettingInfoList[1]);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("VertexService " + ex.Message);
+            }
         }
         private async void DTTSService(Subscribe _subscribe, UserInfoDTO UserInfoobj)
         {
-
-            // Throws when userCount has no value.
-            DTTSIntServiceSync.userCount = _subscribe.userCount.Value;
-            DTTSIntServiceSync.EmailTo = _subscribe.email;
-            await DTTSIntServiceSync.DTTSServiceIntSync(DttsHistoryFilePath, _logger, UserInfoobj.SettingInfoList[2]);
+            try
+            {
+                // Throws when userCount has no value.
+                DTTSIntServiceSync.userCount = _subscribe.userCount.Value;
+                DTTSIntServiceSync.EmailTo = _subscribe.email;
+                await DTTSIntServiceSync.DTTSServiceIntSync(DttsHistoryFilePath, _logger, UserInfoobj.SettingInfoList[2]);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("DTTSService " + ex.Message);
+            }
         }
 
         private async void SyrianService_Stage1(UserInfoDTO UserInfoobj)
         {
-            await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(SyrianHistoryFilePath, _logger, UserInfoobj.SettingInfoList[6]);
+            try
+            {
+                await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(SyrianHistoryFilePath, _logger, UserInfoobj.SettingInfoList[6]);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("SyrianService_Stage1 " + ex.Message);
+            }
         }
 
         private async void SyrianService_Stage2(UserInfoDTO UserInfoobj)
         {
-
-            await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(SyrianHistoryFilePath, _logger, UserInfoobj.SettingInfoList[6]);
+            try
+            {
+                await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(SyrianHistoryFilePath, _logger, UserInfoobj.SettingInfoList[6]);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("SyrianService_Stage2 " + ex.Message);
+            }
         }
         private async void SaudiService(UserInfoDTO UserInfoobj)
         {
-
-            _logger.LogInformation("FilePath" + FilePath);
-            // The Saudi data folder sits under the install path set in Process.
-            SaudiIntServiceSync.CurrentPath = FilePath + "Data/";
-            await SaudiIntServiceSync.SaudiServiceIntSync(SaudiHistoryFilePath, _logger, UserInfoobj.SettingInfoList[5]);
+            try
+            {
+                _logger.LogInformation("FilePath" + FilePath);
+                // The Saudi data folder sits under the install path set in Process.
+                SaudiIntServiceSync.CurrentPath = FilePath + "Data/";
+                await SaudiIntServiceSync.SaudiServiceIntSync(SaudiHistoryFilePath, _logger, UserInfoobj.SettingInfoList[5]);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("SaudiService " + ex.Message);
+            }
         }
 
         private async void MDSService(UserInfoDTO UserInfoobj)
         {
-
-            await MDSIntServiceSync.MdsServiceIntSync(MdsHistoryFilePath, _logger, UserInfoobj);
+            try
+            {
+                await MDSIntServiceSync.MdsServiceIntSync(MdsHistoryFilePath, _logger, UserInfoobj);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("MDSService " + ex.Message);
+            }
         }
 
         private async void SallaService(Subscribe _subscribe, UserInfoDTO UserInfoobj)
@@ -465,11 +504,17 @@ namespace StoreService
         }
         private async void ElbeviaWebService(UserInfoDTO UserInfoobj)
         {
-
-            PelteNiaSync.ElbeviaWebHistoryFilePath = ElbeviaWebHistoryFilePath;
-            PelteNiaSync.UserInfoObj = UserInfoobj;
-            PelteNiaSync._logger = _logger;
-            await PelteNiaSync.ElbeviaWebServiceIntSync();
+            try
+            {
+                PelteNiaSync.ElbeviaWebHistoryFilePath = ElbeviaWebHistoryFilePath;
+                PelteNiaSync.UserInfoObj = UserInfoobj;
+                PelteNiaSync._logger = _logger;
+                await PelteNiaSync.ElbeviaWebServiceIntSync();
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("ElbeviaWebService " + ex.Message);
+            }
         }
         protected override void OnStop()
         {
