@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using ClassLibrary;
+using CommonDll;
 using MDSIntServiceApi;
 using MdsIntService;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -97,6 +98,9 @@ namespace Tests
             Sql("INSERT INTO mnrUsers (ID, Number, Name) VALUES (NEWID(), 1, 'Sami')");
             Sql("INSERT INTO mnrUsers (ID, Number, Name) VALUES (NEWID(), 2, 'O''Neil')");
             Sql("INSERT INTO mnrStore (ID, Number, Name) VALUES (NEWID(), 1, 'Main')");
+            Guid group = Guid.NewGuid();
+            Sql("INSERT INTO mnrGrp (ID, Number, Name) VALUES ('" + group + "', 1, 'Top')");
+            Sql("INSERT INTO mnrGrp (ID, Number, Name, ParentID) VALUES (NEWID(), 2, 'Child', '" + group + "')");
             Guid bill1 = Guid.NewGuid(), bill2 = Guid.NewGuid();
             // BillDiscList null: a batch without discounts, which AddTotalBill skips.
             await SeedBills(new
@@ -112,6 +116,7 @@ namespace Tests
             var exported = (await new MDSServiceApi().MnrToMds(NullLogger.Instance)).Last();
             Assert.Equal(new[] { "Sami", "O'Neil" }, exported.UsersList.Select(u => u.Name));
             Assert.Single(exported.StoreList);
+            Assert.Equal(group, exported.GrpList.Single(g => g.Name == "Child").ParentID);
             Assert.Empty(exported.AccList);
             Assert.Equal(2L, Convert.ToInt64(Sql("SELECT COUNT(*) FROM mnrBill")));
             Assert.Equal(3.0, Convert.ToDouble(Sql("SELECT Qty1 FROM mnrBillItem WHERE mnrBillID = '" + bill1 + "'")));
@@ -166,6 +171,28 @@ namespace Tests
             var exported = (await new MDSServiceApi().MnrToMds(NullLogger.Instance)).Last();
             Assert.Equal(new[] { "Between", "New" }, exported.UsersList.Select(u => u.Name));
             Assert.Equal(imported, History().SuccessImportLastRunTime);
+        }
+
+        [Fact]
+        public async Task ExportOfATableThatCannotBeReadIsRecordedAsAFailure()
+        {
+            // A database without the account items table that the export reads.
+            Sql("INSERT INTO mnrDistOptions (flag, username, password) VALUES (2, 'mds', 'secret')");
+            Sql("DROP TABLE mnrAccItem");
+            int sent = (await new MDSServiceApi().MnrToMds(NullLogger.Instance)).Count;
+
+            await MDSIntServiceSync.MdsServiceIntSync(history, NullLogger.Instance, Settings());
+
+            Assert.Equal(sent, (await new MDSServiceApi().MnrToMds(NullLogger.Instance)).Count);
+            Assert.Null(History().SuccessExportLastRunTime);
+            // On a catalog without the MDS tables every table's read gives null, not an empty list.
+            MdsIntServiceQuery.connection = new MSQLConnection(standIns.ConnectionString("master"));
+            var query = new MdsIntServiceQuery();
+            Assert.All(new Func<object>[] { query.GetDistMultiAnswer, query.GetAcc, query.GetAccItem, query.GetQuizVisitAnswer,
+                query.GetDistUnitQuiz, query.GetRackPortion, query.GetRackPortionItem, query.GetDistContGrp, query.GetDistTerms,
+                query.GetFileInfo, query.GetCurHistory, query.GetFileOption, query.GetUserObject, query.GetUsers, query.GetUserDiscSec,
+                query.GetImage, query.GetDistSMS, query.GetGrp, query.GetGrpItem, query.GetCheckAcc, query.GetDistUnitLocation,
+                query.GetStore, query.GetMdsversion, query.GetDistPaths }, read => Assert.Null(read()));
         }
     }
 }

@@ -13,8 +13,8 @@ namespace MdsIntService
         /// <summary>
         /// Reads permission rows changed since the last successful export, ordered by Number. A
         /// failed Execute returns null and no rows returns an empty list, so callers can tell
-        /// "query failed" from "nothing changed". An exception is only logged, and the rows read
-        /// before it are still returned.
+        /// "query failed" from "nothing changed". An exception is logged and gives null as well,
+        /// not the rows read before it.
         /// </summary>
         public List<MnrUserObject> GetUserObject()
         {
@@ -80,9 +80,9 @@ namespace MdsIntService
             }
             catch (Exception ex)
             {
-                // The error is logged and not rethrown, so the caller gets whatever rows were
-                // added before the failure.
+                // The error is logged and not rethrown; null tells the caller the read failed.
                 _logger.LogError("select * from mnrUserObject " + ex.Message);
+                return null;
 
             }
             return list;
@@ -90,7 +90,7 @@ namespace MdsIntService
 
         /// <summary>
         /// Reads user rows changed since the last successful export, ordered by Number. It has the
-        /// same null, empty and partial-list rules as GetUserObject.
+        /// same null and empty-list rules as GetUserObject.
         /// </summary>
         public List<MnrUsers> GetUsers()
         {
@@ -150,6 +150,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrUsers " + ex.Message);
+                return null;
 
             }
             return list;
@@ -197,6 +198,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrUserDiscSec " + ex.Message);
+                return null;
 
             }
             return list;
@@ -246,6 +248,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrImage " + ex.Message);
+                return null;
 
             }
             return list;
@@ -293,6 +296,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrDistSMS " + ex.Message);
+                return null;
 
             }
             return list;
@@ -333,7 +337,6 @@ namespace MdsIntService
                             newItr.Code = RecordSet2.FldAsStr("Code");
                             newItr.Notes = RecordSet2.FldAsStr("Notes");
                             newItr.ParentID = RecordSet2.FldAsGUID("ParentID");
-                            newItr.ParentID = null;
                             newItr.Type = RecordSet2.FldAsInt("Type");
                             // The mask is read as a 64-bit integer and stored as double. A double
                             // holds integers exactly only up to 2^53 (9,007,199,254,740,992), so
@@ -351,6 +354,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrGrp " + ex.Message);
+                return null;
 
             }
             return list;
@@ -396,6 +400,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrGrpItem " + ex.Message);
+                return null;
 
             }
             return list;
@@ -449,6 +454,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrCheckAcc " + ex.Message);
+                return null;
 
             }
             return list;
@@ -499,6 +505,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrDistUnitLocation " + ex.Message);
+                return null;
             }
             return list;
         }
@@ -556,6 +563,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrStore " + ex.Message);
+                return null;
 
             }
             return list;
@@ -600,6 +608,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mdsversion " + ex.Message);
+                return null;
 
             }
             return list;
@@ -650,6 +659,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from MnrDISTPaths " + ex.Message);
+                return null;
 
             }
             return list;

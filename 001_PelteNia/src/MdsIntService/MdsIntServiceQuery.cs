@@ -176,9 +176,10 @@ namespace MdsIntService
             }
             catch (Exception ex)
             {
-                // This catch does not return null. The rows read before the exception are
-                // returned, so a failure mid-read gives a partial list.
+                // An exception returns null, so a failure mid-read is not taken for a complete
+                // list.
                 _logger.LogError("select * from mnrDistMultiAnswer " + ex.Message);
+                return null;
 
             }
             return lstDistquizMultiAnswers;
@@ -186,7 +187,7 @@ namespace MdsIntService
 
         /// <summary>
         /// Returns accounts changed since the last export, ordered by Number. Execute failure gives
-        /// null. An exception gives the rows read so far.
+        /// null, and so does an exception.
         /// </summary>
         public List<MnrAcc> GetAcc()
         {
@@ -253,9 +254,9 @@ namespace MdsIntService
             }
             catch (Exception ex)
             {
-                // There is no return here, so the method falls through and returns the list as
-                // built up to the exception.
+                // An exception returns null, not the list as built up to it.
                 _logger.LogError("select * from mnrAcc " + ex.Message);
+                return null;
             }
             return lstAccs;
         }
@@ -313,8 +314,9 @@ namespace MdsIntService
             }
             catch (Exception ex)
             {
-                // An exception returns the partial list, not null.
+                // An exception returns null, not the partial list.
                 _logger.LogError("select * from mnrAccItem " + ex.Message);
+                return null;
             }
             return lstAccitems;
         }
@@ -336,8 +338,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception below returns the rows read so
-                    // far.
+                    // Execute failure returns null, and so does an exception below.
                     if (!command.Execute())
                         return null;
 
@@ -370,8 +371,9 @@ namespace MdsIntService
             }
             catch (Exception ex)
             {
-                // An exception falls through to return the partial list.
+                // An exception returns null, not the partial list.
                 _logger.LogError("select * from mnrQuizVisitAnswer " + ex.Message);
+                return null;
             }
             return lstmnrQuizVisitAnswer;
         }
@@ -394,7 +396,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception returns the partial list.
+                    // Execute failure or an exception returns null.
                     if (!command.Execute())
                         return null;
 
@@ -423,6 +425,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrDistUnitQuiz " + ex.Message);
+                return null;
             }
             return lstMnrDistUnitQuiz;
         }
@@ -443,7 +446,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception returns the rows read so far.
+                    // Execute failure or an exception returns null.
                     if (!command.Execute())
                         return null;
 
@@ -471,6 +474,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrRackPortion " + ex.Message);
+                return null;
             }
             return lstMnrRackPortions;
         }
@@ -528,8 +532,9 @@ namespace MdsIntService
             }
             catch (Exception ex)
             {
-                // An exception returns the partial list.
+                // An exception returns null.
                 _logger.LogError("select * from mnrRackPortionItem " + ex.Message);
+                return null;
             }
             return lstrackPortionItems;
         }
@@ -551,7 +556,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception returns the partial list.
+                    // Execute failure or an exception returns null.
                     if (!command.Execute())
                         return null;
 
@@ -581,6 +586,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrDistContGrp " + ex.Message);
+                return null;
             }
             return lstDistContGrps;
         }
@@ -603,7 +609,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception returns the partial list.
+                    // Execute failure or an exception returns null.
                     if (!command.Execute())
                         return null;
 
@@ -632,6 +638,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrDistTerms " + ex.Message);
+                return null;
             }
             return lstDistTerms;
         }
@@ -653,7 +660,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception returns the partial list.
+                    // Execute failure or an exception returns null.
                     if (!command.Execute())
                         return null;
 
@@ -682,6 +689,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrFileInfo " + ex.Message);
+                return null;
             }
             return lstfileInfos;
         }
@@ -704,7 +712,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception returns the partial list.
+                    // Execute failure or an exception returns null.
                     if (!command.Execute())
                         return null;
 
@@ -732,6 +740,7 @@ namespace MdsIntService
             catch (Exception ex)
             {
                 _logger.LogError("select * from mnrCurHistory " + ex.Message);
+                return null;
             }
             return lstCurHistories;
         }
@@ -754,7 +763,7 @@ namespace MdsIntService
                 using (MSQLCommand command = new MSQLCommand(connection, statement))
                 {
 
-                    // Execute failure returns null. An exception returns the partial list.
+                    // Execute failure or an exception returns null.
                     if (!command.Execute())
                         return null;
 
@@ -794,8 +803,9 @@ namespace MdsIntService
             }
             catch (Exception ex)
             {
-                // An exception falls through to return the rows read before it.
+                // An exception returns null, not the rows read before it.
                 _logger.LogError("select * from mnrFileOption " + ex.Message);
+                return null;
             }
             return lstfileOptions;
         }
