@@ -2,13 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using ClassLibrary;
 using CommonDll;
+using MDSIntegration.Models;
+using MDSIntegration.ViewModels;
 using MDSIntServiceApi;
 using MdsIntService;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -139,6 +143,9 @@ namespace Tests
                 BillList = new[] { Bill(Guid.NewGuid(), 1), Bill(bill, 2), Bill(bill, 3) },
                 LogFileList = new[] { new { ID = Guid.NewGuid(), RecID = bill } }
             });
+            // A batch of log rows only, two of them with the same ID: none of its rows stays.
+            Guid log = Guid.NewGuid();
+            await SeedBills(new { LogFileList = new[] { new { ID = log }, new { ID = log }, new { ID = Guid.NewGuid() } } });
 
             await MDSIntServiceSync.MdsServiceIntSync(history, NullLogger.Instance, Settings());
 
@@ -193,6 +200,42 @@ namespace Tests
                 query.GetFileInfo, query.GetCurHistory, query.GetFileOption, query.GetUserObject, query.GetUsers, query.GetUserDiscSec,
                 query.GetImage, query.GetDistSMS, query.GetGrp, query.GetGrpItem, query.GetCheckAcc, query.GetDistUnitLocation,
                 query.GetStore, query.GetMdsversion, query.GetDistPaths }, read => Assert.Null(read()));
+        }
+
+        [Fact]
+        public void EntryPayAndLogWritersKeepAmountsAndDatesUnderACommaCultureAndReportAFailedInsert()
+        {
+            var connection = new MSQLConnection(standIns.ConnectionString(catalog));
+            MdsIntServiceQuery.connection = connection;
+            MdsIntServiceQuery._logger = NullLogger.Instance;
+            var query = new MdsIntServiceQuery();
+            DateTime date = new DateTime(2024, 5, 18);
+            var entry = new MnrEntryItem { ID = Guid.NewGuid(), DeBIT = 12.5, Class = "C1", Date = date };
+            var pay = new MnrPay { ID = Guid.NewGuid(), CurrencyVal = 1.5, Date = date, UpdatedAt = date };
+            var term = new MnrPayTerm { ID = Guid.NewGuid(), Val = 2.5, UpdatedAt = date };
+            var inserts = new Func<MSQLTransaction, bool>[] { t => query.AddEntryItem(entry, t, connection), t => query.AddPay(pay, t, connection), t => query.AddPayTerm(term, t, connection) };
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                MSQLTransaction transaction = connection.BeginTransaction();
+                Assert.All(inserts, insert => Assert.True(insert(transaction)));
+                transaction.Commit();
+                Assert.True(query.AddLogFile(new MdsToMnrViewModel { LogFileList = new List<MnrLogFile> { new MnrLogFile { ID = Guid.NewGuid(), LogTime = date } } }));
+                // The same rows again break the primary key: the insert is rolled back and its failure reaches the caller.
+                Assert.All(inserts, insert => Assert.ThrowsAny<SqlException>(() => insert(connection.BeginTransaction())));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                connection.Close();
+            }
+            Assert.Equal(12.5, Sql("SELECT DeBIT FROM mnrEntryItem"));
+            Assert.Equal("C1", Sql("SELECT Class FROM mnrEntryItem"));
+            Assert.Equal(date, Sql("SELECT Date FROM mnrEntryItem"));
+            Assert.Equal(1.5, Sql("SELECT CurrencyVal FROM mnrPay"));
+            Assert.Equal(2.5, Sql("SELECT Val FROM mnrPayTerm"));
+            Assert.Equal(date, Sql("SELECT LogTime FROM mnrLogFile"));
         }
     }
 }

@@ -2,6 +2,7 @@ using MDSIntegration.Models;
 using MDSIntegration.ViewModels;
 using Microsoft.Extensions.Logging;
 using System;
+using System.Globalization;
 using CommonDll;
 using ClassLibrary.GlobalModels;
 
@@ -22,21 +23,21 @@ namespace MdsIntService
                        + EntryItem.mnrEntryID.ToString() + "',"
                        + EntryItem.Number.ToString() + ",'"
                        + EntryItem.AccID.ToString() + "',"
-                       + EntryItem.DeBIT.ToString() + ","
-                       + EntryItem.Credit.ToString() + ",'"
+                       + EntryItem.DeBIT.ToString(CultureInfo.InvariantCulture) + ","
+                       + EntryItem.Credit.ToString(CultureInfo.InvariantCulture) + ",'"
                        + EntryItem.CurrencyID.ToString() + "', "
-                       + EntryItem.CurrencyVal.ToString() + ",'"
+                       + EntryItem.CurrencyVal.ToString(CultureInfo.InvariantCulture) + ",'"
                        + SqlText(EntryItem.Notes) + "','"
                        + EntryItem.SalesmanID.ToString() + "','"
                        + EntryItem.CostJobID.ToString() + "','"
                        + EntryItem.ContraAccID.ToString() + "','"
-                       + EntryItem.Date.ToString() + "' ,' "
+                       + EntryItem.Date.ToString(CultureInfo.InvariantCulture) + "' ,'"
                        + SqlText(EntryItem.Class) + "','"
                        + SqlText(EntryItem.Vendor) + "',"
-                       + EntryItem.CurrencyVal2.ToString() + ","
+                       + EntryItem.CurrencyVal2.ToString(CultureInfo.InvariantCulture) + ","
                        + EntryItem.ItemType.ToString() + ","
                        + EntryItem.TaxType.ToString() + ","
-                       + EntryItem.Tax.ToString() + ",'";
+                       + EntryItem.Tax.ToString(CultureInfo.InvariantCulture) + ",'";
                     SqlStrQuery += SqlText(EntryItem.EntityName) + "','"
                        + SqlText(EntryItem.TaxNum) + "','"
                        + SqlText(EntryItem.InvoiceNum) + "','"
@@ -52,6 +53,7 @@ namespace MdsIntService
             {
                 _logger.LogError("insert into  mnrEntryItem " + ex.Message + "where id  " + EntryItem.ID.ToString());
                 transaction.Rollback();
+                throw;
             }
             return true;
 
@@ -66,17 +68,17 @@ namespace MdsIntService
                     SqlStrQuery = "INSERT INTO  mnrPay(ID ,Number, Date, Notes ,CurrencyID  ,CurrencyVal ,PayTypeID , AccID ,BranchID , CostJobID ,SalesmanID,UserID,UpdatedAt) VALUES ('"
                         + Pay.ID.ToString() + "','"
                         + Pay.Number.ToString() + "','"
-                        + Pay.Date.ToString() + "','"
+                        + Pay.Date.ToString(CultureInfo.InvariantCulture) + "','"
                         + SqlText(Pay.Notes) + "','"
                         + Pay.CurrencyID.ToString() + "','"
-                        + Pay.CurrencyVal.ToString() + "','"
+                        + Pay.CurrencyVal.ToString(CultureInfo.InvariantCulture) + "','"
                         + Pay.PayTypeID.ToString() + "','"
                         + Pay.AccID.ToString() + "','"
                         + Pay.BranchID.ToString() + "','"
                         + Pay.CostJobID.ToString() + "','";
                     SqlStrQuery += Pay.SalesmanID.ToString() + "','"
                         + Pay.UserID.ToString() + "','"
-                        + Pay.UpdatedAt.ToString()
+                        + Pay.UpdatedAt.ToString(CultureInfo.InvariantCulture)
                         + "')";
 
 
@@ -89,6 +91,7 @@ namespace MdsIntService
             {
                 _logger.LogError("insert into  mnrPay " + ex.Message + "where id  " + Pay.ID.ToString());
                 transaction.Rollback();
+                throw;
             }
             return true;
 
@@ -105,11 +108,11 @@ namespace MdsIntService
                         + PayTerm.ID.ToString() + "','"
                         + PayTerm.ParentID.ToString() + "',"
                         + PayTerm.Number.ToString() + ","
-                        + PayTerm.Val.ToString() + ","
+                        + PayTerm.Val.ToString(CultureInfo.InvariantCulture) + ","
                         + PayTerm.Type.ToString() + ",";
                     SqlStrQuery += PayTerm.Cnt.ToString() + ",'"
                         + SqlText(PayTerm.Notes) + "','"
-                        + PayTerm.UpdatedAt.ToString()
+                        + PayTerm.UpdatedAt.ToString(CultureInfo.InvariantCulture)
                         + "')";
 
 
@@ -121,6 +124,7 @@ namespace MdsIntService
             {
                 _logger.LogError("insert into  mnrPayTerm " + ex.Message + "where id  " + PayTerm.ID.ToString());
                 transaction.Rollback();
+                throw;
             }
             return true;
 
@@ -167,7 +171,7 @@ namespace MdsIntService
                        + LogFile.ID.ToString() + "','"
                        + LogFile.UserID.ToString() + "'," 
                        + LogFile.DID.ToString() + ",'" +
-                         LogFile.LogTime.ToString() + "','" +
+                         LogFile.LogTime.ToString(CultureInfo.InvariantCulture) + "','" +
                          SqlText(LogFile.Computer) + "','" +
                          SqlText(LogFile.SysUser) + "'," +
                          LogFile.Type.ToString() + "," +
@@ -175,8 +179,8 @@ namespace MdsIntService
                          LogFile.RecID.ToString() + "','" +
                          SqlText(LogFile.RecNum) + "','" +
                          LogFile.RecTypeID.ToString() + "','" +
-                         LogFile.FromDate.ToString() + "','" +
-                         LogFile.ToDate.ToString() + "','";
+                         LogFile.FromDate.ToString(CultureInfo.InvariantCulture) + "','" +
+                         LogFile.ToDate.ToString(CultureInfo.InvariantCulture) + "','";
                     SqlStrQuery += LogFile.CustID.ToString() + "','" +
                                 LogFile.AccID.ToString() + "','" +
                                 LogFile.GrpID.ToString() + "','" +
@@ -193,7 +197,7 @@ namespace MdsIntService
                                 SqlText(LogFile.Str2) + "','" +
                                 SqlText(LogFile.Str3) + "','" +
                                 SqlText(LogFile.Str4) + "','" +
-                                LogFile.UpdatedAt.ToString() +
+                                LogFile.UpdatedAt.ToString(CultureInfo.InvariantCulture) +
                                 "')";
                    
 
@@ -207,6 +211,7 @@ namespace MdsIntService
             {
                 _logger.LogError("insert into  mnrLogFile " + ex.Message + "where id  " + LogFile.ID.ToString());
                 transaction.Rollback();
+                throw;
             }
             return true;
 
