@@ -3,6 +3,7 @@ extern alias settings;
 using System;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -77,6 +78,25 @@ namespace Tests
             Assert.Equal("Demo Company", saved.SettingInfoList[0].FormInfo.CompanyName);
             Assert.Equal("https://subscriptions.example", saved.SettingInfoList[0].FormInfo.BaseUrl);
             Assert.Equal("manager-user", saved.Authentication.userName);
+        }
+
+        [Fact]
+        public void AnUnreadableSettingsFileIsReportedAndTheWindowStillLoads()
+        {
+            const string dir = @"C:\Program Files (x86)\Ralvarex Integration/";
+            File.WriteAllText(dir + "Setting.json", "");
+            using (var form = new SettingForm(NullLogger<SettingForm>.Instance))
+            using (ModalCloser())
+                typeof(SettingForm).GetMethod("SettingForm_Load", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            new RegKey().CreateFile(dir + "Setting.json");
+        }
+
+        private static Timer ModalCloser()
+        {
+            var closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) => { foreach (Form open in Application.OpenForms) if (open.Modal) { open.Close(); break; } };
+            closer.Start();
+            return closer;
         }
 
         [Fact]

@@ -108,10 +108,11 @@ namespace RentaRa
         private void InitializeNavigationControl()
         {
             // The order of this list is the index used by AddPanelToTab, SaveSettings and the load
-            // code. Keep it aligned with the SettingInfoList positions.
+            // code. Keep it aligned with the SettingInfoList positions. The General page is kept in
+            // its field from here, since the end of SettingForm_Load uses it even when the load fails.
             userControls = new List<UserControl>
             {
-                new GeneralService(AppVersion,_logger),
+                (GeneralService = new GeneralService(AppVersion,_logger)),
                 new VertexService(_logger),
                 new DTTSService(_logger),
                 new MDSService(_logger),
@@ -258,7 +259,9 @@ namespace RentaRa
         private void General_UserControlButtonClicked(object sender, EventArgs e)
         {
             // Module tabs are placed from page 1 onward, because page 0 is General. Visibility
-            // here follows the General page's authorization flags, not SubscribeGlobal.
+            // here follows the General page's authorization flags, not SubscribeGlobal. The module
+            // pages added before (by load or an earlier check) are removed first, so none is doubled.
+            while (tabControl1.TabPages.Count > 1) tabControl1.TabPages.RemoveAt(1);
             TabsCount = 1;
             if (GeneralService.IsVertexAuthorization)
             {
