@@ -91,6 +91,91 @@ namespace Tests
             new RegKey().CreateFile(dir + "Setting.json");
         }
 
+        [Fact]
+        public void PagesSavedWithABadIntervalReturnTheEntryLastLoadedOrSaved()
+        {
+            var entry = new ClassLibrary.JsonSettingInfo();
+            entry.FormInfo.Servername = standIns.SqlServerName;
+            entry.FormInfo.DbSql = "ErpA";
+            entry.FormInfo.Password = ClassLibrary.Cryptography.EncryptPlainTextToCipherText("pw");
+            entry.FormInfo.ConnectionType = true;
+            entry.FormInfo.ExportSyncInterval = entry.FormInfo.ImportSyncInterval = entry.FormInfo.AccDetermined = 5;
+            entry.FormInfo.ExportStartTime = entry.FormInfo.ImportStartTime = "10:30:00";
+            string history = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
+            var vertex = new VertexService(NullLogger.Instance);
+            vertex.LoadVertexPage(NullLogger.Instance, entry, history);
+            var dtts = new DTTSService(NullLogger.Instance);
+            dtts.UserInfoobj = new ClassLibrary.UserInfoDTO();
+            dtts.UserInfoobj.SettingInfoList.AddRange(new[] { new ClassLibrary.JsonSettingInfo(), new ClassLibrary.JsonSettingInfo(), entry });
+            dtts.LoadDTTSPage(NullLogger.Instance, history);
+            var elbevia = new ElbeviaWebService(NullLogger.Instance);
+            ElbeviaWebService.JsonSettingInfo = entry;
+            ElbeviaWebService.ElbeviaWebHistoryFilePath = history;
+            elbevia.LoadElbeviaWebPage();
+            Field<TextBox>(vertex, "textSyncImport").Text = Field<TextBox>(dtts, "textAccDetermined").Text = Field<TextBox>(elbevia, "textSyncExport").Text = "";
+            foreach (var saved in new[] { vertex.SaveVertexPage(), dtts.SaveDTTSPage(), elbevia.SaveElbeviaWebPage() })
+            {
+                Assert.Equal(5, saved.FormInfo.ExportSyncInterval);
+                Assert.Equal("10:30:00", saved.FormInfo.ExportStartTime);
+                Assert.True(saved.FormInfo.ConnectionType);
+                Assert.Equal(5, saved.FormInfo.AccDetermined);
+            }
+
+            // A good save, then the database list (asked of master), then a bad save.
+            Field<TextBox>(vertex, "textSyncImport").Text = Field<TextBox>(dtts, "textAccDetermined").Text = "7";
+            foreach (var page in new Tuple<UserControl, Func<ClassLibrary.JsonSettingInfo>, string>[] { Tuple.Create((UserControl)vertex, (Func<ClassLibrary.JsonSettingInfo>)vertex.SaveVertexPage, "Databaserefresh_Click_1"), Tuple.Create((UserControl)dtts, (Func<ClassLibrary.JsonSettingInfo>)dtts.SaveDTTSPage, "Databaserefresh_Click") })
+            {
+                Field<TextBox>(page.Item1, "textSyncExport").Text = "7";
+                Assert.Equal(7, page.Item2().FormInfo.ExportSyncInterval);
+                using (ModalCloser())
+                    page.Item1.GetType().GetMethod(page.Item3, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page.Item1, new object[] { null, EventArgs.Empty });
+                Field<TextBox>(page.Item1, "textSyncExport").Text = "seven";
+                var kept = page.Item2();
+                Assert.Equal(7, kept.FormInfo.ExportSyncInterval);
+                Assert.Equal("ErpA", kept.FormInfo.DbSql);
+            }
+        }
+
+        [Fact]
+        public void VertexRefreshShowsTheLaterOfTheImportAndExportSuccesses()
+        {
+            string history = Path.GetTempFileName();
+            var imported = new DateTime(2025, 1, 3, 9, 0, 0);
+            File.WriteAllText(history, Newtonsoft.Json.JsonConvert.SerializeObject(new ClassLibrary.SynchTimeInfo { SuccessExportLastRunTime = imported.AddDays(-2), FailedLastRunTime = imported.AddDays(-1), SuccessImportLastRunTime = imported }));
+            var vertex = new VertexService(NullLogger.Instance);
+            vertex.LoadVertexPage(NullLogger.Instance, new ClassLibrary.JsonSettingInfo(), history);
+            vertex.Refreshbutton_Click();
+            Assert.Equal(imported.ToString(), Field<Label>(vertex, "ServiceDate").Text);
+        }
+
+        [Fact]
+        public void ElbeviaWebPageKeepsItsServerAndDatabaseAndReportsEveryFailedTest()
+        {
+            var entry = new ClassLibrary.JsonSettingInfo();
+            entry.FormInfo.Servername = standIns.SqlServerName;
+            entry.FormInfo.DbSql = "ErpA";
+            entry.FormInfo.Username = StandIns.SqlUser;
+            entry.FormInfo.Password = ClassLibrary.Cryptography.EncryptPlainTextToCipherText(StandIns.SqlPassword);
+            entry.FormInfo.ConnectionType = true;
+            var page = new ElbeviaWebService(NullLogger.Instance);
+            ElbeviaWebService.JsonSettingInfo = entry;
+            ElbeviaWebService.ElbeviaWebHistoryFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
+            page.LoadElbeviaWebPage();
+            Assert.Equal(standIns.SqlServerName, Field<ComboBox>(page, "ServerComboBox").Text);
+            Assert.Equal("ErpA", Field<ComboBox>(page, "DatabasecomboBox").Text);
+
+            Field<CheckBox>(page, "ConnectionType").Checked = false;
+            MethodInfo test = typeof(ElbeviaWebService).GetMethod("TestConnect_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (string password in new[] { StandIns.SqlPassword, "it's" })
+            {
+                Field<TextBox>(page, "textPassword").Text = password;
+                using (ModalCloser())
+                    test.Invoke(page, new object[] { null, EventArgs.Empty });
+                Assert.Equal("ErpA", ElbeviaWebService.JsonSettingInfo.FormInfo.DbSql);
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Visible && f.Text == "Loading data...");
+            }
+        }
+
         private static Timer ModalCloser()
         {
             var closer = new Timer { Interval = 200 };

@@ -42,6 +42,11 @@ namespace RentaRa.Resources
         /// first.
         /// </summary>
         private static string _DttsHistoryFilePath;
+        /// <summary>
+        /// The entry last loaded or saved; SaveDTTSPage returns it when a number box does not hold
+        /// a whole number, so the stored settings are kept.
+        /// </summary>
+        private JsonSettingInfo _SavedJsonSettingInfo = new JsonSettingInfo();
         private static double _AppVersion;
         /// <summary>
         /// Must be assigned before LoadDTTSPage or LoadDTTAccDetermine, because both index its
@@ -84,7 +89,7 @@ namespace RentaRa.Resources
             {
                 // Index 2 is the entry this page edits. A null UserInfoobj or a shorter list
                 // throws here, and the catch at the end only logs it, so the controls stay empty.
-                var DTTSSetting = UserInfoobj.SettingInfoList[2];
+                var DTTSSetting = _SavedJsonSettingInfo = UserInfoobj.SettingInfoList[2];
 
                 _DttsHistoryFilePath = DttsHistoryFilePath;
                 this.textUsername.Text = DTTSSetting.FormInfo.Username;
@@ -320,7 +325,7 @@ namespace RentaRa.Resources
                 this.JsonSettingInfo.FormInfo.ExportTime = ExportTime.SelectedIndex;
                 this.JsonSettingInfo.FormInfo.ImportTime = ImportTime.SelectedIndex;
                 // A non-numeric interval makes int.Parse throw, so copying stops at that field.
-                // The catch logs it, and the partly filled object is still returned.
+                // The catch logs it and returns the entry last loaded or saved instead.
                 this.JsonSettingInfo.FormInfo.ExportSyncInterval = int.Parse(textSyncExport.Text);
                 this.JsonSettingInfo.FormInfo.ImportSyncInterval = int.Parse(textSyncImport.Text);
                 // TimeOfDay keeps only the clock part, e.g. 14:30:00. LoadDTTSPage assigns this
@@ -331,11 +336,12 @@ namespace RentaRa.Resources
                 this.JsonSettingInfo.FormInfo.ImportEndTime = ImportEndTime.Value.TimeOfDay.ToString();
                 this.JsonSettingInfo.FormInfo.ConnectionType = ConnectionType.Checked;
                 this.JsonSettingInfo.FormInfo.AccDetermined = int.Parse(textAccDetermined.Text);
-
+                _SavedJsonSettingInfo = JsonSettingInfo;
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
+                return _SavedJsonSettingInfo;
             }
             return JsonSettingInfo;
         }
@@ -436,10 +442,9 @@ namespace RentaRa.Resources
                 {
 
 
-                    JsonSettingInfo Setting = JsonSettingInfo;
-                    // Points the shared settings at master, because sys.databases can be read from
-                    // there regardless of the database chosen before. The user's selection is set
-                    // again through DatabasecomboBox_SelectedIndexChanged.
+                    JsonSettingInfo Setting = JsonConvert.DeserializeObject<JsonSettingInfo>(JsonConvert.SerializeObject(JsonSettingInfo));
+                    // Points a copy of the settings at master, because sys.databases can be read
+                    // from there regardless of the database chosen before.
                     Setting.FormInfo.DbSql = "master";
                     DBConnection.Dttsinstance = null;
                     conDataBase = DBConnection.SqlConnection(_logger, 2, Setting);

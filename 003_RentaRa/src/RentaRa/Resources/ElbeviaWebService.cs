@@ -133,9 +133,10 @@ namespace RentaRa.Resources
                 // settings and rebuilds the connection string.
                 textPassword.Text = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
                 textSyncExport.Text = JsonSettingInfo.FormInfo.ExportSyncInterval.ToString();
-                ConnectionType.Checked = JsonSettingInfo.FormInfo.ConnectionType;
                 ServerComboBox.Text = JsonSettingInfo.FormInfo.Servername;
                 DatabasecomboBox.Text = JsonSettingInfo.FormInfo.DbSql;
+                // Set after the server box, whose text the changed handler copies into the settings.
+                ConnectionType.Checked = JsonSettingInfo.FormInfo.ConnectionType;
 
                 // A missing history file is created with a default SynchTimeInfo, so the read
                 // below always has JSON to parse.
@@ -229,10 +230,12 @@ namespace RentaRa.Resources
         }
         /// <summary>
         /// This replaces the shared settings object with a fresh one, so anything not copied here
-        /// is reset to its defaults.
+        /// is reset to its defaults. When the interval is not a whole number, the object held
+        /// before (the entry last loaded or saved, with the page's edits) is kept and returned.
         /// </summary>
         public JsonSettingInfo SaveElbeviaWebPage()
         {
+            JsonSettingInfo SavedJsonSettingInfo = JsonSettingInfo;
             JsonSettingInfo = new JsonSettingInfo();
             try
             {
@@ -250,8 +253,8 @@ namespace RentaRa.Resources
                 {
                     JsonSettingInfo.FormInfo.ExportTime = 0;
                 }
-                // int.Parse throws on empty or non-numeric text. The catch then returns the object
-                // with the times and ConnectionType still at their defaults.
+                // int.Parse throws on empty or non-numeric text. The catch then puts back the
+                // object held before.
                 JsonSettingInfo.FormInfo.ExportSyncInterval = int.Parse(textSyncExport.Text);
                 // TimeOfDay text, such as 23:59 giving "23:59:00", is the form LoadElbeviaWebPage
                 // feeds back into the picker.
@@ -263,6 +266,7 @@ namespace RentaRa.Resources
             catch (Exception ex)
             {
                 _logger.LogError("SaveElbeviaWebPage :" + ex.Message);
+                JsonSettingInfo = SavedJsonSettingInfo;
             }
             return JsonSettingInfo;
         }
@@ -439,10 +443,10 @@ namespace RentaRa.Resources
                     DbConection.Close();
                 }
             }
-            catch (SqlException ex)
+            catch (Exception ex)
             {
                 loadingForm.Hide();
-                // Only SqlException is handled here.
+                // A malformed connection string fails here too, as a failed connection.
                 MessageBox.Show("Connection failed. Error: " + ex.Message);
             }
 

@@ -39,6 +39,11 @@ namespace RentaRa.Resources
         /// false, and Refreshbutton_Click then throws in File.WriteAllText.
         /// </summary>
         private static string _VertexHistoryFilePath;
+        /// <summary>
+        /// The entry last loaded or saved; SaveVertexPage returns it when an interval is not a
+        /// whole number, so the stored settings are kept.
+        /// </summary>
+        private JsonSettingInfo _SavedJsonSettingInfo = new JsonSettingInfo();
         
         public VertexService(ILogger plogger)
         {
@@ -77,6 +82,7 @@ namespace RentaRa.Resources
             try
             {
                 _VertexHistoryFilePath = VertexHistoryFilePath;
+                _SavedJsonSettingInfo = JsonSettingInfo;
                 textUsername.Text = JsonSettingInfo.FormInfo.Username;
                 // The password is stored encrypted; it is decrypted for display, and
                 // textPassword_TextChanged_1 fires on this assignment and writes it back encrypted
@@ -185,9 +191,8 @@ namespace RentaRa.Resources
         }
         /// <summary>
         /// Reads every value straight from the controls. If either interval box is not a whole
-        /// number, int.Parse throws and the error is logged. The returned object then keeps the
-        /// server, login, password, database and unit indexes, and the time fields keep their
-        /// defaults.
+        /// number, int.Parse throws, the error is logged and the entry last loaded or saved is
+        /// returned unchanged.
         /// </summary>
         public JsonSettingInfo SaveVertexPage()
         {
@@ -222,11 +227,13 @@ namespace RentaRa.Resources
                 JsonSettingInfo.FormInfo.ImportEndTime = ImportEndTime.Value.TimeOfDay.ToString();
 
                 JsonSettingInfo.FormInfo.ConnectionType = ConnectionType.Checked;
+                _SavedJsonSettingInfo = JsonSettingInfo;
             }
             catch (Exception ex)
             {
 
                 _logger.LogError(ex.Message);
+                return _SavedJsonSettingInfo;
             }
 
             return JsonSettingInfo;
@@ -297,9 +304,9 @@ namespace RentaRa.Resources
                 SqlConnection con = new SqlConnection();
                 try
                 {
-                    JsonSettingInfo JsonSettingInfo2 = this.JsonSettingInfo;
+                    JsonSettingInfo JsonSettingInfo2 = JsonConvert.DeserializeObject<JsonSettingInfo>(JsonConvert.SerializeObject(this.JsonSettingInfo));
                     // The list comes from sys.databases, so the connection is requested with
-                    // master as the database.
+                    // master as the database, on a copy that leaves the chosen database as it is.
                     JsonSettingInfo2.FormInfo.DbSql = "master";
 
                     DBConnection.Vertexinstance = null;
@@ -453,21 +460,26 @@ namespace RentaRa.Resources
            
             SynchTimeInfoObj = JsonConvert.DeserializeObject<SynchTimeInfo>(ServiceSetting.RegKey.ReadFile(_VertexHistoryFilePath));
 
-            // Unlike LoadVertexPage, only the export success time is compared with the failure
-            // time here. An import success therefore never turns the icon green in this method.
-            if (DateTime.Compare(SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 01, 01), SynchTimeInfoObj.FailedLastRunTime ?? new DateTime(1980, 01, 01)) == -1)
+            // As in LoadVertexPage, the later of the export and import success times is compared
+            // with the failure time.
+            DateTime Lasttime = SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 01, 01);
+            if (DateTime.Compare(Lasttime, SynchTimeInfoObj.SuccessImportLastRunTime ?? new DateTime(1980, 01, 01)) <= 0)
+            {
+                Lasttime = SynchTimeInfoObj.SuccessImportLastRunTime ?? new DateTime(1980, 01, 01);
+            }
+            if (DateTime.Compare(Lasttime, SynchTimeInfoObj.FailedLastRunTime ?? new DateTime(1980, 01, 01)) == -1)
             {
                 ServiceStatusImage.Image = Properties.Resources.Red;
                 ServiceDate.Text = SynchTimeInfoObj.FailedLastRunTime.ToString();
                 ErrorMsg.Visible = true;
             }
-            else if (DateTime.Compare(SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 01, 01), SynchTimeInfoObj.FailedLastRunTime ?? new DateTime(1980, 01, 01)) == 1)
+            else if (DateTime.Compare(Lasttime, SynchTimeInfoObj.FailedLastRunTime ?? new DateTime(1980, 01, 01)) == 1)
             {
                 ServiceStatusImage.Image = Properties.Resources.Green;
-                ServiceDate.Text = SynchTimeInfoObj.SuccessExportLastRunTime.ToString();
+                ServiceDate.Text = Lasttime.ToString();
                 ErrorMsg.Visible = false;
             }
-            else if (DateTime.Compare(SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 01, 01), SynchTimeInfoObj.FailedLastRunTime ?? new DateTime(1980, 01, 01)) == 0)
+            else if (DateTime.Compare(Lasttime, SynchTimeInfoObj.FailedLastRunTime ?? new DateTime(1980, 01, 01)) == 0)
             {
                 ServiceStatusImage.Image = Properties.Resources.Blue;
                 ServiceDate.Text = "";
