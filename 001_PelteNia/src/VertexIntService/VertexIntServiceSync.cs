@@ -94,10 +94,16 @@ namespace VertexIntService
                 Boolean check = Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ImportStartTime.ToString(), JsonSettingInfo.FormInfo.ImportEndTime);
                 if (ImportCurrentTime > SuccessImportLastRunTime && check)
                 {
-                    await Import(JsonSettingInfo);
-                    // Import always returns true once its catch has logged the error, so this
-                    // records an import run even after a failed or partial import.
-                    regKeyobj.Write(_logger, ImportFlag, VertexHistoryFilePath, SynchTimeInfoObj);
+                    // A failed import records flag 2, so the next due time still counts from
+                    // the last successful import, as for the export below.
+                    if (await Import(JsonSettingInfo))
+                    {
+                        regKeyobj.Write(_logger, ImportFlag, VertexHistoryFilePath, SynchTimeInfoObj);
+                    }
+                    else
+                    {
+                        regKeyobj.Write(_logger, 2, VertexHistoryFilePath, SynchTimeInfoObj);
+                    }
                 }
                 // The export due time is computed after the import has finished. An import that
                 // takes a long time can therefore push the export check later within the same
@@ -156,13 +162,13 @@ namespace VertexIntService
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
                     a = "true";
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 else
                 {
                     // This string is the same as the integrated-security branch except for the
-                    // flag. Connect Timeout=0 makes the open wait indefinitely.
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                    // flag. Connect Timeout=30 gives up on an unreachable server after 30 seconds.
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
 
                 Vertexinstance_Connection = new SqlConnection(connectionstring);
@@ -236,6 +242,7 @@ namespace VertexIntService
             {
                 _logger.LogError("error in vertex import" + ex.Message);
                 Vertexinstance_Connection.Close();
+                return false;
             }
             return true;
         }
@@ -250,11 +257,11 @@ namespace VertexIntService
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
                     a = "true";
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 else
                 {
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 connection = new SqlConnection(connectionstring);
                 connection.Open();
