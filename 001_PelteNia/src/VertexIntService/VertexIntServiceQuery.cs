@@ -6,6 +6,7 @@ using System.Linq;
 using System.Data;
 using System.Resources;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.Extensions.Logging;
@@ -1062,7 +1063,8 @@ namespace VertexIntService
 
                     // The quantity is given in the item's default unit. Qty1 is the base unit, and
                     // unit n equals UnitNRate base units. Example: with DefUnit 1, Qty 24 and
-                    // Unit2Rate 12, Qty2 is 2. With DefUnit 2, Qty 2 and Unit2Rate 12, Qty1 is 24.
+                    // Unit2Rate 12, Qty2 is 2. With DefUnit 2, Qty 2 and Unit2Rate 12, Qty1 is 24,
+                    // and the other units are worked out from that Qty1.
                     // A zero rate gives 0 instead of dividing by zero. A DefUnit outside 1–5
                     // leaves all five quantities unset.
                     BillItem.Unit = Prodrec.DefUnit;
@@ -1079,31 +1081,31 @@ namespace VertexIntService
                         case 2:
                             BillItem.Qty2 = Prodrec.Qty;
                             BillItem.Qty1 = Prodrec.Qty * Prodrec.Unit2Rate;
-                            BillItem.Qty3 = Prodrec.Unit3Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit3Rate;
-                            BillItem.Qty4 = Prodrec.Unit4Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit4Rate;
-                            BillItem.Qty5 = Prodrec.Unit5Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit5Rate;
+                            BillItem.Qty3 = Prodrec.Unit3Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit3Rate;
+                            BillItem.Qty4 = Prodrec.Unit4Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit4Rate;
+                            BillItem.Qty5 = Prodrec.Unit5Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit5Rate;
                             break;
                         case 3:
                             BillItem.Qty3 = Prodrec.Qty;
                             BillItem.Qty1 = Prodrec.Qty * Prodrec.Unit3Rate;
-                            BillItem.Qty2 = Prodrec.Unit2Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit2Rate;
-                            BillItem.Qty4 = Prodrec.Unit4Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit4Rate;
-                            BillItem.Qty5 = Prodrec.Unit5Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit5Rate;
+                            BillItem.Qty2 = Prodrec.Unit2Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit2Rate;
+                            BillItem.Qty4 = Prodrec.Unit4Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit4Rate;
+                            BillItem.Qty5 = Prodrec.Unit5Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit5Rate;
                             break;
                         case 4:
                             BillItem.Qty4 = Prodrec.Qty;
                             BillItem.Qty1 = Prodrec.Qty * Prodrec.Unit4Rate;
 
-                            BillItem.Qty3 = Prodrec.Unit3Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit3Rate;
-                            BillItem.Qty2 = Prodrec.Unit2Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit2Rate;
-                            BillItem.Qty5 = Prodrec.Unit5Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit5Rate;
+                            BillItem.Qty3 = Prodrec.Unit3Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit3Rate;
+                            BillItem.Qty2 = Prodrec.Unit2Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit2Rate;
+                            BillItem.Qty5 = Prodrec.Unit5Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit5Rate;
                             break;
                         case 5:
                             BillItem.Qty5 = Prodrec.Qty;
                             BillItem.Qty1 = Prodrec.Qty * Prodrec.Unit5Rate;
-                            BillItem.Qty3 = Prodrec.Unit3Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit3Rate;
-                            BillItem.Qty2 = Prodrec.Unit2Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit2Rate;
-                            BillItem.Qty4 = Prodrec.Unit4Rate == 0 ? 0 : Prodrec.Qty / Prodrec.Unit4Rate;
+                            BillItem.Qty3 = Prodrec.Unit3Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit3Rate;
+                            BillItem.Qty2 = Prodrec.Unit2Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit2Rate;
+                            BillItem.Qty4 = Prodrec.Unit4Rate == 0 ? 0 : BillItem.Qty1 / Prodrec.Unit4Rate;
                             break;
                         default:
                             break;
@@ -1442,8 +1444,8 @@ namespace VertexIntService
         }
 
         /// <summary>
-        /// Inserts one bill line. Numbers and IDs are written into the SQL text, and only vendor,
-        /// notes and class are sent as parameters, with null turned into "".
+        /// Inserts one bill line. Numbers (in the invariant culture) and IDs are written into the
+        /// SQL text, and only vendor, notes and class are sent as parameters, with null turned into "".
         /// </summary>
         public static bool AddBillItem(VertexIntClassLibrary.BillItemRec BillItem)
         {
@@ -1462,11 +1464,11 @@ namespace VertexIntService
 
                 MatQueryString += " VALUES('" + ID.ToString() + "','" + BillItem.mnrBillID.ToString() + "'," + BillItem.Number.ToString() + ",'";
                 MatQueryString += BillItem.MatID.ToString() + "','" + BillItem.StoreID.ToString() + "','" + BillItem.CostJobID.ToString() + "',";
-                MatQueryString += " " + BillItem.Qty1.ToString() + "," + BillItem.Qty2.ToString() + "," + BillItem.Qty3.ToString() + "," + BillItem.Qty4.ToString() + "," + BillItem.Qty5.ToString() + ",";
-                MatQueryString += " " + BillItem.Unit.ToString() + ", " + BillItem.Price.ToString() + " , " + BillItem.Disc.ToString() + "," + BillItem.Extra.ToString() + ",";
-                MatQueryString += " " + BillItem.Bonus1.ToString() + ", " + BillItem.Bonus2.ToString() + " , " + BillItem.Bonus3.ToString() + "," + BillItem.Bonus4.ToString() + "," + BillItem.Bonus5.ToString() + ",";
-                MatQueryString += " " + BillItem.CostItem.ToString() + ", @Vendor , " + BillItem.VAT.ToString() + "," + BillItem.VATRatio.ToString() + ",";
-                MatQueryString += " @Notes , " + BillItem.Length.ToString() + " , " + BillItem.Width.ToString() + " ," + BillItem.Height.ToString() + ",";
+                MatQueryString += " " + BillItem.Qty1.ToString(CultureInfo.InvariantCulture) + "," + BillItem.Qty2.ToString(CultureInfo.InvariantCulture) + "," + BillItem.Qty3.ToString(CultureInfo.InvariantCulture) + "," + BillItem.Qty4.ToString(CultureInfo.InvariantCulture) + "," + BillItem.Qty5.ToString(CultureInfo.InvariantCulture) + ",";
+                MatQueryString += " " + BillItem.Unit.ToString() + ", " + BillItem.Price.ToString(CultureInfo.InvariantCulture) + " , " + BillItem.Disc.ToString(CultureInfo.InvariantCulture) + "," + BillItem.Extra.ToString(CultureInfo.InvariantCulture) + ",";
+                MatQueryString += " " + BillItem.Bonus1.ToString(CultureInfo.InvariantCulture) + ", " + BillItem.Bonus2.ToString(CultureInfo.InvariantCulture) + " , " + BillItem.Bonus3.ToString(CultureInfo.InvariantCulture) + "," + BillItem.Bonus4.ToString(CultureInfo.InvariantCulture) + "," + BillItem.Bonus5.ToString(CultureInfo.InvariantCulture) + ",";
+                MatQueryString += " " + BillItem.CostItem.ToString(CultureInfo.InvariantCulture) + ", @Vendor , " + BillItem.VAT.ToString(CultureInfo.InvariantCulture) + "," + BillItem.VATRatio.ToString(CultureInfo.InvariantCulture) + ",";
+                MatQueryString += " @Notes , " + BillItem.Length?.ToString(CultureInfo.InvariantCulture) + " , " + BillItem.Width?.ToString(CultureInfo.InvariantCulture) + " ," + BillItem.Height?.ToString(CultureInfo.InvariantCulture) + ",";
                 MatQueryString += " @Class, " + BillItem.Cnt.ToString() + ", " + BillItem.RelNum.ToString() + ", " + BillItem.Status.ToString() + ",";
                 MatQueryString += " '1980-01-01 00:00:00.000', '1980-01-01 00:00:00.000', '1980-01-01 00:00:00.000";
                 MatQueryString += "','" + BillItem.SalesmanID.ToString() + "' )";
@@ -1620,7 +1622,7 @@ namespace VertexIntService
                     {
                         for (int ProdIndInner = 0; ProdIndInner < ProdList.Count(); ProdIndInner++)
                         {
-                            if (ProdList[ProdIndInner].ProductVarId != Guid.Empty)
+                            if (ProdList[ProdIndInner].ProductVarId != Guid.Empty && ProdList[ProdIndInner].ProductVar != null)
                             {
                                 string SkuInner = ProdList[ProdIndInner].ProductVar.Sku;
                                 if (SkuInner == "")
@@ -1694,8 +1696,8 @@ namespace VertexIntService
 
         /// <summary>
         /// Flag 0 sets the group sync date, 1 the material sync date and 2 the image sync date. The
-        /// statement has no WHERE clause, so every settings row is updated. The date is sent as
-        /// DateTime.ToString text, which follows the current culture.
+        /// statement has no WHERE clause, so every settings row is updated. The date is sent as a
+        /// date parameter, whatever the current culture.
         /// </summary>
         public static void Update_Setting_SyncDate(int Flag ,DateTime  SuncDate)
         {
@@ -1721,7 +1723,7 @@ namespace VertexIntService
                 using (System.Data.SqlClient.SqlCommand UpdateSql = new System.Data.SqlClient.SqlCommand(
                     "UPDATE mnrVertexSetting SET "+ LabVar + " = @SyncDate", connection))
                 {
-                    UpdateSql.Parameters.AddWithValue("@SyncDate", SuncDate.ToString());
+                    UpdateSql.Parameters.AddWithValue("@SyncDate", SuncDate);
                     UpdateSql.ExecuteNonQuery();
                 }
             }
@@ -1734,8 +1736,8 @@ namespace VertexIntService
         }
 
         /// <summary>
-        /// Sets the group sync date on every row of the group table, sending the date as
-        /// culture-formatted text.
+        /// Sets the group sync date on every row of the group table, sending the date as a date
+        /// parameter.
         /// </summary>
         public static void Update_VertexGroup_SyncDate(  DateTime SuncDate)
         {
@@ -1746,7 +1748,7 @@ namespace VertexIntService
                 using (System.Data.SqlClient.SqlCommand UpdateSql = new System.Data.SqlClient.SqlCommand(
                     "UPDATE mnrVertexGroup SET GrpSyncDate = @SyncDate", connection))
                 {
-                    UpdateSql.Parameters.AddWithValue("@SyncDate", SuncDate.ToString());
+                    UpdateSql.Parameters.AddWithValue("@SyncDate", SuncDate);
                     UpdateSql.ExecuteNonQuery();
                 }
             }
