@@ -41,6 +41,9 @@ namespace VertexIntService
         public static bool IsGrpSyncSuccess = false;
         public static bool IsMatSyncSuccess = false;
         public static bool IsImgSyncSuccess = false;
+        // Set by any failed call of the part being sent (groups or materials); each part
+        // clears it before its first call, so one failed batch keeps that part's sync date.
+        public static bool IsSyncFailed = false;
         public static string ImportDateStartSync;
         public static SettingData SettingData;
         public static DateTime SuccessExportLastRunTime;
@@ -402,6 +405,7 @@ namespace VertexIntService
                             {
                                 bool GrpSent = false;
                                 bool AllGrpFound = true;
+                                IsSyncFailed = false;
 
                                 while (Table.Read())
                                 {
@@ -485,8 +489,9 @@ namespace VertexIntService
 
                                 // IsGrpSyncSuccess is a static flag that each CreatCatsAPI call
                                 // overwrites, so it holds the result of the last batch only. The
-                                // sync date is written when that last call succeeded.
-                                if (IsGrpSyncSuccess == true)
+                                // sync date is written when that last call and every batch before
+                                // it succeeded.
+                                if (IsGrpSyncSuccess == true && !IsSyncFailed)
                                 {
                                     // With bGrpMat set, a full group export stamps the general
                                     // group sync date (slot 0). Otherwise only the exported groups
@@ -589,6 +594,7 @@ namespace VertexIntService
 
                             brand = await GetManufactureAPI();
                             bool MatFound = false;
+                            IsSyncFailed = false;
 
                             try
                             {
@@ -888,12 +894,11 @@ namespace VertexIntService
                                         Productrec.ManufactId = Guid.Parse(brand[brandnameIndex]["parentId"].ToString());
                                     }
                                 }
-                                // The dimension columns must be numeric. An empty or DBNull value
-                                // yields "", which double.Parse rejects.
-                                Productrec.Length = new double?(double.Parse(Table["mtLength"].ToString() ?? "0"));
-                                Productrec.Width = new double?(double.Parse(Table["mtWidth"].ToString() ?? "0"));
-                                Productrec.Height = new double?(double.Parse(Table["mtHeight"].ToString() ?? "0"));
-                                Productrec.Weight = new double?(double.Parse(Table["mtWeight"].ToString() ?? "0"));
+                                // The dimension columns must be numeric. A DBNull value counts as 0.
+                                Productrec.Length = new double?(double.Parse(Table["mtLength"] is DBNull ? "0" : Table["mtLength"].ToString()));
+                                Productrec.Width = new double?(double.Parse(Table["mtWidth"] is DBNull ? "0" : Table["mtWidth"].ToString()));
+                                Productrec.Height = new double?(double.Parse(Table["mtHeight"] is DBNull ? "0" : Table["mtHeight"].ToString()));
+                                Productrec.Weight = new double?(double.Parse(Table["mtWeight"] is DBNull ? "0" : Table["mtWeight"].ToString()));
                                 
                                 bool New_Status = true;
                                 string mrt_reference = "";
@@ -1092,8 +1097,9 @@ namespace VertexIntService
                             }
                             // IsMatSyncSuccess is overwritten by every create, update and quantity
                             // call, so it reports the last call made. The material sync date (slot
-                            // 1) moves forward only if that last call succeeded.
-                            if (IsMatSyncSuccess == true)
+                            // 1) moves forward only if that last call and every one before it
+                            // succeeded.
+                            if (IsMatSyncSuccess == true && !IsSyncFailed)
                             {
                                 _logger.LogInformation("LOG all material is sended successfully");
                                 VertexIntServiceQuery.Update_Setting_SyncDate(1, now);
@@ -1399,9 +1405,10 @@ namespace VertexIntService
                     string contents = await response.Content.ReadAsStringAsync();
                     if (!response.IsSuccessStatusCode)
                     {
-                        // Success and failure are reported only through IsGrpSyncSuccess. The
-                        // return value is always true.
+                        // Success and failure are reported only through IsGrpSyncSuccess and
+                        // IsSyncFailed. The return value is always true.
                         IsGrpSyncSuccess = false;
+                        IsSyncFailed = true;
                         _logger.LogError(Domain + "  " + Body + "  " + response.StatusCode.ToString() + "API not OK response    " + response.Content?.ToString());
                     }
                     else
@@ -1415,6 +1422,7 @@ namespace VertexIntService
             }
             catch (Exception ex)
             {
+                IsSyncFailed = true;
                 _logger.LogError("CreateCategories api " + ex.Message);
             }
             return true;
@@ -1658,6 +1666,7 @@ namespace VertexIntService
                     if (!response.IsSuccessStatusCode)
                     {
                         IsMatSyncSuccess = false;
+                        IsSyncFailed = true;
                         _logger.LogError(Domain + "  " + Body + "  " + response.StatusCode.ToString() + "API not OK response    " + response.Content?.ToString());
                     }
                     else
@@ -1671,6 +1680,7 @@ namespace VertexIntService
             }
             catch (Exception ex)
             {
+                IsSyncFailed = true;
                 _logger.LogError("Product/UpdateProductsQty  api catch error"+ ex.Message);
             }
             return true;
@@ -1708,12 +1718,13 @@ namespace VertexIntService
                     if (!response.IsSuccessStatusCode)
                     {
                         IsMatSyncSuccess = false;
+                        IsSyncFailed = true;
                         _logger.LogError(Domain + "  " + Body + "  " + response.StatusCode.ToString() + "API not OK response    " + response.Content?.ToString());
                     }
                     else
                     {
                         // A success body that is not a JSON object throws here. The catch below
-                        // then logs it even though IsMatSyncSuccess was not set.
+                        // then logs it and counts the call as failed.
                         string formattedJson = JsonConvert.SerializeObject(JObject.Parse(body), Formatting.Indented);
                         _logger.LogInformation("CreateProducts: " + formattedJson);
                         IsMatSyncSuccess = true;
@@ -1725,6 +1736,7 @@ namespace VertexIntService
             }
             catch (Exception ex)
             {
+                IsSyncFailed = true;
                 _logger.LogError("CreateProducts api catch error " + ex.Message);
             }
             return true;
@@ -1875,6 +1887,7 @@ namespace VertexIntService
                 if (!response.IsSuccessStatusCode)
                         {
                             IsMatSyncSuccess = false;
+                            IsSyncFailed = true;
                             _logger.LogError(Domain + "  " + Body + "  " + response.StatusCode.ToString() + "API not OK response    " + response.Content?.ToString());
                         }
                         else
@@ -1890,6 +1903,7 @@ namespace VertexIntService
             }
             catch (Exception ex)
             {
+                IsSyncFailed = true;
                 _logger.LogError("UpdateProducts " + ex.Message);
             }
             return true;
