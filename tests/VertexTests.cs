@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using ClassLibrary;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -58,7 +60,8 @@ namespace Tests
         /// <summary>
         /// The shop (two languages, one store, two customers, two orders: one for a known pen with
         /// shipping, one for a product the ERP does not know) and the ERP (its settings pointing at
-        /// the shop with the given token, a known customer, a group with the pen and its picture).
+        /// the shop with the given token, a known customer, a group with the pen, which has no sizes
+        /// set, and its picture).
         /// </summary>
         private async Task<(SqlConnection Db, JsonSettingInfo Setting)> Seed(string token)
         {
@@ -160,7 +163,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task ShopThatRefusesTheTokenWritesNothingAndRecordsTheFailedExport()
+        public async Task ShopThatRefusesTheTokenOrSqlThatRefusesTheLoginRecordsNoImportRun()
         {
             var (db, setting) = await Seed("wrong-token");
             string history = Path.GetTempFileName();
@@ -171,7 +174,49 @@ namespace Tests
                 Assert.Equal(1L, Convert.ToInt64(Scalar(db, "SELECT COUNT(*) FROM mnrCust")));
                 Assert.Equal(0L, Convert.ToInt64(Scalar(db, "SELECT COUNT(*) FROM mnrBill")));
             }
-            Assert.NotNull(JsonConvert.DeserializeObject<SynchTimeInfo>(File.ReadAllText(history)).FailedLastRunTime);
+            var times = JsonConvert.DeserializeObject<SynchTimeInfo>(File.ReadAllText(history));
+            Assert.NotNull(times.FailedLastRunTime);
+            Assert.Null(times.SuccessImportLastRunTime);
+
+            File.Delete(history);
+            setting.FormInfo.Password = Cryptography.EncryptPlainTextToCipherText("wrong-password");
+            await VertexIntServiceSync.VertexServiceIntSync(history, setting);
+            Assert.Null(JsonConvert.DeserializeObject<SynchTimeInfo>(File.ReadAllText(history)).SuccessImportLastRunTime);
+        }
+
+        [Fact]
+        public async Task UnderACommaDecimalCultureAnOrderLineInTheSecondUnitGetsEachUnitsQuantityAndTheExportItsSyncDate()
+        {
+            var (db, setting) = await Seed("shop-token");
+            await Send("/vertex/orders", new
+            {
+                ID = Guid.NewGuid(), Number = "1003", cDate = "2026-03-03T10:00:00", StoreName = "Main", FirstName = "Sara", LastName = "Ali", CurrencySymbole = "SAR",
+                TotalShp = 0.0, TotalVat = 0.0, Total = 90.75,
+                ListProduct = new[] { new { Name = "Box", Sku = "B-1", Qty = 1.5, Price = 60.5, VAT = 0.0 } }
+            });
+            var culture = Thread.CurrentThread.CurrentCulture;
+            using (db)
+            {
+                Sql(db, "INSERT INTO mnrMaterial (ID, Number, Code, Name, GrpID, DefUnit, Unit2Rate, Unit3Rate) VALUES (NEWID(), 3, 'B-1', 'Box', @p0, 2, 12, 4)", Group);
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    Assert.True(await VertexIntServiceSync.Import(setting));
+                    Assert.True(await VertexIntServiceSync.Export(setting));
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
+                // 1.5 boxes of 12 pieces are 18 pieces, which are 4.5 packs of 4.
+                using (var cmd = new SqlCommand("SELECT i.Qty1, i.Qty2, i.Qty3, i.Price FROM mnrBillItem i JOIN mnrMaterial m ON m.ID = i.MatID WHERE m.Code = 'B-1'", db))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(new[] { 18.0, 1.5, 4.5, 60.5 }, new[] { Convert.ToDouble(reader[0]), Convert.ToDouble(reader[1]), Convert.ToDouble(reader[2]), Convert.ToDouble(reader[3]) });
+                }
+                Assert.Equal(DateTime.Now.Date, ((DateTime)Scalar(db, "SELECT MatSyncDate FROM mnrVertexSetting")).Date);
+            }
         }
 
         [Fact]
@@ -197,11 +242,12 @@ namespace Tests
                 Sku = "SHIRT", Qty = qty, Price = 20, VAT = 3, ProductVarId = Guid.NewGuid(),
                 ProductVar = new ProductVar { Sku = "SHIRT-RED", Name = size, Var1 = new VarItem { ItemName = size } }
             };
-            var lines = new List<Product> { Line("S", 1), Line("M", 2), new Product { Sku = "CAP", Qty = 1, Price = 5 } };
+            // The hat is a variant line that came without its variant data: it stays as it is.
+            var lines = new List<Product> { Line("S", 1), Line("M", 2), new Product { Sku = "CAP", Qty = 1, Price = 5 }, new Product { Sku = "HAT", Qty = 1, ProductVarId = Guid.NewGuid() } };
 
             VertexIntServiceQuery.ReGenerateProductList(ref lines);
 
-            Assert.Equal(2, lines.Count);
+            Assert.Equal(3, lines.Count);
             Assert.Equal(3, lines[0].Qty);
             Assert.Equal(20, lines[0].Price);
             Assert.Equal(3, lines[0].VAT);

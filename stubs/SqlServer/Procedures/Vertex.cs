@@ -33,7 +33,7 @@ public sealed class VertexProcedures : IProcedureModule
             var prices = new[] { "EndUser", "Whole", "Retail", "Export", "Import", "Dealer", "General", "Vendor" }.SelectMany(p => Enumerable.Range(1, 5).Select(n => p + n))
                 .Concat(new[] { "SellPrice", "LastSellPrice", "LastPurchasePrice", "AvgCostPrice" });
             string texts = string.Join(", ", new[] { "LatinName", "Spec", "Company", "Vendor", "Quality", "Provenance", "Location" }.Select(c => $"ISNULL(m.{c}, '') AS mt{c}"));
-            string sizes = string.Join(", ", new[] { "Length", "Width", "Height", "Weight" }.Select(c => $"ISNULL(m.{c}, 0) AS mt{c}"));
+            string sizes = string.Join(", ", new[] { "Length", "Width", "Height", "Weight" }.Select(c => $"m.{c} AS mt{c}"));
             ctx.Return(ctx.Query("SELECT * FROM (SELECT m.ID AS mtID, ISNULL(m.DefUnit, 1) AS mtDefUnit, ISNULL((SELECT SUM(CASE WHEN t.bIsInput = 1 THEN i.Qty1 ELSE -i.Qty1 END) " +
                                  "FROM mnrBillItem i JOIN mnrBill b ON b.ID = i.mnrBillID JOIN mnrBillType t ON t.ID = b.BillTypeID WHERE i.MatID = m.ID AND i.StoreID = s.ID), 0) / " +
                                  "(CASE WHEN m.DefUnit = 2 AND m.Unit2Rate > 0 THEN m.Unit2Rate WHEN m.DefUnit = 3 AND m.Unit3Rate > 0 THEN m.Unit3Rate " +
