@@ -80,7 +80,8 @@ namespace Tests
             Sql(db, "INSERT INTO mnrBillType (ID, Number, Name, bIsInput, DefAccID, DefMatAccID, DefExtraAccID, DefDiscAccID, DefVATAccID, bAutoPost, bAutoEntry) VALUES (@p0, 2, 'Sale return', 1, @p1, @p2, @p3, @p3, @p4, 0, 1)", ReturnType, Cash, Sales, Extras, Vat);
             Sql(db, "INSERT INTO mnrBillType (ID, Number, Name, bIsInput, bAutoEntry) VALUES (@p0, 3, 'Opening stock', 1, 0)", OpeningType);
             Sql(db, "INSERT INTO mnrMaterial (ID, Code, Name, DefUnit, EndUser1, UpdatedAt) VALUES (@p0, 'SKU-1', 'Pen', 1, 25, '2026-01-01')", Guid.NewGuid());
-            Sql(db, "INSERT INTO mnrMaterial (ID, Code, Name, DefUnit, Unit2Rate, EndUser2, UpdatedAt) VALUES (@p0, 'SKU-2', 'Pencil', 2, 12, 100, '2026-01-01')", Guid.NewGuid());
+            // SKU-2 is sold by the box of 12, or by the half box (unit 3, 6 pieces).
+            Sql(db, "INSERT INTO mnrMaterial (ID, Code, Name, DefUnit, Unit2Rate, Unit3Rate, EndUser2, UpdatedAt) VALUES (@p0, 'SKU-2', 'Pencil', 2, 12, 6, 100, '2026-01-01')", Guid.NewGuid());
             Guid opening = Guid.NewGuid();
             Sql(db, "INSERT INTO mnrBill (ID, Number, Date, BillTypeID, StoreID) VALUES (@p0, 1, '2026-01-01', @p1, @p2)", opening, OpeningType, Store);
             Sql(db, "INSERT INTO mnrBillItem (ID, mnrBillID, Number, MatID, StoreID, Qty1) SELECT NEWID(), @p0, Number, ID, @p1, CASE Code WHEN 'SKU-1' THEN 50 ELSE 120 END FROM mnrMaterial", opening, Store);
@@ -104,7 +105,7 @@ namespace Tests
                 shipping = new { company = "Post", shipment_reference = "SH" + id },
                 amounts = new { sub_total = Amount(quantity * price), shipping_cost = Amount(shipping), cash_on_delivery = Amount(0), tax = new { percent = 15, amount = Amount(tax) }, total = Amount(quantity * price + shipping + tax) },
                 items = new[] { new { name = "item", SKU = sku, quantity, notes = "", product = new { mpn = "", gtin = "" },
-                    amounts = new { price_without_tax = Amount(price), tax = new { percent = 15, amount = Amount(0) }, total_discount = Amount(0) } } }
+                    amounts = new { price_without_tax = new { amount = price, currency = "SAR", currencies = new { SAR = new { amount = price, symbol = "SAR" } } }, tax = new { percent = 15, amount = Amount(0) }, total_discount = Amount(0) } } }
             });
         }
 
@@ -138,10 +139,13 @@ namespace Tests
             var (info, db, dir) = await NewErp("job-client", true);
             using (db)
             {
-                // A sale of two SKU-1 with shipping, a sale of one box of SKU-2, the return of one
-                // SKU-1, a sale of an unknown SKU (its bill is rolled back) and a pending order (not imported).
-                await Post("/salla/orders", Order(1, "completed", "SKU-1", 2, 20, 10));
-                await Post("/salla/orders", Order(2, "completed", "SKU-2", 1, 90, 0));
+                // A sale of two SKU-1 at 20.5 with shipping, a sale of one box of SKU-2 without tax,
+                // the return of one SKU-1, a sale of an unknown SKU (its bill is rolled back) and a
+                // pending order (not imported).
+                JObject box = Order(2, "completed", "SKU-2", 1, 90, 0);
+                box["items"][0]["amounts"]["tax"] = null;
+                await Post("/salla/orders", Order(1, "completed", "SKU-1", 2, 20.5, 10));
+                await Post("/salla/orders", box);
                 await Post("/salla/orders", Order(3, "canceled", "SKU-1", 1, 20, 0));
                 await Post("/salla/orders", Order(4, "completed", "SKU-X", 1, 5, 0));
                 await Post("/salla/orders", Order(5, "pending", "SKU-1", 9, 20, 0));
@@ -154,6 +158,7 @@ namespace Tests
                 Assert.Equal(2, Convert.ToInt32(Scalar(db, "SELECT COUNT(*) FROM mnrBill WHERE BillTypeID = '" + SaleType + "' AND AccAccountID = '" + CodAccount + "'")));
                 Assert.Equal("5003", Scalar(db, "SELECT Str6 FROM mnrBill WHERE BillTypeID = '" + ReturnType + "'"));
                 Assert.Equal(12.0, Convert.ToDouble(Scalar(db, "SELECT i.Qty1 FROM mnrBillItem i JOIN mnrBill b ON b.ID = i.mnrBillID WHERE b.Str6 = '5002'")));
+                Assert.Equal(2.0, Convert.ToDouble(Scalar(db, "SELECT i.Qty3 FROM mnrBillItem i JOIN mnrBill b ON b.ID = i.mnrBillID WHERE b.Str6 = '5002'")));
                 Assert.Equal(10.0, Convert.ToDouble(Scalar(db, "SELECT d.Extra FROM mnrBillDisc d JOIN mnrBill b ON b.ID = d.mnrBillID WHERE b.Str6 = '5001'")));
                 Assert.Equal(3, Convert.ToInt32(Scalar(db, "SELECT COUNT(*) FROM mnrEntry WHERE ABS(Debit - Credit) < 0.001")));
                 Assert.Equal(3, Convert.ToInt32(Scalar(db, "SELECT COUNT(*) FROM mnrLogFile WHERE DID = 462849")));
@@ -176,6 +181,47 @@ namespace Tests
                 Assert.Equal(9.0, (double)products["SKU-2"]["quantity"]);
                 Assert.Equal(25.0, (double)products["SKU-1"]["price"]);
                 Assert.Equal(100.0, (double)products["SKU-2"]["price"]);
+            }
+        }
+
+        [Fact]
+        public async Task AnExportBesideAnImportLeavesTheImportItsConnection()
+        {
+            var (info, db, dir) = await NewErp("beside-client", false);
+            using (db)
+            {
+                Sql(db, "INSERT INTO mnrBillStatus (ID, Number, Slug) VALUES (NEWID(), 1, 'delivered')");
+                for (int id = 41; id <= 48; id++)
+                    await Post("/salla/orders", Order(id, "delivered", "SKU-1", 1, 20, 0));
+                // The token was just refreshed, so neither job refreshes it; the export runs while
+                // the import fetches its orders.
+                File.WriteAllText(SallaIntServiceSync.SallaRefreshTokenFilePath, DateTime.Now.ToString());
+                string history = Path.Combine(dir, "SallaHistory.json");
+
+                await Task.WhenAll(SallaIntServiceSync.SallaServiceIntSyncImport(history, NullLogger.Instance, info),
+                    SallaIntServiceSync.SallaServiceIntSyncExport(history, NullLogger.Instance, info));
+
+                Assert.Equal(8, Convert.ToInt32(Scalar(db, "SELECT COUNT(*) FROM mnrBill WHERE Str6 IS NOT NULL")));
+            }
+        }
+
+        [Fact]
+        public async Task ExportSendsNoPriceWhileThePriceSettingIsZero()
+        {
+            var (info, db, dir) = await NewErp("no-price-client", false);
+            using (db)
+            {
+                Sql(db, "UPDATE mnrVertexSetting SET MatPrice = 0");
+                Sql(db, "UPDATE mnrMaterial SET Code = 'SKU-P0' WHERE Code = 'SKU-1'");
+
+                await SallaIntServiceSync.SallaServiceIntSyncExport(Path.Combine(dir, "SallaHistory.json"), NullLogger.Instance, info);
+            }
+
+            using (var client = new HttpClient())
+            {
+                JObject products = JObject.Parse(await client.GetStringAsync(standIns.WebApisUrl + "/salla/products"));
+                Assert.Equal(50.0, (double)products["SKU-P0"]["quantity"]);
+                Assert.Null(products["SKU-P0"]["price"]);
             }
         }
 
@@ -211,6 +257,9 @@ namespace Tests
                 await Post("/salla/orders", after);
                 string history = Path.Combine(dir, "SallaHistory.json");
                 File.WriteAllText(history, "{\"SuccessExportLastRunTime\":null,\"SuccessImportLastRunTime\":\"2026-06-01 00:00\",\"FailedLastRunTime\":null}");
+                // Every 60 days: the run is due from July 31, but starts from the last import.
+                info.SettingInfoList[4].FormInfo.ImportTime = 2;
+                info.SettingInfoList[4].FormInfo.ImportSyncInterval = 60;
 
                 await SallaIntServiceSync.SallaServiceIntSyncImport(history, NullLogger.Instance, info);
 

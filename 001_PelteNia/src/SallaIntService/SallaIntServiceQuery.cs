@@ -675,9 +675,9 @@ namespace SallaIntService
 
                     // DefUnit selects the unit the store quantity is counted in. Unit 1 is the
                     // base unit. Other units are converted to unit 1 by multiplying by their rate
-                    // and to the remaining units by dividing. Example: DefUnit 2 with Unit2Rate 12
-                    // and quantity 3 gives Qty1 = 36. A rate of 0 gives 0 instead of a division by
-                    // zero.
+                    // and from unit 1 to the remaining units by dividing. Example: DefUnit 2 with
+                    // Unit2Rate 12, Unit3Rate 6 and quantity 3 gives Qty1 = 36 and Qty3 = 6. A rate
+                    // of 0 gives 0 instead of a division by zero.
                     switch (mnrMat.DefUnit)
                     {
                         case 1:
@@ -693,36 +693,36 @@ namespace SallaIntService
                             {
                                 mnrMat.Qty2 = Billrec.items[i].quantity;
                                 mnrMat.Qty1 = Billrec.items[i].quantity * mnrMat.Unit2Rate;
-                                mnrMat.Qty3 = mnrMat.Unit3Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit3Rate;
-                                mnrMat.Qty4 = mnrMat.Unit4Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit4Rate;
-                                mnrMat.Qty5 = mnrMat.Unit5Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit5Rate;
+                                mnrMat.Qty3 = mnrMat.Unit3Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit3Rate;
+                                mnrMat.Qty4 = mnrMat.Unit4Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit4Rate;
+                                mnrMat.Qty5 = mnrMat.Unit5Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit5Rate;
                                 break;
                             }
                         case 3:
                             {
                                 mnrMat.Qty3 = Billrec.items[i].quantity;
                                 mnrMat.Qty1 = Billrec.items[i].quantity * mnrMat.Unit3Rate;
-                                mnrMat.Qty2 = mnrMat.Unit2Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit2Rate;
-                                mnrMat.Qty4 = mnrMat.Unit4Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit4Rate;
-                                mnrMat.Qty5 = mnrMat.Unit5Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit5Rate;
+                                mnrMat.Qty2 = mnrMat.Unit2Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit2Rate;
+                                mnrMat.Qty4 = mnrMat.Unit4Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit4Rate;
+                                mnrMat.Qty5 = mnrMat.Unit5Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit5Rate;
                                 break;
                             }
                         case 4:
                             {
                                 mnrMat.Qty4 = Billrec.items[i].quantity;
                                 mnrMat.Qty1 = Billrec.items[i].quantity * mnrMat.Unit4Rate;
-                                mnrMat.Qty3 = mnrMat.Unit3Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit3Rate;
-                                mnrMat.Qty2 = mnrMat.Unit2Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit2Rate;
-                                mnrMat.Qty5 = mnrMat.Unit5Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit5Rate;
+                                mnrMat.Qty3 = mnrMat.Unit3Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit3Rate;
+                                mnrMat.Qty2 = mnrMat.Unit2Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit2Rate;
+                                mnrMat.Qty5 = mnrMat.Unit5Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit5Rate;
                                 break;
                             }
                         case 5:
                             {
                                 mnrMat.Qty5 = Billrec.items[i].quantity;
                                 mnrMat.Qty1 = Billrec.items[i].quantity * mnrMat.Unit5Rate;
-                                mnrMat.Qty3 = mnrMat.Unit3Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit3Rate;
-                                mnrMat.Qty4 = mnrMat.Unit4Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit4Rate;
-                                mnrMat.Qty2 = mnrMat.Unit2Rate == 0 ? 0 : Billrec.items[i].quantity / mnrMat.Unit2Rate;
+                                mnrMat.Qty3 = mnrMat.Unit3Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit3Rate;
+                                mnrMat.Qty4 = mnrMat.Unit4Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit4Rate;
+                                mnrMat.Qty2 = mnrMat.Unit2Rate == 0 ? 0 : mnrMat.Qty1 / mnrMat.Unit2Rate;
                                 break;
                             }
 
@@ -888,7 +888,7 @@ namespace SallaIntService
 
         /// <summary>
         /// Number is the item's position in the order list. VATRatio is stored as a fraction, so 15
-        /// percent becomes 0.15.
+        /// percent becomes 0.15. An item without a tax object stores 0 for both.
         /// </summary>
         public static bool AddBillItem(OrdersItems BillItem, int Number, MSQLTransaction transaction)
         {
@@ -906,7 +906,7 @@ namespace SallaIntService
                     sql += " VALUES('" + BillItem.BillItemID + "','" + BillItem.MnrBillID + "'," + Number.ToString() + ",'" + BillItem.MnrMaterial.ID.ToString() + "','" + BillItem.StoreID + "','" + ImportRec.CostjobID.ToString() + "',";
                     sql = sql + " " + BillItem.MnrMaterial.Qty1.ToString() + "," + BillItem.MnrMaterial.Qty2.ToString() + "," + BillItem.MnrMaterial.Qty3.ToString() + "," + BillItem.MnrMaterial.Qty4.ToString() + "," + BillItem.MnrMaterial.Qty5.ToString() + ",";
                     sql = sql + " " + BillItem.MnrMaterial.DefUnit.ToString() + ", " + BillItem.amounts.price_without_tax.amount + " , " + BillItem.amounts.total_discount.amount + " , ";
-                    sql = sql + " '" + SqlText(BillItem.notes) + "' , '" + ImportRec.SellmanID.ToString() + "' , " + BillItem.amounts.tax.amount.amount + " , " + BillItem.amounts.tax.percent / 100 + ")";
+                    sql = sql + " '" + SqlText(BillItem.notes) + "' , '" + ImportRec.SellmanID.ToString() + "' , " + (BillItem.amounts.tax?.amount.amount ?? 0) + " , " + (BillItem.amounts.tax?.percent ?? 0) / 100 + ")";
                     cmd.SetSQL(sql);
                     cmd.ExecuteNonQuery();
                 }
@@ -1147,7 +1147,7 @@ namespace SallaIntService
                                      // MatPrice 1-8 read a column named by price type plus the
                                      // default unit. For example, setting 2 with unit 3 reads
                                      // "mtWhole3". Setting 0, and any value without a case such as
-                                     // 13, sends a price of 0.
+                                     // 13, names no column and sends no price.
                                      switch (SettingData.MatPrice)
                                      {
 
@@ -1241,6 +1241,7 @@ namespace SallaIntService
                                     // The price is formatted with the current culture. A comma
                                     // decimal separator would produce invalid JSON.
                                     var jsonObj= string.Format("{{ \"price\": {0} }}", pricemt);
+                                    if (fieldName != "")
                                         await SallaIntServiceApi.SallaServiceApi.UpdateProductsPrice( mtid, jsonObj);
                                     }
                                     catch (Exception ex)

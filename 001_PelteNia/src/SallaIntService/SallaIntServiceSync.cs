@@ -16,9 +16,9 @@ using System.Threading.Tasks;
 namespace SallaIntService
 {
     /// <summary>
-    /// Runs the scheduled store sync. Import and export each hold their own semaphore, so two
-    /// imports never overlap and two exports never overlap, but an import and an export can run at
-    /// the same time. All state is static and is shared by every caller.
+    /// Runs the scheduled store sync. Import and export share one semaphore, so no import or
+    /// export overlaps another: all state is static and is shared by every caller, the database
+    /// connection of SallaIntServiceQuery included.
     /// </summary>
     public class SallaIntServiceSync
     {
@@ -37,7 +37,7 @@ namespace SallaIntService
         /// through that block, or later runs will wait forever.
         /// </summary>
         public static SemaphoreSlim _lockImport = new SemaphoreSlim(1);
-        public static SemaphoreSlim _lockExport = new SemaphoreSlim(1);
+        public static SemaphoreSlim _lockExport = _lockImport;
         private static readonly object Sallapadlock  = new object();
         public static string SallaRefreshTokenFilePath;
         public static async Task SallaServiceIntSyncImport(string SallaHistoryFilePath, ILogger logger, UserInfoDTO UserInfoObj)
@@ -259,7 +259,7 @@ namespace SallaIntService
                     connectionstring = "Data Source=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Servername + ";Initial Catalog=" +
                                        _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Username
                                        + ";Password= '" + decPassword + "' ;" +
-                                      ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
+                                      ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
 
                 }
                 else
@@ -267,7 +267,7 @@ namespace SallaIntService
                     connectionstring = "Data Source=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Servername + ";Initial Catalog=" +
                                     _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Username
                                     + ";Password= '" + decPassword + "' ;" +
-                                   ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
+                                   ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
                 }
                 SallaSinstance_Connection = new CommonDll.MSQLConnection(connectionstring);
                 // Failure is logged and the result is marked false. The steps below still run on
@@ -372,8 +372,7 @@ namespace SallaIntService
                                         }
                                         // A failed page is logged and skipped, and the loop moves
                                         // on to the next page number.
-                                        InvoiceResponseobj = await SallaServiceApi.GetOrderInvoices(j, InvoiceImportDate);
-                                        j++;
+                                        InvoiceResponseobj = await SallaServiceApi.GetOrderInvoices(j++, InvoiceImportDate);
                                     }
                                     catch (Exception ex)
                                     {
@@ -417,8 +416,7 @@ namespace SallaIntService
                                 {
                                     try
                                     {
-                                        Order_ResponseObj = await SallaServiceApi.GetOrders(j, InvoiceImportDate);
-                                        j++;
+                                        Order_ResponseObj = await SallaServiceApi.GetOrders(j++, InvoiceImportDate);
                                     }
                                     catch (Exception ex)
                                     {
@@ -472,7 +470,7 @@ namespace SallaIntService
                     connectionstring = "Data Source=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Servername + ";Initial Catalog=" +
                                        _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Username
                                        + ";Password= '" + decPassword + "' ;" +
-                                      ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
+                                      ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
 
                 }
                 else
@@ -480,7 +478,7 @@ namespace SallaIntService
                     connectionstring = "Data Source=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Servername + ";Initial Catalog=" +
                                     _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + _UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.Username
                                     + ";Password= '" + decPassword + "' ;" +
-                                   ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
+                                   ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;";
                 }
 
                 connection = new CommonDll.MSQLConnection(connectionstring);

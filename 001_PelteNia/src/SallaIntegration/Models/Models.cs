@@ -535,10 +535,7 @@ namespace SallaIntegration.Models
 
     public class OrdersSAR
     {
-        /// <summary>
-        /// An int, so a fractional amount in the JSON would fail to deserialize.
-        /// </summary>
-        public int amount { get; set; }
+        public double amount { get; set; }
         public string symbol { get; set; }
     }
 
