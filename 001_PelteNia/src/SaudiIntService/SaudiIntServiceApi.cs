@@ -13,6 +13,7 @@ using System.Net.Http.Headers;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml;
 
@@ -39,6 +40,11 @@ namespace SaudiIntService
         {
             SaudiApi.csidsResponse = csidsResponse;
         }
+
+        /// <summary>
+        /// The response as logged: the token and secret it carries are masked.
+        /// </summary>
+        static string WithoutSecrets(string content) => Regex.Replace(content, "\"(binarySecurityToken|secret)\"\\s*:\\s*\"[^\"]*\"", "\"$1\":\"***\"");
 
 
 
@@ -81,7 +87,7 @@ namespace SaudiIntService
 
                     HttpResponseMessage response = await Client.PostAsync(domain, content);
                     httpResponseContent = await response.Content.ReadAsStringAsync();
-                    _logger.LogInformation("httpResponseContent:" + httpResponseContent);
+                    _logger.LogInformation("httpResponseContent:" + WithoutSecrets(httpResponseContent));
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -95,7 +101,7 @@ namespace SaudiIntService
                 }
 
                 SaudiApi.ComplianceResponse = ComplianceResponse;
-                _logger.LogInformation("saudi compliance api     " + httpResponseContent);
+                _logger.LogInformation("saudi compliance api     " + WithoutSecrets(httpResponseContent));
 
             }
             catch (Exception ex)
@@ -130,7 +136,8 @@ namespace SaudiIntService
 
                     var byteArray = Encoding.ASCII.GetBytes(userName + ":" + password);
                     client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Basic " + Convert.ToBase64String(byteArray));
-                    _logger.LogInformation("userName : " + userName);
+                    // The user name is the compliance token: log only whether it is set.
+                    _logger.LogInformation("userName is set : " + !string.IsNullOrEmpty(userName));
 
                     var content = new StringContent(EinvoiceBody, Encoding.UTF8, "application/json");
                     _logger.LogInformation("before  domain :" + Domain + "body :" + EinvoiceBody);
@@ -236,7 +243,7 @@ namespace SaudiIntService
 
                 SaudiApi.csidsResponse = csidsResponse;
                 _logger.LogInformation("csidsResponse   " + csidsResponse?.ToString());
-                _logger.LogInformation("saudi/production/csids    " + httpResponseContent);
+                _logger.LogInformation("saudi/production/csids    " + WithoutSecrets(httpResponseContent));
             }
             catch (Exception ex)
             {

@@ -77,10 +77,10 @@ namespace SaudiIntService
         {
             try
             {
-                // An empty list falls back to the single DbSql database. A null list is not
-                // created here, so the Add runs on the null list.
+                // An empty or missing list falls back to the single DbSql database.
                 if (JsonSettingInfo.FormInfo.DatabaseList == null || JsonSettingInfo.FormInfo.DatabaseList.Count == 0)
                 {
+                    JsonSettingInfo.FormInfo.DatabaseList = JsonSettingInfo.FormInfo.DatabaseList ?? new System.Collections.Generic.List<Database>();
                     JsonSettingInfo.FormInfo.DatabaseList.Add(new Database() { DatabaseName = JsonSettingInfo.FormInfo.DbSql });
                 }
 
@@ -95,11 +95,11 @@ namespace SaudiIntService
                     if (JsonSettingInfo.FormInfo.ConnectionType == true)
                     {
                         Integratedsecurity = "true";
-                        connectionString = @"Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + item.DatabaseName + ";Integrated Security=" + Integratedsecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + plainpass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0; MultipleActiveResultSets=True;";
+                        connectionString = @"Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + item.DatabaseName + ";Integrated Security=" + Integratedsecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + plainpass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30; MultipleActiveResultSets=True;";
                     }
                     else
                     {
-                        connectionString = @"Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + item.DatabaseName + ";Integrated Security=" + Integratedsecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + plainpass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0; MultipleActiveResultSets=True;";
+                        connectionString = @"Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + item.DatabaseName + ";Integrated Security=" + Integratedsecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + plainpass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30; MultipleActiveResultSets=True;";
                     }
 
                     // A schema older than the running build stops the whole pass; the Arabic
