@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using DTTSIntClassLibrary;
 using DTTSIntService;
@@ -127,6 +130,7 @@ namespace Tests
             Assert.Single(transferSent["products"]);
             var acceptSent = await Notification(packs["SN-J5"].NotificationID);
             Assert.Equal("AcceptService", (string)acceptSent["service"]);
+            Assert.Equal("branch1", (string)acceptSent["account"]);
             Assert.Equal(GlnB, (string)acceptSent["fields"]["FROMGLN"]);
         }
 
@@ -158,6 +162,53 @@ namespace Tests
             var packs = await Run(catalog, 2);
             Assert.Equal((0, (string)null), packs["SN-R1"]);
             Assert.Equal(1, packs["SN-R2"].Status);
+        }
+
+        [Fact]
+        public async Task FaultReplyLeavesItsBillPendingAndTheOtherBillsAreStillSent()
+        {
+            // A service that answers every notification with a fault and status 200.
+            var service = new HttpListener();
+            string url = "http://127.0.0.1:" + StandIns.FreePort();
+            service.Prefixes.Add(url + "/");
+            service.Start();
+            int requests = 0;
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await service.GetContextAsync();
+                    Interlocked.Increment(ref requests);
+                    byte[] fault = Encoding.UTF8.GetBytes("<S:Envelope xmlns:S=\"http://schemas.xmlsoap.org/soap/envelope/\"><S:Body><S:Fault><faultcode>S:Server</faultcode><faultstring>busy</faultstring></S:Fault></S:Body></S:Envelope>");
+                    context.Response.OutputStream.Write(fault, 0, fault.Length);
+                    context.Response.Close();
+                }
+            });
+            string catalog = Database((Guid.NewGuid(), 3, 0, storeA, Panadol, "SN-F1", 1012345678, GlnC), (Guid.NewGuid(), 8, -1, storeB, Panadol, "SN-F2", 0, GlnA),
+                (Guid.NewGuid(), 8, -1, storeB, Unknown, "SN-F3", 0, GlnA));
+            Sql(standIns.ConnectionString(catalog), "UPDATE mnrDTTSSetting SET URL = @p0", url);
+            Sql(standIns.ConnectionString(catalog), "INSERT INTO mnrAvailableDrug (ID, GTIN, DrugName) VALUES (NEWID(), @p0, 'Panadol')", Panadol);
+
+            var packs = await Run(catalog, 2);
+            service.Stop();
+            Assert.Equal(2, requests);
+            Assert.Equal((0, (string)null), packs["SN-F1"]);
+            Assert.Equal((0, (string)null), packs["SN-F2"]);
+            Assert.Equal((2, (string)null), packs["SN-F3"]);
+        }
+
+        [Fact]
+        public async Task UnansweringDatabaseServerEndsTheRunInsteadOfHanging()
+        {
+            // The port accepts connections but never answers the login.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            var setting = standIns.Setting("Dtts");
+            setting.FormInfo.Servername = "127.0.0.1," + ((IPEndPoint)silent.LocalEndpoint).Port;
+            var run = Task.Run(() => DTTSIntServiceSync.DTTSServiceIntSync(Path.GetTempFileName(), NullLogger.Instance, setting));
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(90))));
+            silent.Stop();
+            Assert.False(await run);
         }
 
         [Fact]

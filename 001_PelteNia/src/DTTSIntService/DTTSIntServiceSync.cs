@@ -143,7 +143,7 @@ namespace DTTSIntService
                                        ";User ID=" + JsonSettingInfo.FormInfo.Username +
                                        ";Password= '" + password + "' " +
                                        ";Max Pool Size = 80" +
-                                       ";Packet Size=4096; Connect Timeout=0;" +
+                                       ";Packet Size=4096; Connect Timeout=30;" +
                                        "  MultipleActiveResultSets=True;";
                 }
                 else
@@ -155,7 +155,7 @@ namespace DTTSIntService
                                         ";User ID=" + JsonSettingInfo.FormInfo.Username +
                                         ";Password= '" + password + "' " +
                                         ";Max Pool Size = 80" +
-                                        ";Packet Size=4096; Connect Timeout=0;" +
+                                        ";Packet Size=4096; Connect Timeout=30;" +
                                       "  MultipleActiveResultSets=True;";
                 }
                 //// e-1
@@ -217,9 +217,9 @@ namespace DTTSIntService
                 DrugHeader DrugHeaderobj = new DrugHeader();
                 var BillType = 0;
                 var bInOut = 0;
-                // PrevDTTSSetting is the same object as DTTSSettingObj, not a copy, so setting
-                // Account and Password on either changes both.
-                var PrevDTTSSetting = DTTSSettingObj;
+                // PrevDTTSSetting is a copy of DTTSSettingObj: it keeps the previous bill's Account
+                // and Password while DTTSSettingObj takes the current row's.
+                var PrevDTTSSetting = new DTTSIntClassLibrary.DTTSSetting { URL = DTTSSettingObj.URL, bBranches = DTTSSettingObj.bBranches };
                 string ProductTemplate = "";
                 string TmpProductTemplate = "";
                 // Rows must arrive ordered by BillID: a bill is sent when the BillID changes, so
@@ -227,6 +227,10 @@ namespace DTTSIntService
                 for(int i = 0; i< DrugList.Count; i++) 
                     {
                     var rec = DrugList[i];
+
+                    DTTSSettingObj.Account = rec.UserName;
+                    DTTSSettingObj.Password = rec.Password;
+
 
 
                     ProductTemplate = DTTSIntClassLibrary.DTTSIntServiceSql.GetSetting.ProductTemplate(rec.BillType);
@@ -258,12 +262,13 @@ namespace DTTSIntService
 
                             var xrootelement = XElement.Parse(Response_Content);
 
-                                // First throws when the response has no NOTIFICATIONID element;
-                                // the outer catch then stops the whole run.
-                                var ddd = xrootelement.Descendants().First(node => node.Name == "NOTIFICATIONID").Value;
+                                // A response without a NOTIFICATIONID element, such as a fault,
+                                // leaves the bill pending and the run goes on.
+                                var ddd = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
 
-                                new DTTSIntServiceQuery().BillIntegration(PrevDTTSSetting, ddd, 1, TempBillID, BillType, NotCompleteSentBillsList,
-                                    ref  WrongDrugList, JsonSettingInfo);
+                                if (ddd != null)
+                                    new DTTSIntServiceQuery().BillIntegration(PrevDTTSSetting, ddd, 1, TempBillID, BillType, NotCompleteSentBillsList,
+                                        ref  WrongDrugList, JsonSettingInfo);
                             }
                             TmpProductTemplate = "";
                         }
@@ -320,10 +325,11 @@ namespace DTTSIntService
                     {
                         var xrootelement = XElement.Parse(Response_Content);
 
-                        var ddd = xrootelement.Descendants().First(node => node.Name == "NOTIFICATIONID").Value;
+                        var ddd = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
 
-                        new DTTSIntServiceQuery().BillIntegration(DTTSSettingObj, ddd, 1, TempBillID, DrugList[DrugList.Count - 1].BillType, NotCompleteSentBillsList,
-                            ref WrongDrugList, JsonSettingInfo);
+                        if (ddd != null)
+                            new DTTSIntServiceQuery().BillIntegration(DTTSSettingObj, ddd, 1, TempBillID, DrugList[DrugList.Count - 1].BillType, NotCompleteSentBillsList,
+                                ref WrongDrugList, JsonSettingInfo);
                     }
                 }
                 // Drugs collected as wrong during reading or integration are handled in one batch
