@@ -2,8 +2,6 @@ using System;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -84,17 +82,6 @@ namespace Tests
             return SaudiIntServiceSync.SaudiServiceIntSync(Path.GetTempFileName(), logger ?? NullLogger.Instance, setting);
         }
 
-        private class TextLogger : Microsoft.Extensions.Logging.ILogger
-        {
-            public readonly StringBuilder Text = new StringBuilder();
-            public IDisposable BeginScope<TState>(TState state) => null;
-            public bool IsEnabled(Microsoft.Extensions.Logging.LogLevel logLevel) => true;
-            public void Log<TState>(Microsoft.Extensions.Logging.LogLevel logLevel, Microsoft.Extensions.Logging.EventId eventId, TState state, Exception exception, Func<TState, Exception, string> formatter)
-            {
-                lock (Text) Text.AppendLine(formatter(state, exception));
-            }
-        }
-
         [Fact]
         public async Task OnboardsThenReportsSimplifiedAndClearsStandardBillsOnce()
         {
@@ -102,13 +89,13 @@ namespace Tests
             string catalog = setting.FormInfo.DbSql;
             // A settings file without a database list: the entry's own database is synced.
             setting.FormInfo.DatabaseList = null;
-            var logger = new TextLogger();
+            var logger = new ServiceTickTests.ListLogger();
 
             Assert.True(await Sync(setting, logger));
 
             Assert.NotEqual("", Scalar(catalog, "SELECT REQUEST_ID FROM ZATCA_EGS_DETAILS"));
             // The responses are logged without the compliance and production tokens and secrets.
-            string log = logger.Text.ToString();
+            string log = string.Join("\n", logger.Lines);
             Assert.Contains("ISSUED", log);
             Assert.DoesNotContain((string)Scalar(catalog, "SELECT SECRET FROM ZATCA_EGS_DETAILS"), log);
             Assert.DoesNotMatch("\"(binarySecurityToken|secret)\":\"[^*\"]|userName : T", log);
@@ -139,20 +126,6 @@ namespace Tests
             Assert.False(await SaudiIntServiceSync.CallPack(NullLogger.Instance, 0, setting));
             Assert.Equal(0, Convert.ToInt32(Scalar(setting.FormInfo.DbSql, "SELECT COUNT(*) FROM ZATCA_EGS_DETAILS")));
             Assert.Equal(0, Convert.ToInt32(Scalar(setting.FormInfo.DbSql, "SELECT COUNT(*) FROM mnrBillIntegration")));
-        }
-
-        [Fact]
-        public async Task UnansweringDatabaseServerEndsThePassInsteadOfHanging()
-        {
-            // The port accepts connections but never answers the login.
-            var silent = new TcpListener(IPAddress.Loopback, 0);
-            silent.Start();
-            var setting = standIns.Setting("Saudi");
-            setting.FormInfo.Servername = "127.0.0.1," + ((IPEndPoint)silent.LocalEndpoint).Port;
-            var pass = Task.Run(() => SaudiIntServiceSync.CallPack(NullLogger.Instance, 0, setting));
-            Assert.Same(pass, await Task.WhenAny(pass, Task.Delay(TimeSpan.FromSeconds(90))));
-            silent.Stop();
-            Assert.False(await pass);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Tests
             File.Delete(Dir + "Authorize.json");
         }
 
-        private class ListLogger : ILogger<Ralvarex_Integration_Service>
+        internal class ListLogger : ILogger<Ralvarex_Integration_Service>
         {
             public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
             public IDisposable BeginScope<TState>(TState state) => null;
