@@ -147,5 +147,23 @@ namespace Tests
             await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, Setting());
             Assert.Empty(Rows("SELECT ID FROM mnrBillIntegration"));
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnUnreachableDatabaseEndsThePassAsAFailureWithinTheConnectTimeout()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            JsonSettingInfo setting = Setting();
+            setting.FormInfo.Servername = "127.0.0.1," + port;
+
+            var pass = System.Threading.Tasks.Task.Run(() => SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, setting));
+            Assert.Same(pass, await System.Threading.Tasks.Task.WhenAny(pass, System.Threading.Tasks.Task.Delay(90000)));
+            Assert.False(pass.Result);
+            SynchTimeInfo times = JsonConvert.DeserializeObject<SynchTimeInfo>(File.ReadAllText(history));
+            Assert.Null(times.SuccessExportLastRunTime);
+            Assert.NotNull(times.FailedLastRunTime);
+        }
     }
 }

@@ -80,6 +80,7 @@ namespace SyrianIntService_Stage2
                     default:
                         break;
                 }
+                bool isOk = true;
                 // A pass runs only once the interval is over and inside the time window.
                 if (DateTime.Now > NextTimeToRun && ClassLibrary.Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime))
                 {
@@ -91,14 +92,14 @@ namespace SyrianIntService_Stage2
                     {
                         JsonSettingInfo.FormInfo.DbSql = database.DatabaseName;
                         connectionString = SyrianIntServiceApi_Stage2.token = "";
-                        await CallPack(_logger, ExportFlag, JsonSettingInfo);
+                        isOk &= await CallPack(_logger, ExportFlag, JsonSettingInfo);
                     }
-                    // History is written with ExportFlag even when CallPack returned false, because
-                    // CallPack reports failure by return value rather than by throwing.
-                    regKeyobj.Write(_logger, ExportFlag, SyrianHistoryFilePath, SynchTimeInfoObj);
+                    // CallPack reports failure by return value rather than by throwing, so a failed
+                    // database writes flag 2 to the history, as a throw below does.
+                    regKeyobj.Write(_logger, isOk ? ExportFlag : 2, SyrianHistoryFilePath, SynchTimeInfoObj);
                 }
                 _lock.Release();
-                return true;
+                return isOk;
             }
             catch (Exception ex)
             {
@@ -124,12 +125,12 @@ namespace SyrianIntService_Stage2
                     {
                         isIntegratedString = "true";
                         connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + isIntegratedString + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" +
-                          passwordWindows + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                          passwordWindows + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                     }
                     else
                     {
                         connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + isIntegratedString + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" +
-                          passwordWindows + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                          passwordWindows + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                     }
                 }
 
