@@ -205,6 +205,13 @@ ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'
             Assert.Equal(0, subscriber[1]);
             Assert.Single(Directory.GetFiles((string)subscriber[0], "*.rar"));
             Assert.Empty(Rows(info, "SELECT Name FROM mnrrepfileimported"));
+
+            // Initialize File empties the subscriber's temporary chain: the next pass uploads the
+            // waiting archive and records the chain of the shared table.
+            Sql(info, "EXEC dbo.mnrPrcCreateTmpTblRep");
+            SetToken("");
+            Assert.NotNull((await Pass(info)).SuccessExportLastRunTime);
+            Assert.Equal(Rows(info, "SELECT ID, NextID FROM mnrRepNextFileExport")[0], Rows(info, "SELECT ID, NextID FROM mnrrepnextfileimport")[0]);
         }
 
         [Fact]
@@ -267,9 +274,13 @@ ln -sf 'C:/Program Files/WinRAR/WinRAR.exe' 'C:\Program Files\WinRAR\WinRAR.exe'
             // These calls read config.json beside the running program (here the test host), so it
             // is there only while they run.
             string programConfig = Path.Combine(System.Windows.Forms.Application.StartupPath, "config.json");
-            File.WriteAllText(programConfig, config);
             string tag = Guid.NewGuid().ToString("N");
             var rows = Enumerable.Range(1, 3).Select(i => new MnrCurrency { ID = Guid.NewGuid(), Name = tag + i }).ToList();
+            // Without config.json, in a fresh service process (its statics as they start), a list still goes out.
+            typeof(PelteNiaSync).TypeInitializer.Invoke(null, null);
+            Task<bool> alone = Task.Run(() => PelteNiaSync.SyncChildsOnly(rows, "MnrCurrency"));
+            Assert.Same(alone, await Task.WhenAny(alone, Task.Delay(10000)));
+            File.WriteAllText(programConfig, config);
             try
             {
                 new PelteNiaSync(NullLogger.Instance);

@@ -193,33 +193,32 @@ namespace PelteNia
 
                     using (MSQLRecSet rs = cmd.GetResult())
                     {
-                        if (!rs.HasRows())
-                            return new Tuple<Guid, Guid, Guid, int>(curGuid, ToSubGuid, nextGuid, startPoint);
-
-                        try
-                        {
-                            while (await rs.ReadAsync())
+                        // No row leaves the start point at 0, so the shared table below is read.
+                        if (rs.HasRows())
+                            try
                             {
-                                curGuid = rs.FldAsGUID("ID");
-                                nextGuid = rs.FldAsGUID("NextID");
-                                ToSubGuid = rs.FldAsGUID("ToSubGUID");
-                                startPoint = rs.FldAsInt("RepStartPoint");
+                                while (await rs.ReadAsync())
+                                {
+                                    curGuid = rs.FldAsGUID("ID");
+                                    nextGuid = rs.FldAsGUID("NextID");
+                                    ToSubGuid = rs.FldAsGUID("ToSubGUID");
+                                    startPoint = rs.FldAsInt("RepStartPoint");
+                                }
                             }
-                        }
-                        catch (Exception ex)
-                        {
-                            _logger.LogError($"error in GetNextFileImportData - {ex.Message} - {ex.InnerException?.ToString()}");
+                            catch (Exception ex)
+                            {
+                                _logger.LogError($"error in GetNextFileImportData - {ex.Message} - {ex.InnerException?.ToString()}");
 
-                            return new Tuple<Guid, Guid, Guid, int>(curGuid, ToSubGuid, nextGuid, startPoint);
-                        }
+                                return new Tuple<Guid, Guid, Guid, int>(curGuid, ToSubGuid, nextGuid, startPoint);
+                            }
 
                         rs.Close();
 
                     }
                 }
 
-                // Zero from the per-subscriber lookup, whether from no row, a zero start point or
-                // a failed read, falls back to the shared mnrRepNextFileExport table with no
+                // Zero from the per-subscriber lookup, whether from no row or a zero start point,
+                // falls back to the shared mnrRepNextFileExport table with no
                 // subscriber filter. A row there can therefore carry a ToSubGUID other than the
                 // one passed in.
                 if (startPoint == 0)

@@ -28,7 +28,7 @@ namespace PelteNia
         public event System.EventHandler ConnectionStringUpdated = (a,e) => {};
 
         public static SemaphoreSlim _lock = new SemaphoreSlim(1);
-        public static int MaxRequestSize = 0;
+        public static int MaxRequestSize = 500;
         public static string ConnectionString = "";
         public static Microsoft.Extensions.Logging.ILogger _logger;
         public PelteNiaSync(
@@ -39,8 +39,7 @@ namespace PelteNia
              _logger = logger;
 
             // MaxRequestSize is read from config.json next to the executable. When the file is
-            // missing it stays 0, and every list with at least one item takes the chunked
-            // branches.
+            // missing it keeps its default of 500.
             string configFilePath = System.IO.Path.Combine(Application.StartupPath, "config.json");
             if (File.Exists(configFilePath))
             {
@@ -297,7 +296,7 @@ namespace PelteNia
 
                 // Data is sent in slices of MaxRequestSize items. Example: 250 items with
                 // MaxRequestSize 100 are sent as 100, 100, then 50. MaxRequestSize comes from
-                // config.json and stays 0 when that file is missing.
+                // config.json and stays 500 when that file is missing.
                 if (ChildsData.Count > MaxRequestSize)
                 {
                     remaining = ChildsData.Count;
