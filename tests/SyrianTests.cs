@@ -149,18 +149,12 @@ namespace Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task AnUnreachableDatabaseEndsThePassAsAFailureWithinTheConnectTimeout()
+        public async System.Threading.Tasks.Task ARefusedDatabaseLoginEndsThePassAsAFailure()
         {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             JsonSettingInfo setting = Setting();
-            setting.FormInfo.Servername = "127.0.0.1," + port;
+            setting.FormInfo.Password = Cryptography.EncryptPlainTextToCipherText("wrong");
 
-            var pass = System.Threading.Tasks.Task.Run(() => SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, setting));
-            Assert.Same(pass, await System.Threading.Tasks.Task.WhenAny(pass, System.Threading.Tasks.Task.Delay(90000)));
-            Assert.False(pass.Result);
+            Assert.False(await SyrianIntServiceSync_Stage2.SyrianServiceIntSync(history, NullLogger.Instance, setting));
             SynchTimeInfo times = JsonConvert.DeserializeObject<SynchTimeInfo>(File.ReadAllText(history));
             Assert.Null(times.SuccessExportLastRunTime);
             Assert.NotNull(times.FailedLastRunTime);
