@@ -124,5 +124,174 @@ namespace Tests
 
             Assert.Equal(new[] { "b.sql", "a.sql" }, order.ConvertAll(Path.GetFileName));
         }
+
+        [Fact]
+        public void SaudiDatabaseGridEditsTheEntryOfTheRowPicked()
+        {
+            // SaudiB has no file name, so loading gives it no row.
+            int port = StandIns.FreePort();
+            var server = StartServerWithQuotedPassword(port);
+            var closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) => { foreach (Form open in Application.OpenForms) if (open.Modal) { open.Close(); break; } };
+            closer.Start();
+            try
+            {
+                foreach (string name in new[] { "SaudiA", "SaudiB", "SaudiC", "SaudiD" })
+                    using (var connection = new SqlConnection(new SqlConnectionStringBuilder { DataSource = "127.0.0.1," + port, InitialCatalog = name, UserID = "sa", Password = "Pa;ss'1" }.ConnectionString))
+                    {
+                        connection.Open();
+                        new SqlCommand("EXEC sp_addextendedproperty @name = N'DBType', @value = N'mnraccdb'", connection).ExecuteNonQuery();
+                        if (name != "SaudiB")
+                            new SqlCommand("EXEC sp_addextendedproperty @name = N'mnrAccDBName', @value = N'File" + name + "'", connection).ExecuteNonQuery();
+                    }
+                var setting = new ClassLibrary.JsonSettingInfo();
+                setting.FormInfo.Servername = "127.0.0.1," + port;
+                setting.FormInfo.Username = "sa";
+                setting.FormInfo.Password = ClassLibrary.Cryptography.EncryptPlainTextToCipherText("Pa;ss'1");
+                setting.FormInfo.DatabaseList.Add(new ClassLibrary.Database { DatabaseName = "SaudiB", FileName = "" });
+                setting.FormInfo.DatabaseList.Add(new ClassLibrary.Database { DatabaseName = "SaudiA", FileName = "FileSaudiA" });
+                var page = new SaudiService(NullLogger.Instance);
+                using (var form = new Form())
+                {
+                    form.Controls.Add(page);
+                    form.Show();
+                    // Loaded again, as a second "check" does.
+                    page.LoadSaudiPage(NullLogger.Instance, setting, Path.GetTempFileName());
+                    page.LoadSaudiPage(NullLogger.Instance, setting, Path.GetTempFileName());
+                    var grid = Field<DataGridView>(page, "dataGridView1");
+                    Assert.Equal(1, grid.Rows.Count);
+                    SaudiService.DtabasesList.Clear();
+                    Click(page, "dataGridView1_CellClick", 0, 0);
+                    Assert.Equal(30, new SqlConnectionStringBuilder((string)typeof(SaudiService).GetField("connectionString", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ConnectTimeout);
+
+                    // The only row, SaudiA's, is changed: SaudiB stays.
+                    Pick(grid, 0, "SaudiC");
+                    Assert.Equal(new[] { "SaudiB", "SaudiC" }, SaudiService.Databases_List.ConvertAll(d => d.DatabaseName));
+
+                    // Two new rows, the lower one picked first.
+                    page.GetType().GetMethod("AddNewRow_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+                    page.GetType().GetMethod("AddNewRow_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+                    Pick(grid, 2, "SaudiA");
+                    Pick(grid, 1, "SaudiD");
+                    Assert.Equal(new[] { "SaudiB", "SaudiC", "SaudiA", "SaudiD" }, SaudiService.Databases_List.ConvertAll(d => d.DatabaseName));
+
+                    // A new row given a database another row has is dropped.
+                    page.GetType().GetMethod("AddNewRow_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+                    Pick(grid, 3, "SaudiA");
+                    Application.DoEvents();
+                    Assert.Equal(3, grid.Rows.Count);
+                    Assert.Equal(4, SaudiService.Databases_List.Count);
+                }
+            }
+            finally
+            {
+                closer.Dispose();
+                server.Kill();
+                ConnectionStringNotifier.Instance.ConnectionStrings.RemoveAll(cs => cs.ServiceName == "SaudiService");
+            }
+        }
+
+        [Fact]
+        public void SyrianDatabaseGridKeepsTheListInStepWithItsRows()
+        {
+            int port = StandIns.FreePort();
+            var server = StartServerWithQuotedPassword(port);
+            var closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) => { foreach (Form open in Application.OpenForms) if (open.Modal) { open.Close(); break; } };
+            closer.Start();
+            try
+            {
+                using (var connection = new SqlConnection(new SqlConnectionStringBuilder { DataSource = "127.0.0.1," + port, InitialCatalog = "OnlyOnB", UserID = "sa", Password = "Pa;ss'1" }.ConnectionString))
+                    connection.Open();
+                var setting = new ClassLibrary.JsonSettingInfo();
+                setting.FormInfo.Servername = "127.0.0.1," + port;
+                setting.FormInfo.Username = "sa";
+                setting.FormInfo.Password = ClassLibrary.Cryptography.EncryptPlainTextToCipherText("Pa;ss'1");
+                var page = new SyrianService(NullLogger.Instance);
+                using (var form = new Form())
+                {
+                    form.Controls.Add(page);
+                    form.Show();
+                    page.LoadSyrianPage(NullLogger.Instance, setting, Path.GetTempFileName());
+                    var grid = Field<DataGridView>(page, "dataGridView1");
+                    SyrianService.DtabasesList.Clear();
+                    page.GetType().GetMethod("AddNewRow_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+                    Click(page, "dataGridView1_CellClick", 0, 0);
+                    Assert.Equal(30, ((SqlConnection)typeof(SyrianService).GetField("connection", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ConnectionTimeout);
+
+                    // A changed pick replaces the row's database; the trash removes it.
+                    Pick(grid, 0, "OnlyOnB");
+                    Pick(grid, 0, "master");
+                    Assert.Equal(new[] { "master" }, SyrianService.Databases_List.ConvertAll(d => d.DatabaseName));
+                    Click(page, "dataGridView1_CellContentClick", grid.Columns["Action"].Index, 0);
+                    Assert.Empty(SyrianService.Databases_List);
+
+                    // Another server's names replace the first server's.
+                    Field<ComboBox>(page, "ServerComboBox").Text = standIns.SqlServerName;
+                    Field<TextBox>(page, "textPassword").Text = StandIns.SqlPassword;
+                    Field<CheckBox>(page, "ConnectionType").Checked = true;
+                    Field<CheckBox>(page, "ConnectionType").Checked = false;
+                    page.GetType().GetMethod("AddNewRow_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+                    Click(page, "dataGridView1_CellClick", 0, 0);
+                    var names = ((DataGridViewComboBoxColumn)grid.Columns["DataBase"]).Items;
+                    Assert.True(names.Contains("master"));
+                    Assert.False(names.Contains("OnlyOnB"));
+                }
+            }
+            finally
+            {
+                closer.Dispose();
+                server.Kill();
+            }
+        }
+
+        [Fact]
+        public void SavingWithABadIntervalKeepsThePageSettings()
+        {
+            var setting = new ClassLibrary.JsonSettingInfo();
+            setting.FormInfo.ExportSyncInterval = 15;
+            setting.FormInfo.ExportStartTime = "08:30:00";
+            setting.FormInfo.ConnectionType = true;
+            setting.FormInfo.DatabaseList.Add(new ClassLibrary.Database { DatabaseName = "Shop", FileName = "ShopFile" });
+            var saudi = new SaudiService(NullLogger.Instance);
+            var syrian = new SyrianService(NullLogger.Instance);
+            saudi.LoadSaudiPage(NullLogger.Instance, setting, Path.GetTempFileName());
+            syrian.LoadSyrianPage(NullLogger.Instance, setting, Path.GetTempFileName());
+            Field<TextBox>(saudi, "textSyncExport").Text = "ten";
+            Field<TextBox>(syrian, "textSyncExport").Text = "";
+
+            foreach (var saved in new[] { saudi.SaveSaudiPage(), syrian.SaveSyrianPage() })
+            {
+                Assert.Equal(15, saved.FormInfo.ExportSyncInterval);
+                Assert.Equal("08:30:00", saved.FormInfo.ExportStartTime);
+                Assert.True(saved.FormInfo.ConnectionType);
+                Assert.Equal("Shop", saved.FormInfo.DatabaseList[0].DatabaseName);
+            }
+        }
+
+        /// <summary>
+        /// A second SQL Server stand-in, whose login password holds a quote and a semicolon.
+        /// </summary>
+        private static System.Diagnostics.Process StartServerWithQuotedPassword(int port)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "sqlstandin-" + Guid.NewGuid().ToString("N"));
+            return StandIns.Start(Path.Combine(StandIns.Root, "stubs", "SqlServer"), "SqlServer.dll", "--port " + port + " --data \"" + data + "\" --user sa --password \"Pa;ss'1\"");
+        }
+
+        /// <summary>
+        /// Picks a database in a row's DataBase cell as the user does, through the editing combo.
+        /// </summary>
+        private static void Pick(DataGridView grid, int row, string name)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells["DataBase"];
+            grid.BeginEdit(true);
+            ((ComboBox)grid.EditingControl).SelectedItem = name;
+            grid.EndEdit();
+        }
+
+        private static void Click(UserControl page, string handler, int column, int row)
+        {
+            page.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, new DataGridViewCellEventArgs(column, row) });
+        }
     }
 }

@@ -60,7 +60,7 @@ namespace RentaRa.Resources
         /// </summary>
         public static List<object> DtabasesList = new List<object>();
         /// <summary>
-        /// Chosen databases in grid-row order: entry i belongs to row i. LoadSaudiPage and
+        /// Chosen databases; a row's entry is the one its DataBase cell names. LoadSaudiPage and
         /// SaveSaudiPage assign this same list reference to the settings object, so edits here show
         /// up in both.
         /// </summary>
@@ -113,11 +113,11 @@ namespace RentaRa.Resources
                 if (JsonSettingInfo.FormInfo.ConnectionType)
                 {
                     Auth = "true";
-                    NewConnectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + DataBaseName + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + textPassword.Text + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    NewConnectionString = new SqlConnectionStringBuilder("Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + DataBaseName + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;") { Password = textPassword.Text }.ConnectionString;
                 }
                 else
                 {
-                    NewConnectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + DataBaseName + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + textPassword.Text + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    NewConnectionString = new SqlConnectionStringBuilder("Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + DataBaseName + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;") { Password = textPassword.Text }.ConnectionString;
                 }
                 // The notifier records the string under this service's name and the given
                 // database, which the selection handler later matches when removing entries.
@@ -153,9 +153,12 @@ namespace RentaRa.Resources
                 // encrypt it again on the way back.
                 textPassword.Text = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
                 textSyncExport.Text = JsonSettingInfo.FormInfo.ExportSyncInterval.ToString();
+                // Kept in the live settings, so a save with a bad interval keeps this one.
+                this.JsonSettingInfo.FormInfo.ExportSyncInterval = JsonSettingInfo.FormInfo.ExportSyncInterval;
                 // The saved ExportTime is an index into this array, so the order must stay fixed;
                 // for example, 1 means Hours.
                 var comboSource = new[] { "Minutes", "Hours", "days", "Months" };
+                ExportTime.Items.Clear();
                 ExportTime.Items.AddRange(comboSource);
                 // A negative saved index falls back to the first unit, Minutes.
                 if (JsonSettingInfo.FormInfo.ExportTime >= 0)
@@ -237,11 +240,11 @@ namespace RentaRa.Resources
                 // From here on, the settings object and the static list are the same list
                 // instance.
                 Databases_List = JsonSettingInfo.FormInfo.DatabaseList;
+                dataGridView1.Rows.Clear();
                 for (int i = 0; i < Databases_List.Count; i++)
                 {
 
-                    // Entries missing either name get no row, but they stay in the list and still
-                    // shift the row-to-entry index pairing.
+                    // Entries missing either name get no row, but they stay in the list.
                     if (!string.IsNullOrEmpty(Databases_List[i].DatabaseName) && !string.IsNullOrEmpty(Databases_List[i].FileName))
                     {
                         var rowIndex = dataGridView1.Rows.Add();
@@ -312,14 +315,13 @@ namespace RentaRa.Resources
             }
         }
         /// <summary>
-        /// Builds a new settings object from the controls and makes it the live field. If int.Parse
-        /// rejects the interval text, the error is logged and the fields after it keep their
-        /// defaults. In that case the start time, end time, connection type and database list are
-        /// left unset in the returned object.
+        /// Builds a new settings object from the controls and makes it the live field. Interval text
+        /// that is not a number, e.g. empty, keeps the interval of the live settings, the one last
+        /// loaded or saved.
         /// </summary>
         public JsonSettingInfo SaveSaudiPage()
         {
-
+            var previous = JsonSettingInfo;
             JsonSettingInfo = new JsonSettingInfo();
             try
             {
@@ -335,7 +337,7 @@ namespace RentaRa.Resources
                 {
                     JsonSettingInfo.FormInfo.ExportTime = 0;
                 }
-                JsonSettingInfo.FormInfo.ExportSyncInterval = int.Parse(textSyncExport.Text);
+                JsonSettingInfo.FormInfo.ExportSyncInterval = int.TryParse(textSyncExport.Text, out int interval) ? interval : previous.FormInfo.ExportSyncInterval;
                 // TimeOfDay.ToString gives a 24-hour form such as "14:30:00", which LoadSaudiPage
                 // feeds back into the picker text.
                 JsonSettingInfo.FormInfo.ExportStartTime = ExportStartTime.Value.TimeOfDay.ToString();
@@ -571,13 +573,13 @@ namespace RentaRa.Resources
                     if (JsonSettingInfo.FormInfo.ConnectionType)
                     {
                         Auth = "true";
-                        // Connect Timeout=0 makes SqlClient wait without limit, unlike the ten
-                        // seconds used elsewhere on this page.
-                        connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + pass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                        // Connect Timeout=30 bounds the wait for an unreachable server, longer than
+                        // the ten seconds used elsewhere on this page.
+                        connectionString = new SqlConnectionStringBuilder("Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;") { Password = pass }.ConnectionString;
                     }
                     else
                     {
-                        connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + pass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;  MultipleActiveResultSets=True;";
+                        connectionString = new SqlConnectionStringBuilder("Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;") { Password = pass }.ConnectionString;
                     }
 
                     using (SqlConnection Cnn = new SqlConnection(connectionString))
@@ -686,19 +688,19 @@ namespace RentaRa.Resources
                     {
                         var Index = dataGridView1.CurrentCell.RowIndex;
                         string newDatabaseName = cmb.SelectedItem.ToString();
-                        // Row i maps to list entry i, so a row below the list count is an existing
-                        // database being swapped for another.
-                        if (Index < Databases_List.Count)
+                        // The row's entry is the one named by its earlier pick, still the cell's
+                        // value while it is edited; a row that has one is swapping it for another.
+                        var oldIndex = Databases_List.FindIndex(item => item.DatabaseName == dataGridView1.Rows[Index].Cells["DataBase"].Value as string);
+                        if (oldIndex >= 0)
                         {
                             // this is row whith selected database 
 
-                            Database oldDatabase = Databases_List[Index];
+                            Database oldDatabase = Databases_List[oldIndex];
 
                             // remove old db 
                             ConnectionStringNotifier.Instance.ConnectionStrings.RemoveAll(cs => cs.DatabaseName == oldDatabase.DatabaseName && cs.ServiceName == typeof(SaudiService).Name);
                             // The old entry's notifier records were removed just above. The same
-                            // Database object is then renamed in place, so its position in the
-                            // list still matches the row.
+                            // Database object is then renamed in place, so the row keeps its entry.
                             oldDatabase.DatabaseName = newDatabaseName;
                             oldDatabase.FileName = GetDatabase_FileName(newDatabaseName, Index);
                             dataGridView1.Rows[Index].Cells["Action"].Value = Properties.Resources.trash;
@@ -707,29 +709,28 @@ namespace RentaRa.Resources
                         {
                             // at this case one db is selected replace with other old Db or this is new row and db selected is other db
                             var indx = Databases_List.FindIndex(item => item.DatabaseName == newDatabaseName);
-                            // A name found elsewhere is a duplicate. Since Index is at least the
-                            // list count here and a found indx is below it, every match takes the
-                            // removal branch.
+                            // A name found elsewhere is a duplicate: this row has no entry, so every
+                            // match takes the removal branch.
                             if (!string.IsNullOrEmpty(newDatabaseName))
                             {
-                                // New name: the entry is appended. For example, with two saved
-                                // entries, picking in row 2 appends at index 2, keeping the row
-                                // and the entry aligned.
+                                // New name: the entry is appended, and the row's pick names it.
                                 if (indx == -1)
                                 {
                                     dataGridView1.Rows[Index].Cells["Action"].Value = Properties.Resources.trash;
                                     Database db = new Database() { DatabaseName = newDatabaseName, FileName = GetDatabase_FileName(newDatabaseName, Index) };
                                     Databases_List.Add(db);
                                 }
-                                else if (indx != Index)
+                                else
                                 {
-                                    dataGridView1.Rows.RemoveAt(Index);
+                                    // The grid cannot remove the row from inside its own editing
+                                    // control's event, so the removal runs once the event is over.
+                                    dataGridView1.BeginInvoke((Action)(() => dataGridView1.Rows.RemoveAt(Index)));
                                 }
                             }
 
                         }
                         // Publishes the string for the chosen name in every case, including when
-                        // the duplicate row was just removed.
+                        // the duplicate row is being removed.
                         UpdateConnectionString(newDatabaseName, JsonSettingInfo);
                     }
                 }
@@ -805,11 +806,11 @@ namespace RentaRa.Resources
                 if (settingInfo.FormInfo.ConnectionType)
                 {
                     Auth = "true";
-                    connectionString = "Data Source=" + settingInfo.FormInfo.Servername + ";Initial Catalog=" + settingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + settingInfo.FormInfo.Username + ";Password= '" + pass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    connectionString = new SqlConnectionStringBuilder("Data Source=" + settingInfo.FormInfo.Servername + ";Initial Catalog=" + settingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + settingInfo.FormInfo.Username + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;") { Password = pass }.ConnectionString;
                 }
                 else
                 {
-                    connectionString = "Data Source=" + settingInfo.FormInfo.Servername + ";Initial Catalog=" + settingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + settingInfo.FormInfo.Username + ";Password= '" + pass + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    connectionString = new SqlConnectionStringBuilder("Data Source=" + settingInfo.FormInfo.Servername + ";Initial Catalog=" + settingInfo.FormInfo.DbSql + ";Integrated Security=" + Auth + ";Persist Security Info=false;User ID=" + settingInfo.FormInfo.Username + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;") { Password = pass }.ConnectionString;
                 }
 
                 using (SqlConnection Cnn = new SqlConnection(connectionString))

@@ -106,6 +106,8 @@ namespace RentaRa.Resources
                 textPassword.Text = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
 
                 textSyncExport.Text = JsonSettingInfo.FormInfo.ExportSyncInterval.ToString();
+                // Kept in the working settings, so a save with a bad interval keeps this one.
+                this.JsonSettingInfo.FormInfo.ExportSyncInterval = JsonSettingInfo.FormInfo.ExportSyncInterval;
 
                 // Interval units; the saved ExportTime is an index into this array, so 0 is
                 // Minutes and 3 is Months, and a negative saved index falls back to Minutes.
@@ -246,14 +248,13 @@ namespace RentaRa.Resources
             }
         }
         /// <summary>
-        /// Builds a new settings object from the controls instead of updating the field. The steps
-        /// run in order inside one try. If int.Parse rejects the interval text, e.g. empty or
-        /// non-numeric, the error is logged. The returned object then keeps server, user, password
-        /// and ExportTime, but holds defaults for the interval, the times, the connection type and
-        /// the database list.
+        /// Builds a new settings object from the controls and makes it the working field. The steps
+        /// run in order inside one try. Interval text that is not a number, e.g. empty, keeps the
+        /// interval of the working settings, the one last loaded or saved.
         /// </summary>
         public JsonSettingInfo SaveSyrianPage()
         {
+            var previous = JsonSettingInfo;
             JsonSettingInfo = new JsonSettingInfo();
             try
             {
@@ -269,7 +270,7 @@ namespace RentaRa.Resources
                     JsonSettingInfo.FormInfo.ExportTime = 0;
 
 
-                JsonSettingInfo.FormInfo.ExportSyncInterval = int.Parse(textSyncExport.Text);
+                JsonSettingInfo.FormInfo.ExportSyncInterval = int.TryParse(textSyncExport.Text, out int interval) ? interval : previous.FormInfo.ExportSyncInterval;
 
                 // Keeps only the time part as "hh:mm:ss", e.g. 23:59 becomes "23:59:00", which
                 // LoadSyrianPage feeds back into the picker.
@@ -372,7 +373,7 @@ namespace RentaRa.Resources
                 if (_JsonSettingInfo.FormInfo.ConnectionType)
                 {
                     _bool = "true";
-                    _connectionString = @"Data Source=" +
+                    _connectionString = new SqlConnectionStringBuilder(@"Data Source=" +
                     _JsonSettingInfo.FormInfo.Servername +
                     ";Initial Catalog=" +
                     _JsonSettingInfo.FormInfo.DbSql +
@@ -380,15 +381,13 @@ namespace RentaRa.Resources
                     _bool +
                     ";Persist Security Info=false;User ID=" +
                     _JsonSettingInfo.FormInfo.Username +
-                    ";Password= '" +
-                    decryptPassword +
-                    "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
-                    "  MultipleActiveResultSets=True;";
+                    ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
+                    "  MultipleActiveResultSets=True;") { Password = decryptPassword }.ConnectionString;
 
                 }
                 else
                 {
-                    _connectionString = @"Data Source=" +
+                    _connectionString = new SqlConnectionStringBuilder(@"Data Source=" +
                                          _JsonSettingInfo.FormInfo.Servername +
                                          ";Initial Catalog=" +
                                          _JsonSettingInfo.FormInfo.DbSql +
@@ -396,10 +395,8 @@ namespace RentaRa.Resources
                                          _bool +
                                          ";Persist Security Info=false;User ID=" +
                                          _JsonSettingInfo.FormInfo.Username +
-                                         ";Password= '" +
-                                         decryptPassword +
-                                         "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
-                                         "  MultipleActiveResultSets=True;";
+                                         ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
+                                         "  MultipleActiveResultSets=True;") { Password = decryptPassword }.ConnectionString;
                 }
                 using (var _SqlConnection = new SqlConnection(_connectionString))
                 {
@@ -539,9 +536,9 @@ namespace RentaRa.Resources
                     {
                         _bool = "true";
 
-                        // Same string shape as TestConnect_Click, but Connect Timeout is 0, which
-                        // SqlClient treats as waiting without limit.
-                        connectionString = @"Data Source=" +
+                        // Same string shape as TestConnect_Click, but Connect Timeout is 30
+                        // seconds.
+                        connectionString = new SqlConnectionStringBuilder(@"Data Source=" +
                         _JsonSettingInfo.FormInfo.Servername +
                         ";Initial Catalog=" +
                         _JsonSettingInfo.FormInfo.DbSql +
@@ -549,15 +546,13 @@ namespace RentaRa.Resources
                         _bool +
                         ";Persist Security Info=false;User ID=" +
                         _JsonSettingInfo.FormInfo.Username +
-                        ";Password= '" +
-                        decryptPassword +
-                        "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;" +
-                        "  MultipleActiveResultSets=True;";
+                        ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;" +
+                        "  MultipleActiveResultSets=True;") { Password = decryptPassword }.ConnectionString;
 
                     }
                     else
                     {
-                        connectionString = @"Data Source=" +
+                        connectionString = new SqlConnectionStringBuilder(@"Data Source=" +
                                              _JsonSettingInfo.FormInfo.Servername +
                                              ";Initial Catalog=" +
                                              _JsonSettingInfo.FormInfo.DbSql +
@@ -565,18 +560,17 @@ namespace RentaRa.Resources
                                              _bool +
                                              ";Persist Security Info=false;User ID=" +
                                              _JsonSettingInfo.FormInfo.Username +
-                                             ";Password= '" +
-                                             decryptPassword +
-                                             "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=0;" +
-                                             "  MultipleActiveResultSets=True;";
+                                             ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;" +
+                                             "  MultipleActiveResultSets=True;") { Password = decryptPassword }.ConnectionString;
                     }
                     connection = new SqlConnection(connectionString);
                     connection.Open();
-                    // Cleared just before reading, so the list holds only this server's names.
+                    // Cleared just before reading, so the lists hold only this server's names.
                     DtabasesList.Clear();
 
                     String sql = "SELECT Name from sys.databases";
                     var DataBase_Column = (DataGridViewComboBoxColumn)dataGridView1.Columns["DataBase"];
+                    DataBase_Column.Items.Clear();
                     using (SqlCommand command = new SqlCommand(sql, connection))
                     using (SqlDataReader reader = command.ExecuteReader())
                     {
