@@ -200,9 +200,7 @@ namespace Tests
                     Field<ComboBox>(page.Item1, "ServerComboBox").Text = standIns.SqlServerName;
                     Field<TextBox>(page.Item1, "textUsername").Text = StandIns.SqlUser;
                     Field<TextBox>(page.Item1, "textPassword").Text = password;
-                    var closer = new Timer { Interval = 200 };
-                    closer.Tick += (s, e) => { foreach (Form open in Application.OpenForms) if (open.Modal) { open.Close(); break; } };
-                    closer.Start();
+                    var closer = ModalCloser();
                     page.Item1.GetType().GetMethod(page.Item3, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page.Item1, new object[] { null, EventArgs.Empty });
                     closer.Dispose();
                     Assert.Equal(password != "wrong", Field<ComboBox>(page.Item1, "DatabasecomboBox").Items.Contains("master"));
@@ -236,9 +234,7 @@ namespace Tests
             // SaudiB has no file name, so loading gives it no row.
             int port = StandIns.FreePort();
             var server = StartServerWithQuotedPassword(port);
-            var closer = new Timer { Interval = 200 };
-            closer.Tick += (s, e) => { foreach (Form open in Application.OpenForms) if (open.Modal) { open.Close(); break; } };
-            closer.Start();
+            var closer = ModalCloser();
             try
             {
                 foreach (string name in new[] { "SaudiA", "SaudiB", "SaudiC", "SaudiD" })
@@ -301,9 +297,7 @@ namespace Tests
         {
             int port = StandIns.FreePort();
             var server = StartServerWithQuotedPassword(port);
-            var closer = new Timer { Interval = 200 };
-            closer.Tick += (s, e) => { foreach (Form open in Application.OpenForms) if (open.Modal) { open.Close(); break; } };
-            closer.Start();
+            var closer = ModalCloser();
             try
             {
                 using (var connection = new SqlConnection(new SqlConnectionStringBuilder { DataSource = "127.0.0.1," + port, InitialCatalog = "OnlyOnB", UserID = "sa", Password = "Pa;ss'1" }.ConnectionString))
