@@ -206,6 +206,33 @@ namespace Tests
         }
 
         [Fact]
+        public async Task APageThatCannotBeReadIsSkippedAndTheRunCountsAsFailed()
+        {
+            var (info, db, dir) = await NewErp("page-client", false);
+            using (db)
+            {
+                Sql(db, "INSERT INTO mnrBillStatus (ID, Number, Slug) VALUES (NEWID(), 1, 'shipped')");
+                // Three pages of 15; the second holds an order whose metadata the client can't read.
+                for (int id = 101; id <= 131; id++)
+                {
+                    JObject order = Order(id, "shipped", "SKU-1", 1, 20, 0);
+                    order["date"]["date"] = "2026-03-05 10:00:00.000000";
+                    if (id == 120)
+                        order["metadata"] = new JArray();
+                    await Post("/salla/orders", order);
+                }
+                string history = Path.Combine(dir, "SallaHistory.json");
+
+                await SallaIntServiceSync.SallaServiceIntSyncImport(history, NullLogger.Instance, info);
+
+                // The third page is still read, and no success is recorded, so the next run
+                // starts from the same date and reads the second page again.
+                Assert.Equal("5131", Scalar(db, "SELECT Str6 FROM mnrBill WHERE Str6 = '5131'"));
+                Assert.False(File.Exists(history));
+            }
+        }
+
+        [Fact]
         public async Task ExportSendsNoPriceWhileThePriceSettingIsZero()
         {
             var (info, db, dir) = await NewErp("no-price-client", false);

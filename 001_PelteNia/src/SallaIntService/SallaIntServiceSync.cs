@@ -244,6 +244,8 @@ namespace SallaIntService
         public static async Task<bool> Import()
         {
             bool successimport = false;
+            // Set when a page after the first can't be fetched; the run then counts as failed.
+            bool pageFailed = false;
 
             CommonDll.MSQLConnection SallaSinstance_Connection = null;
             try
@@ -371,12 +373,15 @@ namespace SallaIntService
                                             SallaServiceApi.OrdersDataList.Clear();
                                         }
                                         // A failed page is logged and skipped, and the loop moves
-                                        // on to the next page number.
+                                        // on to the next page number. The run then counts as
+                                        // failed, so the next run starts from the same date and
+                                        // fetches that page again.
                                         InvoiceResponseobj = await SallaServiceApi.GetOrderInvoices(j++, InvoiceImportDate);
                                     }
                                     catch (Exception ex)
                                     {
                                         _logger.LogError("GetOrderInvoices " + i + ex.Message);
+                                        pageFailed = true;
                                     }
                                 }
                             }
@@ -421,6 +426,7 @@ namespace SallaIntService
                                     catch (Exception ex)
                                     {
                                         _logger.LogError("salla GetOrders " + i + " from Order_ResponseObj.pagination.totalPages:" + Order_ResponseObj.pagination.totalPages + ex.Message);
+                                        pageFailed = true;
                                     }
                                 }
                             }
@@ -446,7 +452,7 @@ namespace SallaIntService
                 _logger.LogError("salla import error " + e.Message);
                 return false;
             }
-            return successimport;
+            return successimport && !pageFailed;
         }
         /// <summary>
         /// Opens a connection, sets up the same shared statics and the 10-day token refresh as
