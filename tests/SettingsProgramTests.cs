@@ -92,7 +92,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PagesSavedWithABadIntervalReturnTheEntryLastLoadedOrSaved()
+        public void PagesSavedWithABadIntervalKeepTheLastIntervalAndTheOtherValues()
         {
             var entry = new ClassLibrary.JsonSettingInfo();
             entry.FormInfo.Servername = standIns.SqlServerName;
@@ -113,15 +113,20 @@ namespace Tests
             ElbeviaWebService.ElbeviaWebHistoryFilePath = history;
             elbevia.LoadElbeviaWebPage();
             Field<TextBox>(vertex, "textSyncImport").Text = Field<TextBox>(dtts, "textAccDetermined").Text = Field<TextBox>(elbevia, "textSyncExport").Text = "";
-            foreach (var saved in new[] { vertex.SaveVertexPage(), dtts.SaveDTTSPage(), elbevia.SaveElbeviaWebPage() })
+            foreach (UserControl page in new UserControl[] { vertex, dtts, elbevia })
+                Field<DateTimePicker>(page, "ExportStartTime").Value = DateTime.Today.AddHours(11.75);
+            var pages = new[] { vertex.SaveVertexPage(), dtts.SaveDTTSPage(), elbevia.SaveElbeviaWebPage() };
+            foreach (var saved in pages)
             {
                 Assert.Equal(5, saved.FormInfo.ExportSyncInterval);
-                Assert.Equal("10:30:00", saved.FormInfo.ExportStartTime);
+                Assert.Equal("11:45:00", saved.FormInfo.ExportStartTime);
                 Assert.True(saved.FormInfo.ConnectionType);
-                Assert.Equal(5, saved.FormInfo.AccDetermined);
             }
+            Assert.Equal(5, pages[0].FormInfo.ImportSyncInterval);
+            Assert.Equal(5, pages[1].FormInfo.AccDetermined);
 
-            // A good save, then the database list (asked of master), then a bad save.
+            // A good save, then the database list (asked of master) and the database picked again,
+            // then a bad save.
             Field<TextBox>(vertex, "textSyncImport").Text = Field<TextBox>(dtts, "textAccDetermined").Text = "7";
             foreach (var page in new Tuple<UserControl, Func<ClassLibrary.JsonSettingInfo>, string>[] { Tuple.Create((UserControl)vertex, (Func<ClassLibrary.JsonSettingInfo>)vertex.SaveVertexPage, "Databaserefresh_Click_1"), Tuple.Create((UserControl)dtts, (Func<ClassLibrary.JsonSettingInfo>)dtts.SaveDTTSPage, "Databaserefresh_Click") })
             {
@@ -129,6 +134,7 @@ namespace Tests
                 Assert.Equal(7, page.Item2().FormInfo.ExportSyncInterval);
                 using (ModalCloser())
                     page.Item1.GetType().GetMethod(page.Item3, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page.Item1, new object[] { null, EventArgs.Empty });
+                Field<ComboBox>(page.Item1, "DatabasecomboBox").Text = "ErpA";
                 Field<TextBox>(page.Item1, "textSyncExport").Text = "seven";
                 var kept = page.Item2();
                 Assert.Equal(7, kept.FormInfo.ExportSyncInterval);

@@ -43,8 +43,8 @@ namespace RentaRa.Resources
         /// </summary>
         private static string _DttsHistoryFilePath;
         /// <summary>
-        /// The entry last loaded or saved; SaveDTTSPage returns it when a number box does not hold
-        /// a whole number, so the stored settings are kept.
+        /// The entry last loaded or saved; SaveDTTSPage keeps its number when a number box does not
+        /// hold a whole number.
         /// </summary>
         private JsonSettingInfo _SavedJsonSettingInfo = new JsonSettingInfo();
         private static double _AppVersion;
@@ -324,10 +324,9 @@ namespace RentaRa.Resources
                 this.JsonSettingInfo.FormInfo.DbSql = DatabasecomboBox.Text;
                 this.JsonSettingInfo.FormInfo.ExportTime = ExportTime.SelectedIndex;
                 this.JsonSettingInfo.FormInfo.ImportTime = ImportTime.SelectedIndex;
-                // A non-numeric interval makes int.Parse throw, so copying stops at that field.
-                // The catch logs it and returns the entry last loaded or saved instead.
-                this.JsonSettingInfo.FormInfo.ExportSyncInterval = int.Parse(textSyncExport.Text);
-                this.JsonSettingInfo.FormInfo.ImportSyncInterval = int.Parse(textSyncImport.Text);
+                // A non-numeric interval keeps the one last loaded or saved.
+                this.JsonSettingInfo.FormInfo.ExportSyncInterval = int.TryParse(textSyncExport.Text, out int exportInterval) ? exportInterval : _SavedJsonSettingInfo.FormInfo.ExportSyncInterval;
+                this.JsonSettingInfo.FormInfo.ImportSyncInterval = int.TryParse(textSyncImport.Text, out int importInterval) ? importInterval : _SavedJsonSettingInfo.FormInfo.ImportSyncInterval;
                 // TimeOfDay keeps only the clock part, e.g. 14:30:00. LoadDTTSPage assigns this
                 // string back to the picker's Text.
                 this.JsonSettingInfo.FormInfo.ExportStartTime = ExportStartTime.Value.TimeOfDay.ToString();
@@ -335,13 +334,12 @@ namespace RentaRa.Resources
                 this.JsonSettingInfo.FormInfo.ImportStartTime = ImportStartTime.Value.TimeOfDay.ToString();
                 this.JsonSettingInfo.FormInfo.ImportEndTime = ImportEndTime.Value.TimeOfDay.ToString();
                 this.JsonSettingInfo.FormInfo.ConnectionType = ConnectionType.Checked;
-                this.JsonSettingInfo.FormInfo.AccDetermined = int.Parse(textAccDetermined.Text);
+                this.JsonSettingInfo.FormInfo.AccDetermined = int.TryParse(textAccDetermined.Text, out int accDetermined) ? accDetermined : _SavedJsonSettingInfo.FormInfo.AccDetermined;
                 _SavedJsonSettingInfo = JsonSettingInfo;
             }
             catch (Exception ex)
             {
                 _logger.LogError(ex.Message);
-                return _SavedJsonSettingInfo;
             }
             return JsonSettingInfo;
         }

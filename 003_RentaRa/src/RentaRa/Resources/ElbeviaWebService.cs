@@ -230,8 +230,8 @@ namespace RentaRa.Resources
         }
         /// <summary>
         /// This replaces the shared settings object with a fresh one, so anything not copied here
-        /// is reset to its defaults. When the interval is not a whole number, the object held
-        /// before (the entry last loaded or saved, with the page's edits) is kept and returned.
+        /// is reset to its defaults. When the interval is not a whole number, the interval of the
+        /// object held before (the entry last loaded or saved) is kept.
         /// </summary>
         public JsonSettingInfo SaveElbeviaWebPage()
         {
@@ -253,9 +253,8 @@ namespace RentaRa.Resources
                 {
                     JsonSettingInfo.FormInfo.ExportTime = 0;
                 }
-                // int.Parse throws on empty or non-numeric text. The catch then puts back the
-                // object held before.
-                JsonSettingInfo.FormInfo.ExportSyncInterval = int.Parse(textSyncExport.Text);
+                // Empty or non-numeric text keeps the interval held before.
+                JsonSettingInfo.FormInfo.ExportSyncInterval = int.TryParse(textSyncExport.Text, out int interval) ? interval : SavedJsonSettingInfo.FormInfo.ExportSyncInterval;
                 // TimeOfDay text, such as 23:59 giving "23:59:00", is the form LoadElbeviaWebPage
                 // feeds back into the picker.
                 JsonSettingInfo.FormInfo.ExportStartTime = ExportStartTime.Value.TimeOfDay.ToString();
@@ -266,7 +265,6 @@ namespace RentaRa.Resources
             catch (Exception ex)
             {
                 _logger.LogError("SaveElbeviaWebPage :" + ex.Message);
-                JsonSettingInfo = SavedJsonSettingInfo;
             }
             return JsonSettingInfo;
         }

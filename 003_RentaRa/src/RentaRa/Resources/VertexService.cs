@@ -40,8 +40,8 @@ namespace RentaRa.Resources
         /// </summary>
         private static string _VertexHistoryFilePath;
         /// <summary>
-        /// The entry last loaded or saved; SaveVertexPage returns it when an interval is not a
-        /// whole number, so the stored settings are kept.
+        /// The entry last loaded or saved; SaveVertexPage keeps its interval when the box does not
+        /// hold a whole number.
         /// </summary>
         private JsonSettingInfo _SavedJsonSettingInfo = new JsonSettingInfo();
         
@@ -190,9 +190,8 @@ namespace RentaRa.Resources
 
         }
         /// <summary>
-        /// Reads every value straight from the controls. If either interval box is not a whole
-        /// number, int.Parse throws, the error is logged and the entry last loaded or saved is
-        /// returned unchanged.
+        /// Reads every value straight from the controls. If an interval box is not a whole
+        /// number, that interval stays as last loaded or saved.
         /// </summary>
         public JsonSettingInfo SaveVertexPage()
         {
@@ -206,8 +205,8 @@ namespace RentaRa.Resources
                 JsonSettingInfo.FormInfo.ExportTime = ExportTime.SelectedIndex;
                 JsonSettingInfo.FormInfo.ImportTime = ImportTime.SelectedIndex;
 
-                JsonSettingInfo.FormInfo.ExportSyncInterval = int.Parse(textSyncExport.Text); ;
-                JsonSettingInfo.FormInfo.ImportSyncInterval = int.Parse(textSyncImport.Text); ;
+                JsonSettingInfo.FormInfo.ExportSyncInterval = int.TryParse(textSyncExport.Text, out int exportInterval) ? exportInterval : _SavedJsonSettingInfo.FormInfo.ExportSyncInterval;
+                JsonSettingInfo.FormInfo.ImportSyncInterval = int.TryParse(textSyncImport.Text, out int importInterval) ? importInterval : _SavedJsonSettingInfo.FormInfo.ImportSyncInterval;
 
                 ExportStartTime.Format = DateTimePickerFormat.Custom;
                 ExportStartTime.CustomFormat = "hh:mm tt";
@@ -233,7 +232,6 @@ namespace RentaRa.Resources
             {
 
                 _logger.LogError(ex.Message);
-                return _SavedJsonSettingInfo;
             }
 
             return JsonSettingInfo;
