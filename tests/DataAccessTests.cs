@@ -79,7 +79,7 @@ namespace Tests
         public void TransactionCommitsOrRollsBack()
         {
             string catalog = NewCatalog();
-            using (var connection = DBConnection.SqlConnection1(NullLogger.Instance, standIns.Setting(catalog)))
+            using (var connection = DBConnection.MSQLConnection(NullLogger.Instance, standIns.Setting(catalog)))
             {
                 Assert.True(connection.Open(""));
                 foreach (var commit in new[] { false, true })
@@ -118,7 +118,7 @@ namespace Tests
 
             var setting = standIns.Setting(NewCatalog());
             setting.FormInfo.Password = Cryptography.EncryptPlainTextToCipherText("wrong");
-            Assert.False(DBConnection.SqlConnection1(NullLogger.Instance, setting).Open(""));
+            Assert.False(DBConnection.MSQLConnection(NullLogger.Instance, setting).Open(""));
         }
     }
 }

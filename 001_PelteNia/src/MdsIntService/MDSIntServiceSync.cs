@@ -44,7 +44,7 @@ namespace MdsIntService
                 if (!export && !import)
                     return;
 
-                connection = DBConnection.SqlConnection1(logger, UserInfoobj.SettingInfoList[MdsId]);
+                connection = DBConnection.MSQLConnection(logger, UserInfoobj.SettingInfoList[MdsId]);
                 if (connection == null || !connection.Open(""))
                     throw new Exception("mds open connection faild");
                 MdsIntServiceQuery._logger = logger;

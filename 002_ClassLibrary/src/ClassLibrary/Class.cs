@@ -20,7 +20,7 @@ namespace ClassLibrary
         public static CommonDll.MSQLConnection Sallainstance = null;
         public static SqlConnection Saudiinstance = null;
         public static SqlConnection Syrianinstance = null;
-        public static CommonDll.MSQLConnection instance11 = null;
+        public static CommonDll.MSQLConnection MSQLinstance = null;
         public static SqlConnection instance = null;
         private static readonly object padlock = new object();
         [ThreadStatic] static string connectionString;
@@ -32,7 +32,7 @@ namespace ClassLibrary
         /// Builds a new MSQLConnection on every call and returns null when decryption or
         /// construction fails.
         /// </summary>
-        public static CommonDll.MSQLConnection SqlConnection1(ILogger _logger ,JsonSettingInfo JsonSettingInfo)
+        public static CommonDll.MSQLConnection MSQLConnection(ILogger _logger ,JsonSettingInfo JsonSettingInfo)
         {
             try
             {
@@ -55,8 +55,8 @@ namespace ClassLibrary
                 }
                 lock (padlock)
                 {
-                    instance11 = new CommonDll.MSQLConnection(connectionString);
-                    return instance11;
+                    MSQLinstance = new CommonDll.MSQLConnection(connectionString);
+                    return MSQLinstance;
                 }
             }
             catch (Exception ex)
