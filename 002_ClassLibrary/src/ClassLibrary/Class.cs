@@ -38,19 +38,19 @@ namespace ClassLibrary
             {
                 // The stored password is encrypted in settings and decrypted only to build the
                 // connection string.
-                var DecDec = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
+                var decPassword = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
                 string Integrated_Security = "false";
                 // Both branches build the same string apart from the Integrated Security flag;
                 // when it is true, the user ID and password are ignored by SQL Server.
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
                     Integrated_Security = "true";
-                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
+                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + decPassword + "' ;"
                     + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;"; //30 seconds, then the open fails
                 }
                 else
                 {
-                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
+                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + decPassword + "' ;"
                     + ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;ApplicationIntent=ReadWrite;"; //30 seconds, then the open fails
                 }
                 lock (padlock)
@@ -74,17 +74,17 @@ namespace ClassLibrary
         {
             try
             {
-                var DecDec = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
+                var decPassword = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
                 string Integrated_Security = "false";
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
                     Integrated_Security = "true";
-                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
+                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + decPassword + "' ;"
                         + "Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;"; //30 seconds, then the open fails
                 }
                 else
                 {
-                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + DecDec + "' ;"
+                    connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + Integrated_Security + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + decPassword + "' ;"
                         + "Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;"; //30 seconds, then the open fails
                 }
 
@@ -178,12 +178,12 @@ namespace ClassLibrary
         /// </summary>
         public string ReadFile(ILogger _logger,string FilePath)
         {
-            string json1 = "";
+            string json = "";
             try 
             {                
                 using (StreamReader file = new StreamReader(FilePath))
                 {
-                    json1 = file.ReadToEnd();
+                    json = file.ReadToEnd();
                     file.Close();
                 }
             }
@@ -191,7 +191,7 @@ namespace ClassLibrary
             {
                 _logger.LogError("ReadFile error :" + FilePath + "   " + ex.Message);
             }
-            return json1;
+            return json;
         }
     }    
     /// <summary>
