@@ -1436,7 +1436,7 @@ namespace VertexIntService
 
 
             StoreList.Clear();
-            Storetemp Storetempobj = new Storetemp();
+            StoreFilterResult Storetempobj = new StoreFilterResult();
             try
             {
                 string Domain = SettingData.BaseDomain;
@@ -1483,7 +1483,7 @@ namespace VertexIntService
                     var content1 = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        Storetempobj = JsonConvert.DeserializeObject<Storetemp>(content1);
+                        Storetempobj = JsonConvert.DeserializeObject<StoreFilterResult>(content1);
                         // The stores are taken from the Data member of the response envelope.
                         StoreList = Storetempobj.Data;
                 
@@ -1747,7 +1747,7 @@ namespace VertexIntService
         public static async Task<Guid> GetVatClassAPI()
         {
             Guid VatClassID = Guid.Empty;
-            temp Tempobj=new temp();
+            VatClassFilterResult Tempobj=new VatClassFilterResult();
             try
             {
                 string Domain = SettingData.BaseDomain;
@@ -1793,7 +1793,7 @@ namespace VertexIntService
                     var content2 = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        Tempobj = JsonConvert.DeserializeObject<temp>(content2);
+                        Tempobj = JsonConvert.DeserializeObject<VatClassFilterResult>(content2);
 
                         // The title is matched again on the client side, and the first exact match
                         // supplies the ID. No match returns Guid.Empty.

@@ -120,7 +120,7 @@ namespace VertexIntClassLibrary
         public string Name { get; set; }
     }
 
-    public class Storetemp
+    public class StoreFilterResult
     {
         public List<StoreRec> Data { get; set; } = new List<StoreRec>();
     }
@@ -132,7 +132,7 @@ namespace VertexIntClassLibrary
         public string Value { get; set; }
     }
 
-    public class temp
+    public class VatClassFilterResult
     {
         public List<TitleItem> Data { get; set; } = new List<TitleItem>();
     }
