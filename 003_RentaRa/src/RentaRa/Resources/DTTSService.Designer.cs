@@ -329,7 +329,7 @@ namespace RentaRa.Resources
             this.ServerComboBox.Size = new System.Drawing.Size(295, 24);
             this.ServerComboBox.TabIndex = 4;
             this.ServerComboBox.DropDown += new System.EventHandler(this.ServerComboBox_DropDown);
-            this.ServerComboBox.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.ServerComboBox.SelectedIndexChanged += new System.EventHandler(this.ServerComboBox_SelectedIndexChanged);
             // 
             // label4
             // 

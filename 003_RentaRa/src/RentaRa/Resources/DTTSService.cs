@@ -361,7 +361,7 @@ namespace RentaRa.Resources
         /// Wired to ServerComboBox. A new server means the listed databases no longer apply, so the
         /// list is emptied.
         /// </summary>
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void ServerComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             this.DatabasecomboBox.Items.Clear();
             JsonSettingInfo.FormInfo.Servername = ServerComboBox.Text;
