@@ -825,11 +825,11 @@ namespace RentaRa
                 startServiceToolStripMenuItem.Text = "Status (Running)";
                 startServiceToolStripMenuItem.Image = Properties.Resources.service_running;
 
-                ToolStripMenuItem startItem = new ToolStripMenuItem("Stop");
+                ToolStripMenuItem stopItem = new ToolStripMenuItem("Stop");
                 // The "Stop" item's handler sets serviceRunning regardless of the outcome. The
                 // call to UpdateStatusMenu then re-reads the real status from the service.
-                startItem.Click += (s, e) => { StopService(); serviceRunning = false; UpdateStatusMenu(); GeneralService.UpdateServiceStatusIcon(); };
-                startServiceToolStripMenuItem.DropDownItems.Add(startItem);
+                stopItem.Click += (s, e) => { StopService(); serviceRunning = false; UpdateStatusMenu(); GeneralService.UpdateServiceStatusIcon(); };
+                startServiceToolStripMenuItem.DropDownItems.Add(stopItem);
 
                 ToolStripMenuItem restartItem = new ToolStripMenuItem("Restart");
                 restartItem.Click += (s, e) => { RestartService(); serviceRunning = true; UpdateStatusMenu(); GeneralService.UpdateServiceStatusIcon(); };
@@ -840,9 +840,9 @@ namespace RentaRa
                 startServiceToolStripMenuItem.Text = "Status (Stopped)";
                 startServiceToolStripMenuItem.Image = Properties.Resources.service_stopped;
 
-                ToolStripMenuItem restartItem = new ToolStripMenuItem("Start");
-                restartItem.Click += (s, e) => { StartService(); serviceRunning = true; UpdateStatusMenu(); GeneralService.UpdateServiceStatusIcon(); };
-                startServiceToolStripMenuItem.DropDownItems.Add(restartItem);
+                ToolStripMenuItem startItem = new ToolStripMenuItem("Start");
+                startItem.Click += (s, e) => { StartService(); serviceRunning = true; UpdateStatusMenu(); GeneralService.UpdateServiceStatusIcon(); };
+                startServiceToolStripMenuItem.DropDownItems.Add(startItem);
             }
         }
         /// <summary>
