@@ -349,10 +349,10 @@ namespace RentaRa
         {
             try
             {    
-                Screen secondaryScreen = Screen.AllScreens[0];
+                Screen firstScreen = Screen.AllScreens[0];
                 // The form is centred horizontally on the first screen in AllScreens. Example:
                 // working area right 1920 and width 561 give Left = 960 - 280 = 680.
-                Left = secondaryScreen.WorkingArea.Right/2 - this.Width/2;
+                Left = firstScreen.WorkingArea.Right/2 - this.Width/2;
                 Top = 250;
                 this.StartPosition = FormStartPosition.CenterScreen;
                 Image img1 = new Bitmap(Properties.Resources.Ampeross_Qetto_2_Sync, new Size(20, 20));
