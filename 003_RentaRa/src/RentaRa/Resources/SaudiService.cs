@@ -667,8 +667,8 @@ namespace RentaRa.Resources
             {
                 if (e.Control is ComboBox cb)
                 {
-                    cb.SelectedIndexChanged -= dataGridView1_SelectionChanged;
-                    cb.SelectedIndexChanged += dataGridView1_SelectionChanged;
+                    cb.SelectedIndexChanged -= DataBaseComboBox_SelectedIndexChanged;
+                    cb.SelectedIndexChanged += DataBaseComboBox_SelectedIndexChanged;
                 }
             }
         }
@@ -677,7 +677,7 @@ namespace RentaRa.Resources
         /// Runs when the editing combo changes selection, and keeps Databases_List, the FileName
         /// cell and the notifier in step with the chosen name.
         /// </summary>
-        private void dataGridView1_SelectionChanged(object sender, EventArgs e)
+        private void DataBaseComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (dataGridView1.CurrentCell != null)
             {

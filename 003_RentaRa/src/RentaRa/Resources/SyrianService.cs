@@ -622,8 +622,8 @@ namespace RentaRa.Resources
 
                 if (e.Control is ComboBox cb)
                 {
-                    cb.SelectedIndexChanged -= dataGridView1_SelectionChanged;
-                    cb.SelectedIndexChanged += dataGridView1_SelectionChanged;
+                    cb.SelectedIndexChanged -= DataBaseComboBox_SelectedIndexChanged;
+                    cb.SelectedIndexChanged += DataBaseComboBox_SelectedIndexChanged;
                 }
 
             }
@@ -635,7 +635,7 @@ namespace RentaRa.Resources
         /// It then adds a Database record unless one with that name is already in Databases_List,
         /// so picking the same database in two rows keeps one record.
         /// </summary>
-        private void dataGridView1_SelectionChanged(object sender, EventArgs e)
+        private void DataBaseComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (dataGridView1.CurrentCell != null)
             {
