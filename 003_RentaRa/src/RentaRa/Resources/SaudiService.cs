@@ -588,8 +588,8 @@ namespace RentaRa.Resources
                         // Both lists are cleared only after the connection opens, so a failed
                         // connection leaves the previous choices in place.
                         DtabasesList.Clear();
-                        var yourComboBoxColumn = (DataGridViewComboBoxColumn)dataGridView1.Columns["DataBase"];
-                        yourComboBoxColumn.Items.Clear();
+                        var DataBase_Column = (DataGridViewComboBoxColumn)dataGridView1.Columns["DataBase"];
+                        DataBase_Column.Items.Clear();
                         using (SqlCommand cmd = new SqlCommand("SELECT name FROM sys.databases", Cnn))
                         {
                             using (SqlDataReader reader = cmd.ExecuteReader())
@@ -602,7 +602,7 @@ namespace RentaRa.Resources
                                     if (!DatabaseName.Equals("master", StringComparison.OrdinalIgnoreCase) && CheckDBType(DatabaseName))
                                     {
                                         DtabasesList.Add(DatabaseName);
-                                        yourComboBoxColumn.Items.Add(DatabaseName);
+                                        DataBase_Column.Items.Add(DatabaseName);
                                     }
                                 }
                             }
