@@ -50,16 +50,16 @@ namespace RentaRa.Resources
                 // Integrated Security follows the checkbox. User ID and password are appended in
                 // both branches, and the password comes from the text box as typed, not from the
                 // encrypted setting.
-                string check = "false";
+                string IntegratedSecurity = "false";
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
-                    check = "true";
-                    _connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + check + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + textPassword.Text + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    IntegratedSecurity = "true";
+                    _connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + textPassword.Text + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
                 }
                 else
                 {
 
-                    _connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + check + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" +
+                    _connectionString = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" +
                         textPassword.Text +
                         "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
                 }
@@ -421,16 +421,16 @@ namespace RentaRa.Resources
                 // step with the text box.
                 string DecryptPassword = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo_temp.FormInfo.Password);
 
-                string check = "false";
+                string IntegratedSecurity = "false";
                 if (JsonSettingInfo_temp.FormInfo.ConnectionType == true)
                 {
-                    check = "true";
-                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + check + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    IntegratedSecurity = "true";
+                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
 
                 }
                 else
                 {
-                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + check + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
                 }
 
                 using (SqlConnection DbConection = new SqlConnection(_connectionString))
@@ -598,16 +598,16 @@ namespace RentaRa.Resources
 
                 string DecryptPassword = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo_temp.FormInfo.Password);
 
-                string check = "false";
+                string IntegratedSecurity = "false";
                 if (JsonSettingInfo_temp.FormInfo.ConnectionType == true)
                 {
-                    check = "true";
-                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + check + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    IntegratedSecurity = "true";
+                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
 
                 }
                 else
                 {
-                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + check + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
+                    _connectionString = "Data Source=" + JsonSettingInfo_temp.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo_temp.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo_temp.FormInfo.Username + ";Password= '" + DecryptPassword + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;  MultipleActiveResultSets=True;";
                 }
 
                 using (CommonDll.MSQLConnection connection = new CommonDll.MSQLConnection(_connectionString))

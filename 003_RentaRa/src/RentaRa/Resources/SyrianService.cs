@@ -367,18 +367,18 @@ namespace RentaRa.Resources
                 // settings.
                 string decryptPassword = Cryptography.DecryptCipherTextToPlainText(_JsonSettingInfo.FormInfo.Password);
 
-                var _bool = "false";
+                var IntegratedSecurity = "false";
                 // Both branches build the same string; only Integrated Security differs, true when
                 // the checkbox is ticked, and Connect Timeout is 10 seconds.
                 if (_JsonSettingInfo.FormInfo.ConnectionType)
                 {
-                    _bool = "true";
+                    IntegratedSecurity = "true";
                     _connectionString = new SqlConnectionStringBuilder(@"Data Source=" +
                     _JsonSettingInfo.FormInfo.Servername +
                     ";Initial Catalog=" +
                     _JsonSettingInfo.FormInfo.DbSql +
                     ";Integrated Security=" +
-                    _bool +
+                    IntegratedSecurity +
                     ";Persist Security Info=false;User ID=" +
                     _JsonSettingInfo.FormInfo.Username +
                     ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
@@ -392,7 +392,7 @@ namespace RentaRa.Resources
                                          ";Initial Catalog=" +
                                          _JsonSettingInfo.FormInfo.DbSql +
                                          ";Integrated Security=" +
-                                         _bool +
+                                         IntegratedSecurity +
                                          ";Persist Security Info=false;User ID=" +
                                          _JsonSettingInfo.FormInfo.Username +
                                          ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
@@ -531,10 +531,10 @@ namespace RentaRa.Resources
                     _JsonSettingInfo.FormInfo.DbSql = "master";
                     string decryptPassword = Cryptography.DecryptCipherTextToPlainText(_JsonSettingInfo.FormInfo.Password);
 
-                    var _bool = "false";
+                    var IntegratedSecurity = "false";
                     if (_JsonSettingInfo.FormInfo.ConnectionType)
                     {
-                        _bool = "true";
+                        IntegratedSecurity = "true";
 
                         // Same string shape as TestConnect_Click, but Connect Timeout is 30
                         // seconds.
@@ -543,7 +543,7 @@ namespace RentaRa.Resources
                         ";Initial Catalog=" +
                         _JsonSettingInfo.FormInfo.DbSql +
                         ";Integrated Security=" +
-                        _bool +
+                        IntegratedSecurity +
                         ";Persist Security Info=false;User ID=" +
                         _JsonSettingInfo.FormInfo.Username +
                         ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;" +
@@ -557,7 +557,7 @@ namespace RentaRa.Resources
                                              ";Initial Catalog=" +
                                              _JsonSettingInfo.FormInfo.DbSql +
                                              ";Integrated Security=" +
-                                             _bool +
+                                             IntegratedSecurity +
                                              ";Persist Security Info=false;User ID=" +
                                              _JsonSettingInfo.FormInfo.Username +
                                              ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;" +
