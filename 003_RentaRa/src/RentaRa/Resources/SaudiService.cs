@@ -366,10 +366,10 @@ namespace RentaRa.Resources
         /// </summary>
         private void ErrorMsg_Click(object sender, EventArgs e)
         {
-            string targetDirectory = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
+            string logFilePath = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
             var d = DateTime.Parse(ServiceDate.Text);
-            targetDirectory += string.Format("log{0}.txt", d.Date.ToString("yyyy-MM-dd"));
-            Process.Start("notepad.exe", targetDirectory);
+            logFilePath += string.Format("log{0}.txt", d.Date.ToString("yyyy-MM-dd"));
+            Process.Start("notepad.exe", logFilePath);
         }
 
         /// <summary>

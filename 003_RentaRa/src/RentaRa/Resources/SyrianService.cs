@@ -294,10 +294,10 @@ namespace RentaRa.Resources
         /// </summary>
         private void ErrorMsg_Click(object sender, EventArgs e)
         {
-            string ExeFileLocationPath = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
+            string logFilePath = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
             var dt = DateTime.Parse(ServiceDate.Text);
-            ExeFileLocationPath += string.Format("log{0}.txt", dt.Date.ToString("yyyy-MM-dd"));
-            Process.Start("notepad.exe", ExeFileLocationPath);
+            logFilePath += string.Format("log{0}.txt", dt.Date.ToString("yyyy-MM-dd"));
+            Process.Start("notepad.exe", logFilePath);
         }
         private void ConnectionType_CheckedChanged(object sender, EventArgs e)
         {
