@@ -127,9 +127,9 @@ namespace RentaRa.Resources
         /// <summary>
         /// Scales the bitmap to the requested size by constructing a new Bitmap from it.
         /// </summary>
-        private Bitmap ResizeIcon(Bitmap add_circle, System.Drawing.Size newSize)
+        private Bitmap ResizeIcon(Bitmap icon, System.Drawing.Size newSize)
         {
-            return new Bitmap(add_circle, newSize); // Resize the image directly
+            return new Bitmap(icon, newSize); // Resize the image directly
         }
         /// <summary>
         /// Copies saved settings into the controls, then restores the grid and publishes a

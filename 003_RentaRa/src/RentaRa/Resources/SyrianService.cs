@@ -86,7 +86,7 @@ namespace RentaRa.Resources
         /// Returns a new Bitmap scaled to newSize; the caller owns it, and the source bitmap is
         /// left as it is.
         /// </summary>
-        private Bitmap ResizeIcon(Bitmap add_circle, Size newSize) { return new Bitmap(add_circle, newSize); }
+        private Bitmap ResizeIcon(Bitmap icon, Size newSize) { return new Bitmap(icon, newSize); }
 
         /// <summary>
         /// The JsonSettingInfo parameter shadows the field, so loading never replaces the field
