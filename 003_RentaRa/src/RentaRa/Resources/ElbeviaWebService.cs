@@ -532,9 +532,9 @@ namespace RentaRa.Resources
                 {
 
                     string jsonFromConfig = File.ReadAllText(configPath);
-                    RalvaRex_Integration_Service.ConfigWrapper myDeserializedClassFromConfig = JsonConvert.DeserializeObject<RalvaRex_Integration_Service.ConfigWrapper>(jsonFromConfig);
+                    RalvaRex_Integration_Service.ConfigWrapper config = JsonConvert.DeserializeObject<RalvaRex_Integration_Service.ConfigWrapper>(jsonFromConfig);
 
-                    _client.BaseAddress = new Uri(myDeserializedClassFromConfig.CureentServer.TokenBaseAddress);
+                    _client.BaseAddress = new Uri(config.CureentServer.TokenBaseAddress);
                 }
                 else
                 {
@@ -554,7 +554,7 @@ namespace RentaRa.Resources
 
                     // JSON true turns into the text "True", hence the case-insensitive compare.
                     // The token is read from data[0].accessToken.
-                    if (json.TryGetValue("success", out JToken regKey)) { if (string.Equals(regKey?.ToString(), "True", StringComparison.OrdinalIgnoreCase)) { return json["data"][0]["accessToken"].ToString(); } }
+                    if (json.TryGetValue("success", out JToken success)) { if (string.Equals(success?.ToString(), "True", StringComparison.OrdinalIgnoreCase)) { return json["data"][0]["accessToken"].ToString(); } }
                     return "";
                 }
                 else
