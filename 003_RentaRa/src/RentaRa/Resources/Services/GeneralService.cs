@@ -383,10 +383,10 @@ namespace RentaRa.Resources.Services
         {
             try
             {
-                var missingConnections = ConnectionStringNotifier.Instance.ConnectionStrings;
+                var connections = ConnectionStringNotifier.Instance.ConnectionStrings;
 
                 // A null or empty list ends here with a notice, before any folder is touched.
-                if (missingConnections == null || missingConnections.Count == 0)
+                if (connections == null || connections.Count == 0)
                 {
                     MessageBox.Show("لا يوجد قواعد بيانات متاحة للترقية.", "Elbevia Synch", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     return;
@@ -397,7 +397,7 @@ namespace RentaRa.Resources.Services
 
                 // One exception, such as a missing folder, jumps to the outer catch. That ends the
                 // loop for all remaining connections.
-                foreach (var conn in missingConnections)
+                foreach (var conn in connections)
                 {
                 if(MessageBox.Show(
                     "سيتم تحديث قاعدة البيانات: " + conn.DatabaseName + " \nالخدمة: " + conn.ServiceName + "\n\nهل أنت متأكد؟",
