@@ -72,8 +72,8 @@ namespace RentaRa.Resources.Services
             {
                 strInfo.FormInfo.CompanyName = textCompanyName.Text;
 
-                string envVarValue = "https://subscriptions.example";
-                strInfo.FormInfo.BaseUrl = envVarValue;
+                string baseUrl = "https://subscriptions.example";
+                strInfo.FormInfo.BaseUrl = baseUrl;
                  Cryptography.EncryptPlainTextToCipherText(strInfo.FormInfo.BaseUrl);
             }
             catch (Exception ex)
