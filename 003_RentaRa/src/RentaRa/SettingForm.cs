@@ -267,8 +267,7 @@ namespace RentaRa
             {
                 VertexService.Visible = true;
                 tabControl1.TabPages.Add("Vertex");
-                Panel panel1 = new Panel();
-                AddPanelToTab(panel1, 1);
+                AddPanelToTab(new Panel(), 1);
                 VertexService.LoadVertexPage(_logger, UserInfoobj.SettingInfoList[1], VertexHistoryFilePath);
             }
             else
@@ -277,8 +276,7 @@ namespace RentaRa
             {
                 DTTSService.Visible = true;
                 tabControl1.TabPages.Add("DTTS");
-                Panel panel2 = new Panel();
-                AddPanelToTab(panel2, 2);
+                AddPanelToTab(new Panel(), 2);
                 DTTSService.LoadDTTAccDetermine();
                 DTTSService.UserInfoobj = UserInfoobj;
                 DTTSService.LoadDTTSPage(_logger, DttsHistoryFilePath);
@@ -289,8 +287,7 @@ namespace RentaRa
             {
                 MDSService.Visible = true;
                 tabControl1.TabPages.Add("MDS");
-                Panel panel3 = new Panel();
-                AddPanelToTab(panel3, 3);
+                AddPanelToTab(new Panel(), 3);
                 MDSService.LoadMDSPage(_logger, UserInfoobj.SettingInfoList[3], MdsHistoryFilePath);
             }
             else
@@ -299,8 +296,7 @@ namespace RentaRa
             {
                 SallaService.Visible = true;
                 tabControl1.TabPages.Add("Salla");
-                Panel panel4 = new Panel();
-                AddPanelToTab(panel4, 4);
+                AddPanelToTab(new Panel(), 4);
                 SallaService.UserInfoobj = UserInfoobj;
                 SallaService.LoadSallaPage(_logger, SallaHistoryFilePath);
             }
@@ -310,8 +306,7 @@ namespace RentaRa
             {
                 SaudiService.Visible = true;
                 tabControl1.TabPages.Add("Saudi");
-                Panel panel5 = new Panel();
-                AddPanelToTab(panel5, 5);
+                AddPanelToTab(new Panel(), 5);
                 SaudiService.LoadSaudiPage(_logger, UserInfoobj.SettingInfoList[5], SaudiHistoryFilePath);
             }
             else
@@ -320,8 +315,7 @@ namespace RentaRa
             {
                 SyrianService.Visible = true;
                 tabControl1.TabPages.Add("Syrian");
-                Panel panel6 = new Panel();
-                AddPanelToTab(panel6, 6);
+                AddPanelToTab(new Panel(), 6);
                 SyrianService.LoadSyrianPage(_logger, UserInfoobj.SettingInfoList[6], SyrianHistoryFilePath);
             }
             else
@@ -332,8 +326,7 @@ namespace RentaRa
             {
                 ElbeviaWebService.Visible = true;
                 tabControl1.TabPages.Add("Elbevia Web");
-                Panel panel7 = new Panel();
-                AddPanelToTab(panel7, 7);
+                AddPanelToTab(new Panel(), 7);
                 // The properties must be set before LoadElbeviaWebPage, which takes its logger,
                 // history path and entry from them.
                 ElbeviaWebService._logger = _logger;
@@ -355,8 +348,7 @@ namespace RentaRa
                 Left = firstScreen.WorkingArea.Right/2 - this.Width/2;
                 Top = 250;
                 this.StartPosition = FormStartPosition.CenterScreen;
-                Image img1 = new Bitmap(Properties.Resources.Ampeross_Qetto_2_Sync, new Size(20, 20));
-                Start_Service.Image = img1;
+                Start_Service.Image = new Bitmap(Properties.Resources.Ampeross_Qetto_2_Sync, new Size(20, 20));
                 Start_Service.ImageAlign = ContentAlignment.TopLeft;
                 Start_Service.TextImageRelation = TextImageRelation.ImageBeforeText;
                 // With the format "0.00", AppVersion 9.1 is shown as "9.10".
@@ -448,16 +440,14 @@ namespace RentaRa
                     {
                         VertexService.Visible = true;
                         tabControl1.TabPages.Add("Vertex");
-                        Panel panel1 = new Panel();
-                        AddPanelToTab(panel1, 1);
+                        AddPanelToTab(new Panel(), 1);
                         
                     }
                     if (SubscribeGlobal.OId.Contains(1002))
                     {
                         DTTSService.Visible = true;
                         tabControl1.TabPages.Add("DTTS");
-                        Panel panel2 = new Panel();
-                        AddPanelToTab(panel2, 2);
+                        AddPanelToTab(new Panel(), 2);
                         // The company name is copied again from the General page before the DTTS
                         // page loads its account data.
                         UserInfoobj.SettingInfoList[0].FormInfo.CompanyName = Resources.Services.GeneralService._CompanyName;
@@ -469,37 +459,32 @@ namespace RentaRa
                     {
                         MDSService.Visible = true;
                         tabControl1.TabPages.Add("MDS");
-                        Panel panel3 = new Panel();
-                        AddPanelToTab(panel3, 3);
+                        AddPanelToTab(new Panel(), 3);
                     }
                     if (SubscribeGlobal.OId.Contains(1007))
                     {
                         SallaService.Visible = true;
                         tabControl1.TabPages.Add("Salla");
-                        Panel panel4 = new Panel();
-                        AddPanelToTab(panel4, 4);
+                        AddPanelToTab(new Panel(), 4);
                     }
                     if (SubscribeGlobal.OId.Contains(1005))
                     {
                         SaudiService.Visible = true;
                         tabControl1.TabPages.Add("Saudi");
-                        Panel panel5 = new Panel();
-                        AddPanelToTab(panel5, 5);
+                        AddPanelToTab(new Panel(), 5);
                     }
 
                     if (SubscribeGlobal.OId.Contains(1004))
                     {
                         SyrianService.Visible = true;
                         tabControl1.TabPages.Add("Syrian");
-                        Panel panel6 = new Panel();
-                        AddPanelToTab(panel6, 6);
+                        AddPanelToTab(new Panel(), 6);
                     }
                     if (SubscribeGlobal.OId.Contains(1009))
                     {
                         ElbeviaWebService.Visible = true;
                         tabControl1.TabPages.Add("Elbevia Web");
-                        Panel panel7 = new Panel();
-                        AddPanelToTab(panel7, 7);
+                        AddPanelToTab(new Panel(), 7);
                     }                   
                 }
             }
