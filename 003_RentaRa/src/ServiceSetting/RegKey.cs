@@ -90,8 +90,7 @@ namespace ServiceSetting
             {
                 using (StreamReader r = new StreamReader(pFilePath))
                 {
-                    string json = r.ReadToEnd();
-                    jsonfile = json;
+                    jsonfile = r.ReadToEnd();
                     r.Close();
                 }
                 return jsonfile;

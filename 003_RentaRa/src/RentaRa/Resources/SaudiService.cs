@@ -141,8 +141,7 @@ namespace RentaRa.Resources
         {
             try
             {
-                Bitmap ResizedAddNewRowIcon = ResizeIcon(Properties.Resources.add_circle, new System.Drawing.Size(16, 16));
-                AddNewRow.Image = ResizedAddNewRowIcon;
+                AddNewRow.Image = ResizeIcon(Properties.Resources.add_circle, new System.Drawing.Size(16, 16));
                 AddNewRow.ImageAlign = ContentAlignment.TopLeft;
                 AddNewRow.TextImageRelation = TextImageRelation.ImageBeforeText;
                 _SaudiHistoryFilePath = SaudiHistoryFilePath;

@@ -428,9 +428,7 @@ namespace RentaRa.Resources.Services
                                 break;
                         }
 
-                        string connectionString = conn.ConnectionString;
-
-                        var executor = new SqlProcedureExecutor(_logger, appSqlDir, connectionString);
+                        var executor = new SqlProcedureExecutor(_logger, appSqlDir, conn.ConnectionString);
 
                         // ملفات الجداول
                         string[] tablesFiles = Directory.GetFiles(appSqlDir,
