@@ -127,9 +127,9 @@ namespace RentaRa.Resources
         /// <summary>
         /// Scales the bitmap to the requested size by constructing a new Bitmap from it.
         /// </summary>
-        private Bitmap ResizeIcon(Bitmap add_circle, System.Drawing.Size newSize)
+        private Bitmap ResizeIcon(Bitmap icon, System.Drawing.Size newSize)
         {
-            return new Bitmap(add_circle, newSize); // Resize the image directly
+            return new Bitmap(icon, newSize); // Resize the image directly
         }
         /// <summary>
         /// Copies saved settings into the controls, then restores the grid and publishes a
@@ -141,8 +141,7 @@ namespace RentaRa.Resources
         {
             try
             {
-                Bitmap ResizedAddNewRowIcon = ResizeIcon(Properties.Resources.add_circle, new System.Drawing.Size(16, 16));
-                AddNewRow.Image = ResizedAddNewRowIcon;
+                AddNewRow.Image = ResizeIcon(Properties.Resources.add_circle, new System.Drawing.Size(16, 16));
                 AddNewRow.ImageAlign = ContentAlignment.TopLeft;
                 AddNewRow.TextImageRelation = TextImageRelation.ImageBeforeText;
                 _SaudiHistoryFilePath = SaudiHistoryFilePath;
@@ -366,10 +365,10 @@ namespace RentaRa.Resources
         /// </summary>
         private void ErrorMsg_Click(object sender, EventArgs e)
         {
-            string targetDirectory = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
+            string logFilePath = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
             var d = DateTime.Parse(ServiceDate.Text);
-            targetDirectory += string.Format("log{0}.txt", d.Date.ToString("yyyy-MM-dd"));
-            Process.Start("notepad.exe", targetDirectory);
+            logFilePath += string.Format("log{0}.txt", d.Date.ToString("yyyy-MM-dd"));
+            Process.Start("notepad.exe", logFilePath);
         }
 
         /// <summary>
@@ -588,8 +587,8 @@ namespace RentaRa.Resources
                         // Both lists are cleared only after the connection opens, so a failed
                         // connection leaves the previous choices in place.
                         DtabasesList.Clear();
-                        var yourComboBoxColumn = (DataGridViewComboBoxColumn)dataGridView1.Columns["DataBase"];
-                        yourComboBoxColumn.Items.Clear();
+                        var DataBase_Column = (DataGridViewComboBoxColumn)dataGridView1.Columns["DataBase"];
+                        DataBase_Column.Items.Clear();
                         using (SqlCommand cmd = new SqlCommand("SELECT name FROM sys.databases", Cnn))
                         {
                             using (SqlDataReader reader = cmd.ExecuteReader())
@@ -602,7 +601,7 @@ namespace RentaRa.Resources
                                     if (!DatabaseName.Equals("master", StringComparison.OrdinalIgnoreCase) && CheckDBType(DatabaseName))
                                     {
                                         DtabasesList.Add(DatabaseName);
-                                        yourComboBoxColumn.Items.Add(DatabaseName);
+                                        DataBase_Column.Items.Add(DatabaseName);
                                     }
                                 }
                             }
@@ -667,8 +666,8 @@ namespace RentaRa.Resources
             {
                 if (e.Control is ComboBox cb)
                 {
-                    cb.SelectedIndexChanged -= dataGridView1_SelectionChanged;
-                    cb.SelectedIndexChanged += dataGridView1_SelectionChanged;
+                    cb.SelectedIndexChanged -= DataBaseComboBox_SelectedIndexChanged;
+                    cb.SelectedIndexChanged += DataBaseComboBox_SelectedIndexChanged;
                 }
             }
         }
@@ -677,7 +676,7 @@ namespace RentaRa.Resources
         /// Runs when the editing combo changes selection, and keeps Databases_List, the FileName
         /// cell and the notifier in step with the chosen name.
         /// </summary>
-        private void dataGridView1_SelectionChanged(object sender, EventArgs e)
+        private void DataBaseComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (dataGridView1.CurrentCell != null)
             {

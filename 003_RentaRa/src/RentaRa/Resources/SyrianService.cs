@@ -86,7 +86,7 @@ namespace RentaRa.Resources
         /// Returns a new Bitmap scaled to newSize; the caller owns it, and the source bitmap is
         /// left as it is.
         /// </summary>
-        private Bitmap ResizeIcon(Bitmap add_circle, Size newSize) { return new Bitmap(add_circle, newSize); }
+        private Bitmap ResizeIcon(Bitmap icon, Size newSize) { return new Bitmap(icon, newSize); }
 
         /// <summary>
         /// The JsonSettingInfo parameter shadows the field, so loading never replaces the field
@@ -294,10 +294,10 @@ namespace RentaRa.Resources
         /// </summary>
         private void ErrorMsg_Click(object sender, EventArgs e)
         {
-            string ExeFileLocationPath = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
+            string logFilePath = Path.GetDirectoryName(Application.ExecutablePath) + "/Logs/";
             var dt = DateTime.Parse(ServiceDate.Text);
-            ExeFileLocationPath += string.Format("log{0}.txt", dt.Date.ToString("yyyy-MM-dd"));
-            Process.Start("notepad.exe", ExeFileLocationPath);
+            logFilePath += string.Format("log{0}.txt", dt.Date.ToString("yyyy-MM-dd"));
+            Process.Start("notepad.exe", logFilePath);
         }
         private void ConnectionType_CheckedChanged(object sender, EventArgs e)
         {
@@ -367,18 +367,18 @@ namespace RentaRa.Resources
                 // settings.
                 string decryptPassword = Cryptography.DecryptCipherTextToPlainText(_JsonSettingInfo.FormInfo.Password);
 
-                var _bool = "false";
+                var IntegratedSecurity = "false";
                 // Both branches build the same string; only Integrated Security differs, true when
                 // the checkbox is ticked, and Connect Timeout is 10 seconds.
                 if (_JsonSettingInfo.FormInfo.ConnectionType)
                 {
-                    _bool = "true";
+                    IntegratedSecurity = "true";
                     _connectionString = new SqlConnectionStringBuilder(@"Data Source=" +
                     _JsonSettingInfo.FormInfo.Servername +
                     ";Initial Catalog=" +
                     _JsonSettingInfo.FormInfo.DbSql +
                     ";Integrated Security=" +
-                    _bool +
+                    IntegratedSecurity +
                     ";Persist Security Info=false;User ID=" +
                     _JsonSettingInfo.FormInfo.Username +
                     ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
@@ -392,7 +392,7 @@ namespace RentaRa.Resources
                                          ";Initial Catalog=" +
                                          _JsonSettingInfo.FormInfo.DbSql +
                                          ";Integrated Security=" +
-                                         _bool +
+                                         IntegratedSecurity +
                                          ";Persist Security Info=false;User ID=" +
                                          _JsonSettingInfo.FormInfo.Username +
                                          ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=10;" +
@@ -531,10 +531,10 @@ namespace RentaRa.Resources
                     _JsonSettingInfo.FormInfo.DbSql = "master";
                     string decryptPassword = Cryptography.DecryptCipherTextToPlainText(_JsonSettingInfo.FormInfo.Password);
 
-                    var _bool = "false";
+                    var IntegratedSecurity = "false";
                     if (_JsonSettingInfo.FormInfo.ConnectionType)
                     {
-                        _bool = "true";
+                        IntegratedSecurity = "true";
 
                         // Same string shape as TestConnect_Click, but Connect Timeout is 30
                         // seconds.
@@ -543,7 +543,7 @@ namespace RentaRa.Resources
                         ";Initial Catalog=" +
                         _JsonSettingInfo.FormInfo.DbSql +
                         ";Integrated Security=" +
-                        _bool +
+                        IntegratedSecurity +
                         ";Persist Security Info=false;User ID=" +
                         _JsonSettingInfo.FormInfo.Username +
                         ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;" +
@@ -557,7 +557,7 @@ namespace RentaRa.Resources
                                              ";Initial Catalog=" +
                                              _JsonSettingInfo.FormInfo.DbSql +
                                              ";Integrated Security=" +
-                                             _bool +
+                                             IntegratedSecurity +
                                              ";Persist Security Info=false;User ID=" +
                                              _JsonSettingInfo.FormInfo.Username +
                                              ";Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;" +
@@ -622,8 +622,8 @@ namespace RentaRa.Resources
 
                 if (e.Control is ComboBox cb)
                 {
-                    cb.SelectedIndexChanged -= dataGridView1_SelectionChanged;
-                    cb.SelectedIndexChanged += dataGridView1_SelectionChanged;
+                    cb.SelectedIndexChanged -= DataBaseComboBox_SelectedIndexChanged;
+                    cb.SelectedIndexChanged += DataBaseComboBox_SelectedIndexChanged;
                 }
 
             }
@@ -635,7 +635,7 @@ namespace RentaRa.Resources
         /// It then adds a Database record unless one with that name is already in Databases_List,
         /// so picking the same database in two rows keeps one record.
         /// </summary>
-        private void dataGridView1_SelectionChanged(object sender, EventArgs e)
+        private void DataBaseComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (dataGridView1.CurrentCell != null)
             {
