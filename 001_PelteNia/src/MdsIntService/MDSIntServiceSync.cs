@@ -53,7 +53,7 @@ namespace MdsIntService
 
                 if (export)
                 {
-                    MdsServiceApi api = new MdsServiceApi();
+                    MdsTokenServiceApi api = new MdsTokenServiceApi();
                     UserAuthenticate UserAuthenticateObj = MdsIntServiceQuery.GetUserAuthenticate() ?? throw new Exception("mds user not read");
                     UserAuthenticateObj.company = UserInfoobj.SettingInfoList[0].FormInfo.CompanyName;
                     api.Token = await api.GetToken(UserAuthenticateObj, logger);
@@ -95,7 +95,7 @@ namespace MdsIntService
         /// Sends every table's rows changed since the last successful export in one MnrToMds body;
         /// false when a table could not be read or MDS does not accept the body.
         /// </summary>
-        public static async Task<bool> Export(MdsIntServiceQuery query, MdsServiceApi api, ILogger logger)
+        public static async Task<bool> Export(MdsIntServiceQuery query, MdsTokenServiceApi api, ILogger logger)
         {
             MdsIntServiceQuery.SuccessExportLastRunTime = SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 1, 1);
             MnrToMdsViewModel MnrToMdsObj = new MnrToMdsViewModel

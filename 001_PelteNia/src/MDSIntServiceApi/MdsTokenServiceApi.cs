@@ -22,7 +22,7 @@ namespace MDSIntServiceApi
     /// Token is sent as-is on every ApiRequest call and stays empty until a caller sets it;
     /// GetToken returns its token rather than storing it here.
     /// </summary>
-    public class MdsServiceApi
+    public class MdsTokenServiceApi
     {
 
         #region Global Data
@@ -35,7 +35,7 @@ namespace MDSIntServiceApi
         #endregion
 
         #region Constructor
-        public MdsServiceApi()
+        public MdsTokenServiceApi()
         {
         }
         #endregion
