@@ -179,14 +179,14 @@ namespace VertexIntService
                 VertexIntServiceQuery._logger = _logger;
                 VertexIntServiceSql.connection = Vertexinstance_Connection;
                 VertexIntServiceSql._logger = _logger;
-                SaudiIntServiceApi.connection = Vertexinstance_Connection;
-                SaudiIntServiceApi._logger = _logger;
+                VertexIntServiceApi.connection = Vertexinstance_Connection;
+                VertexIntServiceApi._logger = _logger;
 
 
                 // Settings are loaded before any API call, which implies the API helper reads them
                 // on each request.
-                SaudiIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
-                List<Lang> LangList = await SaudiIntServiceApi.GetAllLanguages();
+                VertexIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
+                List<Lang> LangList = await VertexIntServiceApi.GetAllLanguages();
                 if (LangList == null)
                 {
                     Vertexinstance_Connection.Close();
@@ -201,7 +201,7 @@ namespace VertexIntService
                 Utility.Extended_Option(_logger, ImportData.UserID, Vertexinstance_Connection);
                 if (ImportData.bCustomers)
                 {
-                    List<Customer> CustList = await SaudiIntServiceApi.GetCustomers(LangID);
+                    List<Customer> CustList = await VertexIntServiceApi.GetCustomers(LangID);
                     if (CustList == null)
                     {
                         Vertexinstance_Connection.Close();
@@ -215,10 +215,10 @@ namespace VertexIntService
 
                 // Set before GetOrders, which runs only when bSellBill is true. The value comes
                 // from the import settings and is formatted as yyyy-MM-dd.
-                SaudiIntServiceApi.ImportDateStartSync = ImportData.DateStartSync.ToString("yyyy-MM-dd");
+                VertexIntServiceApi.ImportDateStartSync = ImportData.DateStartSync.ToString("yyyy-MM-dd");
                 if (ImportData.bSellBill == true)
                 {
-                    List<VertexBill> OrderList = await SaudiIntServiceApi.GetOrders(LangID);
+                    List<VertexBill> OrderList = await VertexIntServiceApi.GetOrders(LangID);
                     if (OrderList == null)
                     {
                         Vertexinstance_Connection.Close();
@@ -229,7 +229,7 @@ namespace VertexIntService
                     if (OrderList.Count > 0)
                     {
                         // An empty order list skips bill generation completely.
-                        VertexIntServiceQuery.GenmnrBills(OrderList, ImportData, SaudiIntServiceApi.SettingData, 0, JsonSettingInfo);
+                        VertexIntServiceQuery.GenmnrBills(OrderList, ImportData, VertexIntServiceApi.SettingData, 0, JsonSettingInfo);
 
 
                     }
@@ -269,11 +269,11 @@ namespace VertexIntService
                 VertexIntServiceQuery._logger = _logger;
                 VertexIntServiceSql.connection = connection;
                 VertexIntServiceSql._logger = _logger;
-                SaudiIntServiceApi.connection = connection;
-                SaudiIntServiceApi._logger = _logger;
+                VertexIntServiceApi.connection = connection;
+                VertexIntServiceApi._logger = _logger;
 
-                SaudiIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
-                List<Lang> LangList = await SaudiIntServiceApi.GetAllLanguages();
+                VertexIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
+                List<Lang> LangList = await VertexIntServiceApi.GetAllLanguages();
                 if (LangList == null)
                 {
                     connection.Close();
@@ -290,7 +290,7 @@ namespace VertexIntService
 
 
                 // A null store list aborts the export before any groups, items or stock are sent.
-                List<StoreRec> StoreList = await SaudiIntServiceApi.GetStoreAPI(ExportData);
+                List<StoreRec> StoreList = await VertexIntServiceApi.GetStoreAPI(ExportData);
 
 
                 if (StoreList == null)
@@ -310,8 +310,8 @@ namespace VertexIntService
                 }
                 // The export step receives the current export due time, which is the last success
                 // plus the interval, not the raw last-run time.
-                SaudiIntServiceApi.SuccessExportLastRunTime = SuccessExportLastRunTime;
-                await SaudiIntServiceApi.GetGrp_Mat_From_SQL(LangList, CustomLangList, ExportData, LangID, StoreList);
+                VertexIntServiceApi.SuccessExportLastRunTime = SuccessExportLastRunTime;
+                await VertexIntServiceApi.GetGrp_Mat_From_SQL(LangList, CustomLangList, ExportData, LangID, StoreList);
 
 
 

@@ -18,7 +18,7 @@ using System.IO;
 
 namespace VertexIntService
 {
-    public class SaudiIntServiceApi
+    public class VertexIntServiceApi
     {
         public Apis api = new Apis();
         public static List<Lang> LangList = new List<Lang>();
@@ -112,7 +112,7 @@ namespace VertexIntService
             try
             {
                 // CurrencyList is an instance field, unlike the other caches, so each
-                // SaudiIntServiceApi instance keeps its own copy.
+                // VertexIntServiceApi instance keeps its own copy.
                 CurrencyList.Clear();
                 string Domain = SettingData.BaseDomain + "/integration/api/V1/" + "Currency/GetCurrencies";
                 Domain = Domain + "/" + LangID;
