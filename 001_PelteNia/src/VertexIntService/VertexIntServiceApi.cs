@@ -67,9 +67,9 @@ namespace VertexIntService
                     // ServicePointManager.ServerCertificateValidationCallback is process-wide.
                     // Assigning it here affects every HTTPS call in the service, and only
                     // certificates without policy errors pass.
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
          
                     Client.BaseAddress = new Uri(Domain);
@@ -119,9 +119,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     Client.BaseAddress = new Uri(Domain);
@@ -176,9 +176,9 @@ namespace VertexIntService
                 using (HttpClient Client = new HttpClient())
                 {
 
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
       
                     Client.BaseAddress = new Uri(Domain);
@@ -235,9 +235,9 @@ namespace VertexIntService
                 using (HttpClient Client = new HttpClient())
                 {
 
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     Client.BaseAddress = new Uri(Domain);
@@ -294,9 +294,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     Client.BaseAddress = new Uri(Domain);
@@ -534,24 +534,24 @@ namespace VertexIntService
                         #endregion
 
                         #region add Materials
-                        string active = "";
+                        string VrtxRef = "";
                         // VrtxMatRef selects which store product field is compared with
                         // Mat_Reference to decide whether a product already exists. Any other
-                        // value leaves active empty, so no product matches and every row counts as
+                        // value leaves VrtxRef empty, so no product matches and every row counts as
                         // new.
                         switch (SettingData.VrtxMatRef)
                         {
                             case 0:
-                                active = "Upc";
+                                VrtxRef = "Upc";
                                 break;
                             case 1:
-                                active = "Name";
+                                VrtxRef = "Name";
                                 break;
                             case 2:
-                                active = "Model";
+                                VrtxRef = "Model";
                                 break;
                             case 3:
-                                active = "Sku";
+                                VrtxRef = "Sku";
                                 break;
                         }
                         
@@ -642,10 +642,10 @@ namespace VertexIntService
                                     {
                                         // In quantity runs, the store entry is appended even when
                                         // its ID is Guid.Empty.
-                                        int csu_updateproductsqtyIndex = ListUpdateqty?.FindIndex(a => a.ID == Productrec.ID) ?? -1;
-                                        if (csu_updateproductsqtyIndex != -1)
+                                        int updateqtyIndex = ListUpdateqty?.FindIndex(a => a.ID == Productrec.ID) ?? -1;
+                                        if (updateqtyIndex != -1)
                                         {
-                                            ListUpdateqty[csu_updateproductsqtyIndex].StoreList.Add(ProductStorerec);
+                                            ListUpdateqty[updateqtyIndex].StoreList.Add(ProductStorerec);
                                             continue;
                                         }
                                     }
@@ -905,19 +905,19 @@ namespace VertexIntService
                                
                                 int VertxPrcIndex = -1;
                                 mrt_reference = Table["Mat_Reference"].ToString();
-                                if (active == "Upc")
+                                if (VrtxRef == "Upc")
                                 {
                                     VertxPrcIndex = VrtxProducts_List?.FindIndex(a => a.upc == mrt_reference) ?? -1;
                                 }
-                                else if (active == "Sku")
+                                else if (VrtxRef == "Sku")
                                 {
                                     VertxPrcIndex = VrtxProducts_List?.FindIndex(a => a.sku == mrt_reference) ?? -1;
                                 }
-                                else if (active == "Model")
+                                else if (VrtxRef == "Model")
                                 {
                                     VertxPrcIndex = VrtxProducts_List?.FindIndex(a => a.model == mrt_reference) ?? -1;
                                 }
-                                else if (active == "Name")
+                                else if (VrtxRef == "Name")
                                 {
                                     VertxPrcIndex = VrtxProducts_List?.FindIndex(a => a.name == mrt_reference) ?? -1;
                                 }
@@ -1026,7 +1026,7 @@ namespace VertexIntService
 
                                         // FieldName and FieldValue tell the store which product
                                         // field identifies the record being updated.
-                                        Productrec.FieldName = active;
+                                        Productrec.FieldName = VrtxRef;
                                         Productrec.FieldValue = mrt_reference;
 
                                         ServiceProductList.Add(Productrec);
@@ -1041,7 +1041,7 @@ namespace VertexIntService
                                         // update qty
                                         UpdateQty Qtyrec = new UpdateQty();
                                         Qtyrec.ID = Productrec.ID;
-                                        Qtyrec.FieldName = active;
+                                        Qtyrec.FieldName = VrtxRef;
                                         Qtyrec.FieldValue = mrt_reference;                                     
                                         Qtyrec.StoreList.Add(ProductStorerec);
                                         ListUpdateqty.Add(Qtyrec);
@@ -1167,7 +1167,7 @@ namespace VertexIntService
                                     ImagesObj.ImageType = int.Parse(Table["ImageType"].ToString());
                                     // The image is tied to its product through the same reference
                                     // field and value used for matching materials.
-                                    ImagesObj.FldName = active;
+                                    ImagesObj.FldName = VrtxRef;
                                     ImagesObj.FldValue = Table["Mat_Reference"].ToString();
                                     Bufferobj.FileName = Table["Notes"].ToString();
                                     Bufferobj.FileName = Bufferobj.FileName.Replace("\r\n", "").Replace("\n", "");
@@ -1293,9 +1293,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     
@@ -1342,9 +1342,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     string body = "";
@@ -1391,9 +1391,9 @@ namespace VertexIntService
              
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
                     Client.BaseAddress = new Uri(Domain);
                     Client.Timeout = TimeSpan.FromMinutes(30);
@@ -1469,9 +1469,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     Client.BaseAddress = new Uri(Domain);
@@ -1540,9 +1540,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
                     string body="";
                     Client.BaseAddress = new Uri(Domain);
@@ -1601,9 +1601,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     string body = "";
@@ -1650,9 +1650,9 @@ namespace VertexIntService
                 Body = JsonConvert.SerializeObject(UpdateQty_List);
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     Client.BaseAddress = new Uri(Domain);
@@ -1700,9 +1700,9 @@ namespace VertexIntService
 
                     using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     Client.BaseAddress = new Uri(Domain);
@@ -1777,9 +1777,9 @@ namespace VertexIntService
 
                 using (HttpClient Client = new HttpClient())
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                    ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                     {
-                        return n == SslPolicyErrors.None;
+                        return sslPolicyErrors == SslPolicyErrors.None;
                     };
 
                     string body = "";
@@ -1799,12 +1799,12 @@ namespace VertexIntService
                         // supplies the ID. No match returns Guid.Empty.
                         if (Tempobj != null && Tempobj.Data.Count() > 0)
                         {
-                            int Indexflag = -1;
+                            int VatClassIndex = -1;
 
-                            Indexflag = Tempobj.Data?.FindIndex(a => a.Title == SettingData.VatType) ?? -1;
-                            if (Indexflag != -1)
+                            VatClassIndex = Tempobj.Data?.FindIndex(a => a.Title == SettingData.VatType) ?? -1;
+                            if (VatClassIndex != -1)
                             {
-                                VatClassID = Tempobj.Data[Indexflag].ID;
+                                VatClassID = Tempobj.Data[VatClassIndex].ID;
 
                             }
 
@@ -1869,9 +1869,9 @@ namespace VertexIntService
 
                     using (HttpClient Client = new HttpClient())
                     {
-                        ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                         {
-                            return n == SslPolicyErrors.None;
+                            return sslPolicyErrors == SslPolicyErrors.None;
                         };
 
                         Client.BaseAddress = new Uri(Domain);
@@ -1924,9 +1924,9 @@ namespace VertexIntService
          
                     using (HttpClient Client = new HttpClient())
                     {
-                        ServicePointManager.ServerCertificateValidationCallback = (a, e, g, n) =>
+                        ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) =>
                         {
-                            return n == SslPolicyErrors.None;
+                            return sslPolicyErrors == SslPolicyErrors.None;
                         };
 
                         Client.BaseAddress = new Uri(Domain);
