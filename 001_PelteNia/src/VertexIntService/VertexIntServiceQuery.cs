@@ -258,10 +258,10 @@ namespace VertexIntService
 
                 Now_date_time += DateTime.Now.Hour.ToString("D2") + ":" + DateTime.Now.Minute.ToString("D2") + ":" + DateTime.Now.Second.ToString("D2");
 
-                const String sqlQuery = "mnrCust";
+                const String TableName = "mnrCust";
                 // The next Number comes from the table before the insert. Two writers running at
                 // once could read the same value.
-                int Number = ClassLibrary.Utility.GetNumber(_logger, sqlQuery, connection);
+                int Number = ClassLibrary.Utility.GetNumber(_logger, TableName, connection);
                 
                 CustRec.ID = Guid.NewGuid();
                 // Store fields go into differently named columns: the group name into Telex, last
@@ -420,8 +420,8 @@ namespace VertexIntService
                 Now_date_time += DateTime.Now.Hour.ToString("D2") + ":" + DateTime.Now.Minute.ToString("D2") + ":" + DateTime.Now.Second.ToString("D2");
 
                 Guid ID = System.Guid.NewGuid();
-                const String sqlQuery = "mnrAcc";
-                int Number = ClassLibrary.Utility.GetNumber(_logger, sqlQuery, connection);
+                const String TableName = "mnrAcc";
+                int Number = ClassLibrary.Utility.GetNumber(_logger, TableName, connection);
                 using (SqlCommand command = new SqlCommand("INSERT INTO mnrAcc(ID,Number, Name, CurrencyID, CurrencyVal, " +
                        " CustID, Code, ParentID, FinalAccID, ActivityID,CreatedAt,UpdatedAt) " +
                        "VALUES(@ID,@Number, @Name, @CurrencyID,@CurrencyVal,@CustID,@Code,@ParentID,@FinalAccID,@ActivityID,@CreatedAt,@UpdatedAt)", connection))

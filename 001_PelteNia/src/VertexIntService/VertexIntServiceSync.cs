@@ -91,8 +91,8 @@ namespace VertexIntService
                 DateTime ImportCurrentTime = DateTime.Now;
                 // Checks whether the current time falls inside the import window. The start time
                 // is passed as a string, but the export call below passes it without conversion.
-                Boolean check = Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ImportStartTime.ToString(), JsonSettingInfo.FormInfo.ImportEndTime);
-                if (ImportCurrentTime > SuccessImportLastRunTime && check)
+                Boolean InImportWindow = Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ImportStartTime.ToString(), JsonSettingInfo.FormInfo.ImportEndTime);
+                if (ImportCurrentTime > SuccessImportLastRunTime && InImportWindow)
                 {
                     // A failed import records flag 2, so the next due time still counts from
                     // the last successful import, as for the export below.
@@ -125,8 +125,8 @@ namespace VertexIntService
                         break;
                 }
                 DateTime ExportCurrentTime = DateTime.Now;
-                Boolean check2 = Utility.CompareDateTime(ExportCurrentTime, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
-                if (ExportCurrentTime > SuccessExportLastRunTime && check2)
+                Boolean InExportWindow = Utility.CompareDateTime(ExportCurrentTime, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
+                if (ExportCurrentTime > SuccessExportLastRunTime && InExportWindow)
                 {
                     if (await Export(JsonSettingInfo))
                     {
@@ -158,17 +158,17 @@ namespace VertexIntService
             try
             {
                 var password = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
-                string a = "false";
+                string IntegratedSecurity = "false";
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
-                    a = "true";
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    IntegratedSecurity = "true";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 else
                 {
                     // This string is the same as the integrated-security branch except for the
                     // flag. Connect Timeout=30 gives up on an unreachable server after 30 seconds.
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
 
                 Vertexinstance_Connection = new SqlConnection(connectionstring);
@@ -253,15 +253,15 @@ namespace VertexIntService
             try
             {
                 var password = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
-                string a = "false";
+                string IntegratedSecurity = "false";
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
-                    a = "true";
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    IntegratedSecurity = "true";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 else
                 {
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 connection = new SqlConnection(connectionstring);
                 connection.Open();
