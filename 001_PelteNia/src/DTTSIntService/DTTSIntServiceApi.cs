@@ -44,7 +44,7 @@ namespace DTTSIntService
                        };
 
 
-                var options = new RestClient(BaseUrl);
+                var client = new RestClient(BaseUrl);
                 var request = new RestRequest(Resturl, Method.Post);
                 request.AddHeader("Content-Type", "application/xml");
                 // Example: user "a" and password "b" give the header value "Basic YTpi". ASCII
@@ -57,7 +57,7 @@ namespace DTTSIntService
                 request.AddParameter("application/xml", SoapEnvelopeXml, ParameterType.RequestBody);
 
 
-                var response = await options.ExecuteAsync(request);
+                var response = await client.ExecuteAsync(request);
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -80,9 +80,9 @@ namespace DTTSIntService
                 }
 
                 DateTime dateToCheck = DateTime.Now;
-                bool b = Utility.CompareDateTime(dateToCheck, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
+                bool InTimeWindow = Utility.CompareDateTime(dateToCheck, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
                 //2- If the remote datetime current time > checkpoint value 
-                if (dateToCheck > NewDate && b)
+                if (dateToCheck > NewDate && InTimeWindow)
                 {
                     _logger.LogInformation("before  CallPack :");
                     OK = await CallPack(_logger, JsonSettingInfo);
@@ -264,10 +264,10 @@ namespace DTTSIntService
 
                                 // A response without a NOTIFICATIONID element, such as a fault,
                                 // leaves the bill pending and the run goes on.
-                                var ddd = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
+                                var NotificationID = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
 
-                                if (ddd != null)
-                                    new DTTSIntServiceQuery().BillIntegration(PrevDTTSSetting, ddd, 1, TempBillID, BillType, NotCompleteSentBillsList,
+                                if (NotificationID != null)
+                                    new DTTSIntServiceQuery().BillIntegration(PrevDTTSSetting, NotificationID, 1, TempBillID, BillType, NotCompleteSentBillsList,
                                         ref  WrongDrugList, JsonSettingInfo);
                             }
                             TmpProductTemplate = "";
@@ -325,10 +325,10 @@ namespace DTTSIntService
                     {
                         var xrootelement = XElement.Parse(Response_Content);
 
-                        var ddd = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
+                        var NotificationID = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
 
-                        if (ddd != null)
-                            new DTTSIntServiceQuery().BillIntegration(DTTSSettingObj, ddd, 1, TempBillID, DrugList[DrugList.Count - 1].BillType, NotCompleteSentBillsList,
+                        if (NotificationID != null)
+                            new DTTSIntServiceQuery().BillIntegration(DTTSSettingObj, NotificationID, 1, TempBillID, DrugList[DrugList.Count - 1].BillType, NotCompleteSentBillsList,
                                 ref WrongDrugList, JsonSettingInfo);
                     }
                 }
