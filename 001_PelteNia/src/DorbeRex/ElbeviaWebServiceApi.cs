@@ -50,7 +50,7 @@ namespace DorbeRex
             string responseMessage = "";
             // Relative path; with no BaseAddress set, PostAsync throws, which is caught and turns
             // into a null return.
-            string baseUrl2 = "api/data/mnrtomnrweb";
+            string relativeUrl = "api/data/mnrtomnrweb";
             // The token is read once at call start, so a refresh during the request is not picked
             // up.
             string Token = StoreService.Program.Token;
@@ -109,7 +109,7 @@ namespace DorbeRex
                                 client.Timeout = new TimeSpan(3, 1, 1);
 
 
-                                var response = await client.PostAsync(baseUrl2, content);
+                                var response = await client.PostAsync(relativeUrl, content);
                                 responseMessage = await response.Content.ReadAsStringAsync();
                                 if (response.IsSuccessStatusCode)
                                 {
@@ -118,14 +118,14 @@ namespace DorbeRex
                                     // throw, which lands in the catch and returns null. An empty
                                     // or whitespace value counts as false.
                                     SuccessStatus = (((Newtonsoft.Json.Linq.JValue)contentObj["success"]).ToString().Trim() == "") ? false : Convert.ToBoolean(contentObj["success"]);
-                                    var ResponseXMl = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
+                                    var formattedJson = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
                                     if (SuccessStatus)
                                     {
-                                        _logger.LogInformation("MnrToMnraWeb: " + ResponseXMl);
+                                        _logger.LogInformation("MnrToMnraWeb: " + formattedJson);
                                     }
                                     else
                                     {
-                                        _logger.LogError("MnrToMnraWeb: api success  but status is false " + ResponseXMl);
+                                        _logger.LogError("MnrToMnraWeb: api success  but status is false " + formattedJson);
                                     }
                                 }
                                 else
@@ -169,7 +169,7 @@ namespace DorbeRex
             // a non-null result whose Success is left at its default, unlike MnrToMnraWeb.
             bool SuccessStatus = false;
             string responseMessage = "";
-            string baseUrl2 = "api/data/RemoveDeletedRows";
+            string relativeUrl = "api/data/RemoveDeletedRows";
 
             string Token = StoreService.Program.Token;
             ApiResponse<string> result = new ApiResponse<string>();
@@ -197,21 +197,21 @@ namespace DorbeRex
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
                 client.Timeout = new TimeSpan(3, 1, 1);
 
-                var response = await client.PostAsync(baseUrl2, BodyData);
+                var response = await client.PostAsync(relativeUrl, BodyData);
                 responseMessage = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)
                 {
 
                     var contentObj = JObject.Parse(responseMessage);
                     SuccessStatus = (((Newtonsoft.Json.Linq.JValue)contentObj["success"]).ToString().Trim() == "") ? false : Convert.ToBoolean(contentObj["success"]);
-                    var ResponseXMl = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
+                    var formattedJson = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
                     if (SuccessStatus)
                     {
-                        _logger.LogInformation("RemoveDeletedRows: " + ResponseXMl);
+                        _logger.LogInformation("RemoveDeletedRows: " + formattedJson);
                     }
                     else
                     {
-                        _logger.LogError("RemoveDeletedRows: api success  but status is false " + ResponseXMl);
+                        _logger.LogError("RemoveDeletedRows: api success  but status is false " + formattedJson);
                     }
                 }
                 else
@@ -240,7 +240,7 @@ namespace DorbeRex
         public static async Task<String> GetCurrentVersion(string Token)
         {
             string responseMessage = "";
-            string baseUrl2 = "api/Data/GetCurrentVersion";
+            string relativeUrl = "api/Data/GetCurrentVersion";
 
             ApiResponse<string> result = new ApiResponse<string>();
             try
@@ -273,7 +273,7 @@ namespace DorbeRex
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
                 client.Timeout = new TimeSpan(3, 1, 1);
 
-                var response = await client.GetAsync(baseUrl2);
+                var response = await client.GetAsync(relativeUrl);
                 responseMessage = await response.Content.ReadAsStringAsync();
 
                 _logger.LogInformation("httpResponseContent: " + responseMessage);
@@ -288,14 +288,14 @@ namespace DorbeRex
                     // A missing "message" key throws here, and the method then returns "".
                     var Message = ((Newtonsoft.Json.Linq.JValue)contentObj["message"]).ToString().Trim();
                     bool SuccessStatus = (((Newtonsoft.Json.Linq.JValue)contentObj["success"]).ToString().Trim() == "") ? false : Convert.ToBoolean(contentObj["success"]);
-                    var ResponseXMl = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
+                    var formattedJson = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
                     if (SuccessStatus)
                     {
-                        _logger.LogInformation("GetCurrentVersion: " + ResponseXMl);
+                        _logger.LogInformation("GetCurrentVersion: " + formattedJson);
                     }
                     else
                     {
-                        _logger.LogError("GetCurrentVersion: api success  but status is false " + ResponseXMl);
+                        _logger.LogError("GetCurrentVersion: api success  but status is false " + formattedJson);
                     }
 
                     return Message;
@@ -348,7 +348,7 @@ namespace DorbeRex
                 
                 bool SuccessStatus = false;
                 string responseMessage = "";
-                string baseUrl2 = "api/Data/MnrToMnrWebWithReplication";
+                string relativeUrl = "api/Data/MnrToMnrWebWithReplication";
                 string Token = StoreService.Program.Token;
 
                 
@@ -378,7 +378,7 @@ namespace DorbeRex
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Token);
                         // 1200 minutes is 20 hours.
                         client.Timeout = TimeSpan.FromMinutes(1200);
-                        var response = await client.PostAsync(baseUrl2, formContent);
+                        var response = await client.PostAsync(relativeUrl, formContent);
                         responseMessage = await response.Content.ReadAsStringAsync();
                         if (response.IsSuccessStatusCode)
                         {
@@ -388,10 +388,10 @@ namespace DorbeRex
                             // below.
                             SuccessStatus = Convert.ToBoolean(contentObj["success"]?.ToString() ?? "false");
                             var responseCode = contentObj["message"]?.ToString()?.Trim() ?? "";
-                            var ResponseXMl = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
+                            var formattedJson = JsonConvert.SerializeObject(contentObj, Formatting.Indented);
                             if (SuccessStatus)
                             {
-                                _logger.LogInformation("SendRarFiles: " + ResponseXMl);
+                                _logger.LogInformation("SendRarFiles: " + formattedJson);
                                 _logger.LogInformation("SendRarFiles: " + responseCode);
                                 result.Message = responseCode;
                                 result.Success = true;
@@ -400,7 +400,7 @@ namespace DorbeRex
                             {
                                 result.Message = responseMessage;
                                 result.Success = false;
-                                _logger.LogError("SendRarFiles: api success but status is false " + ResponseXMl+responseCode);
+                                _logger.LogError("SendRarFiles: api success but status is false " + formattedJson+responseCode);
                             }
                         }
                         else
