@@ -33,9 +33,9 @@ namespace PelteNia
             string tempFolder ="";
             try{
                 IArchiveService archiveService = new ArchiveService(_logger);
-                string tableName = "mnrmmis";
-                string columnName = "mnrimage";
-                existingIDsList = archiveService.ReadFirstColumnFromRar(rarPath, tableName, columnName);
+                string password = "mnrmmis";
+                string targetFileName = "mnrimage";
+                existingIDsList = archiveService.ReadFirstColumnFromRar(rarPath, password, targetFileName);
                 // A null or empty ID list ends the run before any folder or database work happens.
                 if (existingIDsList == null || existingIDsList.Count == 0)
                 {

@@ -526,8 +526,8 @@ namespace PelteNia
                 using (MSQLCommand command = new MSQLCommand(connection, Qur))
                 {
 
-                    Tuple<bool, object> res2 = await command.ExecuteScalarAsync();
-                    if (res2.Item1 && Convert.ToInt32(res2.Item2) > 0)
+                    Tuple<bool, object> countResult = await command.ExecuteScalarAsync();
+                    if (countResult.Item1 && Convert.ToInt32(countResult.Item2) > 0)
                         ok = true;
                 }
 

@@ -359,7 +359,7 @@ namespace PelteNia
 
             int newCounter = 0;
             int PairIndex = 0;
-            int pairIndex = 0;
+            int batchStartIndex = 0;
             int itemCounter = 0;
             int result = 0;
 
@@ -386,20 +386,20 @@ namespace PelteNia
                         }
                         else
                         {
-                            tempParentDataList = DataList.GetRange(pairIndex, itemCounter);
+                            tempParentDataList = DataList.GetRange(batchStartIndex, itemCounter);
                             model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
                             await ElbeviaWebServiceApi.MnrToMnraWeb(JsonConvert.SerializeObject(model));
                             // The parent that overflowed starts the next batch, so the counter
                             // restarts at 1 and the cost restarts at that parent's own cost.
                             itemCounter = 1;
-                            pairIndex = PairIndex;
+                            batchStartIndex = PairIndex;
                             newCounter = (int)pair.Value;
                             result = newCounter + 1;
                         }
                         PairIndex++;
                     }
                     // Whatever is left after the loop goes out as a final batch.
-                    tempParentDataList = DataList.GetRange(pairIndex, itemCounter);
+                    tempParentDataList = DataList.GetRange(batchStartIndex, itemCounter);
 
                     model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
 
@@ -439,7 +439,7 @@ namespace PelteNia
             int TotalRows = DataListIdCounts.Values.ToList().Sum();
 
             int newCounter = 0;
-            int pairIndex = 0;
+            int batchStartIndex = 0;
             int PairIndex = 0;
             int itemCounter = 0;
             int result = 0;
@@ -463,17 +463,17 @@ namespace PelteNia
                         }
                         else
                         {
-                            tempParentDataList = DataList.GetRange(pairIndex, result);
+                            tempParentDataList = DataList.GetRange(batchStartIndex, result);
                             model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
                             JsonConvert.SerializeObject(model);
                             result = 1;
-                            pairIndex = PairIndex;
+                            batchStartIndex = PairIndex;
                             newCounter = (int)pair.Value;
                             result2 = newCounter + 1;
                         }
                         PairIndex++;
                     }
-                    tempParentDataList = DataList.GetRange(pairIndex, result);
+                    tempParentDataList = DataList.GetRange(batchStartIndex, result);
 
                     model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
 
