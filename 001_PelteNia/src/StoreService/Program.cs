@@ -85,11 +85,11 @@ namespace StoreService
                 try
                 {
 
-                    var mainForm = serviceProvider.GetRequiredService<Ralvarex_Integration_Service>();
+                    var service = serviceProvider.GetRequiredService<Ralvarex_Integration_Service>();
 
 
                     // Blocks until the service stops; the scope is disposed only after that.
-                    ServiceBase.Run(new ServiceBase[] { mainForm });
+                    ServiceBase.Run(new ServiceBase[] { service });
 
 
                 }
