@@ -309,7 +309,7 @@ namespace SallaIntService
         /// </summary>
         public static bool IsBillFoundMSQL(ILogger _logger, int FlagInvoice, string UUID, string reference_id) //check if Bill alredy imported
         {
-            bool config = false;
+            bool isFound = false;
             try
             {
                 string query = "";
@@ -325,29 +325,29 @@ namespace SallaIntService
                 {
                     if (!cmd.Execute())
                     {
-                        return config;
+                        return isFound;
                     }
                     using (MSQLRecSet rs = cmd.GetResult())
                     {
                         if (!rs.HasRows())
                         {
-                            return config;
+                            return isFound;
                         }
                         while (rs.Read())
                         {
-                            config = true;
+                            isFound = true;
                         }
                         rs.Close();
                     }
                 }
                 // The method returns false both when the bill does not exist and when the lookup
                 // fails. A failed query therefore lets a duplicate import go ahead.
-                return config;
+                return isFound;
             }
             catch (Exception ex)
             {
                 _logger.LogError("IsBillFoundMSQL error:  " + ex.Message);
-                return config;
+                return isFound;
             }
         }
 
@@ -926,7 +926,7 @@ namespace SallaIntService
         public static bool AddBillDiscMSQL(OrdersData Bill, ClassLibrary.BillType BillTyperec, MSQLTransaction transaction)
         {
             string sql = "";
-            Guid BillID = Guid.NewGuid();
+            Guid DiscID = Guid.NewGuid();
             try
             {
                 using (MSQLCommand cmd = new(connection, sql, transaction))
@@ -935,7 +935,7 @@ namespace SallaIntService
                     sql += " ([ID],[mnrBillID],[Number],[AccID],[Disc],[Extra]";
                     sql += "  ,[CurrencyID],[CurrencyVal],[Notes],[Vendor]";
                     sql += "  ,[CostJobID],[SalesmanID])";
-                    sql = sql + " VALUES('" + BillID + "','" + Bill.BillID + "'," + 1 + ",'" + BillTyperec.DefDiscAccID + "'," + Bill.amounts.discounts[0].discount + ",";
+                    sql = sql + " VALUES('" + DiscID + "','" + Bill.BillID + "'," + 1 + ",'" + BillTyperec.DefDiscAccID + "'," + Bill.amounts.discounts[0].discount + ",";
                     sql = sql + " " + 0 + ",'" + MnrCurrency.ID.ToString() + "'," + MnrCurrency.CurrencyVal.ToString() + ",'','',";
                     sql = sql + " '" + ImportRec.CostjobID.ToString() + "', '" + ImportRec.SellmanID.ToString() + "') ";
                     cmd.SetSQL(sql);
@@ -944,7 +944,7 @@ namespace SallaIntService
             }
             catch (Exception ex)
             {
-                _logger.LogError("AddBillDiscMSQL SQL ERROR " + ex.Message + "where mnrBillDisc id  " + BillID.ToString());
+                _logger.LogError("AddBillDiscMSQL SQL ERROR " + ex.Message + "where mnrBillDisc id  " + DiscID.ToString());
                 return false;
             }
             return true;
@@ -957,7 +957,7 @@ namespace SallaIntService
         public static bool AddBillExtraMSQL(OrdersData Bill, ClassLibrary.BillType BillTyperec, MSQLTransaction transaction)
         {
             string sql = "";
-            Guid BillID = Guid.NewGuid();
+            Guid DiscID = Guid.NewGuid();
             try
             {
                 using (MSQLCommand cmd = new(connection, sql, transaction))
@@ -966,7 +966,7 @@ namespace SallaIntService
                     sql += " ([ID],[mnrBillID],[Number],[AccID],[Disc],[Extra]";
                     sql += "  ,[CurrencyID],[CurrencyVal],[Notes],[Vendor]";
                     sql += "  ,[CostJobID],[SalesmanID])";
-                    sql = sql + " VALUES('" + BillID.ToString() + "','" + Bill.BillID.ToString() + "'," + 1 + ",'" + BillTyperec.DefExtraAccID.ToString() + "'," + 0 + ",";
+                    sql = sql + " VALUES('" + DiscID.ToString() + "','" + Bill.BillID.ToString() + "'," + 1 + ",'" + BillTyperec.DefExtraAccID.ToString() + "'," + 0 + ",";
                     sql = sql + " " + Bill.TotalExtra + ",'" + MnrCurrency.ID.ToString() + "'," + MnrCurrency.CurrencyVal.ToString() + ",'"+ SqlText(Bill.Notes) + "','',";
                     sql = sql + " '" + ImportRec.CostjobID.ToString() + "', '" + ImportRec.SellmanID.ToString() + "') ";
                     cmd.SetSQL(sql);
@@ -975,7 +975,7 @@ namespace SallaIntService
             }
             catch (Exception ex)
             {
-                _logger.LogError("AddBillDiscMSQL SQL ERROR " + ex.Message + "where mnrBillDisc id  " + BillID.ToString());
+                _logger.LogError("AddBillDiscMSQL SQL ERROR " + ex.Message + "where mnrBillDisc id  " + DiscID.ToString());
                 return false;
             }
             return true;

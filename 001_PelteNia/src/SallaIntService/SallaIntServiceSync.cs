@@ -202,10 +202,10 @@ namespace SallaIntService
                             break;
                     }
                     DateTime now = DateTime.Now;
-                    bool res = Utility.CompareDateTime(now, UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportStartTime, UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportEndTime);
+                    bool InTimeWindow = Utility.CompareDateTime(now, UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportStartTime, UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportEndTime);
 
                     if (now > SuccessExportLastRunTime
-                        && res)
+                        && InTimeWindow)
                     {
                         _logger.LogInformation("start salla export");
                         if (await Export())
