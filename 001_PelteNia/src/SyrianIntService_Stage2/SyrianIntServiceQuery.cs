@@ -105,11 +105,11 @@ namespace SyrianIntService_Stage2
                             // means the slot is unused.
                             for (int i = 1; i <= 3; i++)
                             {
-                                string Tax1Code = reader["Tax" + i.ToString() + "Code"].ToString();
-                                if (Tax1Code != "")
+                                string TaxCode = reader["Tax" + i.ToString() + "Code"].ToString();
+                                if (TaxCode != "")
                                 {
                                     SyrianIntClassLibrary_Stage2.BillTax Tax = new SyrianIntClassLibrary_Stage2.BillTax();
-                                    Tax.Tax = Tax1Code;
+                                    Tax.Tax = TaxCode;
                                     Tax.Value = double.Parse(reader["Tax" + i.ToString() + "Value"].ToString());
                                     if (FindIndexBill == -1)
                                     {
@@ -170,7 +170,7 @@ namespace SyrianIntService_Stage2
             {
                 string Query_string = "DELETE FROM mnrBillIntegration where billID = @DeleteBillID  and SystemFlag = 4";
                 // The number is taken before the delete and insert, on the same connection.
-                int SequenceSchema = Utility.GetNumber(_logger, "mnrBillIntegration", SyrianIntServiceQuery.connection);
+                int Number = Utility.GetNumber(_logger, "mnrBillIntegration", SyrianIntServiceQuery.connection);
                 using (SqlCommand command = new SqlCommand(Query_string, SyrianIntServiceQuery.connection))
                 {
                     command.Parameters.AddWithValue("@DeleteBillID", Bill.ID);
@@ -182,7 +182,7 @@ namespace SyrianIntService_Stage2
                     // collection, and the new parameters are added to it alongside.
                     command.CommandText = "INSERT INTO mnrBillIntegration(ID,Number,BillID,Date,SystemFlag,BillApiResponse,Status,Response,BillType,StatusResponse) VALUES(@ID, @Number, @BillID, @Date,@SystemFlag,@BillApiResponse,@Status,@Response,@BillType,@StatusResponse)";
                     command.Parameters.AddWithValue("@ID", ID);
-                    command.Parameters.AddWithValue("@Number", SequenceSchema);
+                    command.Parameters.AddWithValue("@Number", Number);
                     command.Parameters.AddWithValue("@BillID", Bill.ID);
                     command.Parameters.AddWithValue("@Date", BillResponse.SendDate);
                     command.Parameters.AddWithValue("@SystemFlag", 4);
