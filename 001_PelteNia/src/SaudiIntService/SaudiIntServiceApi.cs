@@ -175,13 +175,13 @@ namespace SaudiIntService
                     compliance_request_id = ComplianceResponse.requestID
                 };
 
-                var body2 = JsonConvert.SerializeObject(body, Newtonsoft.Json.Formatting.Indented,
+                var bodyJson = JsonConvert.SerializeObject(body, Newtonsoft.Json.Formatting.Indented,
                        new JsonSerializerSettings
                        {
                            NullValueHandling = NullValueHandling.Ignore
                        });
 
-                _logger.LogInformation("saudi/production/csids   Body " + Domain + body2);
+                _logger.LogInformation("saudi/production/csids   Body " + Domain + bodyJson);
                 SaudiApi.AuthorizationType = 2;
                 string httpResponseContent = "";
                 using (var Client = new HttpClient())
@@ -190,7 +190,7 @@ namespace SaudiIntService
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                     Client.BaseAddress = new Uri(Domain);
                     Client.Timeout = TimeSpan.FromMinutes(30);
-                    StringContent content = new StringContent(body2, Encoding.UTF8, "application/json");
+                    StringContent content = new StringContent(bodyJson, Encoding.UTF8, "application/json");
 
                     string certificate = "";
                     string secret = "";
@@ -332,8 +332,8 @@ namespace SaudiIntService
                                 if (InvoiceReportingResponse != null && !string.IsNullOrEmpty(InvoiceReportingResponse.clearedInvoice))
                                 {
                                     XmlDocument normalizedInvoice = new XmlDocument();
-                                    string Base64EncodedClearedInvoice = SaudiIntUBL.Base64Decode(InvoiceReportingResponse.clearedInvoice);
-                                    normalizedInvoice.LoadXml(Base64EncodedClearedInvoice);
+                                    string clearedInvoiceXml = SaudiIntUBL.Base64Decode(InvoiceReportingResponse.clearedInvoice);
+                                    normalizedInvoice.LoadXml(clearedInvoiceXml);
                                     XmlNamespaceManager nsmgr = new XmlNamespaceManager(normalizedInvoice.NameTable);
                                     nsmgr.AddNamespace("cac", @"urn:oasis:names:specification:ubl:schema:xsd:CommonAggregateComponents-2");
                                     // Picks the AdditionalDocumentReference whose first child
