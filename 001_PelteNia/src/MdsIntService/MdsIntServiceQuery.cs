@@ -112,13 +112,13 @@ namespace MdsIntService
 
                         while (reader.Read())
                         {
-                            MnrDistQuizItem distquiz = new MnrDistQuizItem();
-                            distquiz.ID = reader.FldAsGUID("ID");
-                            distquiz.Number = reader.FldAsInt("Number");
-                            distquiz.ParentID = reader.FldAsGUID("ParentID");
-                            distquiz.Question = reader.FldAsStr("Question");
-                            distquiz.QuestionType = reader.FldAsInt("QuestionType");
-                            lstdistQuizItems.Add(distquiz);
+                            MnrDistQuizItem distQuizItem = new MnrDistQuizItem();
+                            distQuizItem.ID = reader.FldAsGUID("ID");
+                            distQuizItem.Number = reader.FldAsInt("Number");
+                            distQuizItem.ParentID = reader.FldAsGUID("ParentID");
+                            distQuizItem.Question = reader.FldAsStr("Question");
+                            distQuizItem.QuestionType = reader.FldAsInt("QuestionType");
+                            lstdistQuizItems.Add(distQuizItem);
                         }
                         reader.Close();
                     }
