@@ -325,11 +325,11 @@ namespace PelteNia
         }
 
         /// <summary>
-        /// Despite its name, this starts the export procedure, the same as
+        /// Starts the export procedure, the same as
         /// CallMnrPrcExeExportStartProc but asynchronous. It returns false when the procedure
         /// reports failure or throws.
         /// </summary>
-        public async Task<bool> GetOutLocationPath( Guid subsecriberID)
+        public async Task<bool> CallMnrPrcExeExportStartProcAsync( Guid subsecriberID)
         {
 
 
