@@ -374,7 +374,7 @@ namespace PelteNia
                 {
                     foreach (KeyValuePair<Guid, int> pair in DataListIdCounts)
                     {
-                        newCounter = (int)pair.Value;
+                        newCounter = pair.Value;
                         // Example with MaxRequestSize 10 and child counts 3, 4, 5: the running
                         // costs are 4, then 9, then 15. At 15 the first two parents are sent, and
                         // a new batch starts with the third parent at cost 6.
@@ -393,7 +393,7 @@ namespace PelteNia
                             // restarts at 1 and the cost restarts at that parent's own cost.
                             itemCounter = 1;
                             batchStartIndex = PairIndex;
-                            newCounter = (int)pair.Value;
+                            newCounter = pair.Value;
                             result = newCounter + 1;
                         }
                         PairIndex++;
@@ -454,7 +454,7 @@ namespace PelteNia
                 {
                     foreach (KeyValuePair<Guid, int> pair in DataListIdCounts)
                     {
-                        newCounter = (int)pair.Value;
+                        newCounter = pair.Value;
                         result2 += newCounter + 1;
 
                         if (result2 <= MaxRequestSize)
@@ -468,7 +468,7 @@ namespace PelteNia
                             JsonConvert.SerializeObject(model);
                             result = 1;
                             batchStartIndex = PairIndex;
-                            newCounter = (int)pair.Value;
+                            newCounter = pair.Value;
                             result2 = newCounter + 1;
                         }
                         PairIndex++;

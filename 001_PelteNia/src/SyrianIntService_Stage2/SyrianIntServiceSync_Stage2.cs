@@ -60,7 +60,7 @@ namespace SyrianIntService_Stage2
 
                 // With no recorded successful export the base is 1980-01-01, so any interval lands
                 // in the past; e.g. 1980-01-01 plus 2 hours is 1980-01-01 02:00.
-                DateTime NextTimeToRun = (DateTime)(SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 1, 1));
+                DateTime NextTimeToRun = SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 1, 1);
                 // An ExportTime outside the four enum values leaves NextTimeToRun equal to the
                 // last run time unchanged.
                 switch (JsonSettingInfo.FormInfo.ExportTime)
