@@ -92,8 +92,7 @@ namespace DTTSIntService
                     SynchTimeInfoObj = new SynchTimeInfo();
                     SynchTimeInfoObj.SuccessExportLastRunTime = DateTime.Now;
 
-                    string strVar = JsonConvert.SerializeObject(SynchTimeInfoObj);
-                    File.WriteAllText(DttsHistoryFilePath, strVar);
+                    File.WriteAllText(DttsHistoryFilePath, JsonConvert.SerializeObject(SynchTimeInfoObj));
 
                     regKeyobj.Write(_logger, 0, DttsHistoryFilePath, SynchTimeInfoObj);
                 }

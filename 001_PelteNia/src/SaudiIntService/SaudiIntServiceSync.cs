@@ -194,8 +194,7 @@ namespace SaudiIntService
                                     param.invoiceHash = ZATCAEGSDETAILS.PIH_Content;
                                     param.uuid = SaudiIntServiceQuery.InvoiceList[i].UUID;
                                     param.invoice = result1.SignedEInvoice.InnerXml;
-                                    var xml = param.invoice;
-                                    param.invoice = SaudiIntUBL.Base64Encode(xml);
+                                    param.invoice = SaudiIntUBL.Base64Encode(param.invoice);
                                     await SaudiIntServiceApi.ReportingorClearance(qrcode, SaudiIntServiceQuery.InvoiceList[i].SupplierParty.partyIdentification.ID, param, ClearanceStatus, JsonSettingInfo, Saudiinstance_Connection, ZATCAEGSDETAILS);
                                 }
                                 else

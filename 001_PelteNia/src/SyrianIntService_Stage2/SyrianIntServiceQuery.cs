@@ -271,10 +271,8 @@ namespace SyrianIntService_Stage2
         public string CreateTaxVerificationCode(SyrianIntClassLibrary_Stage2.BillRequest Bill, SyrianIntClassLibrary_Stage2.BillResponse BillResponse)
         {
             // https://tax.gov.sy/QrCode?#<الرقم الضريبي>_<اسم المنشأة>_001#<رقم الفاتورة>_<تاريخها وصيغتها الزمنية>_<المبلغ الإجمالي>_<العملة>_<البرنامج المحاسبي أو الإلكتروني>#<كود الرمز الخاص بالفاتورة>#
-            var taxVerificationCode = "#" + companyInformation.TaxNum + "_" + companyInformation.CompanyName + "_001#" + Bill.BillNumber + "_" + BillResponse.SendDate.ToString() + "_" + Bill.BillValue.ToString() + "_" +
+            return "#" + companyInformation.TaxNum + "_" + companyInformation.CompanyName + "_001#" + Bill.BillNumber + "_" + BillResponse.SendDate.ToString() + "_" + Bill.BillValue.ToString() + "_" +
                 Bill.Currency + "_" + Bill.ExProgram + "#" + Bill.Code + "#";
-
-            return taxVerificationCode;
         }
         public SyrianIntClassLibrary_Stage2.CompanyInformation GetCompanyInfo()
         {

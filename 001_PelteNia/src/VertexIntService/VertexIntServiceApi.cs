@@ -1190,8 +1190,7 @@ namespace VertexIntService
 
 
                                     }
-                                    long temp = Bufferobj.Buffer.Length;
-                                    Filesize = Filesize + temp;
+                                    Filesize = Filesize + Bufferobj.Buffer.Length;
                                     // 1048576 bytes is 1024 × 1024, so one upload call carries
                                     // about 1 MiB of pictures. For example, pictures of 600 KB and
                                     // 500 KB for the same product give 1,100 KB. Crossing the
