@@ -3,6 +3,7 @@ using DTTSIntClassLibrary;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -73,10 +74,10 @@ namespace DTTSIntService
                 // next run is due after 10:30.
                 switch (JsonSettingInfo.FormInfo.ExportTime)
                 {
-                    case 0: NewDate = NewDate.AddMinutes(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
-                    case 1: NewDate = NewDate.AddHours(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
-                    case 2: NewDate = NewDate.AddDays(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
-                    case 3: NewDate = NewDate.AddMonths(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.MINUTE: NewDate = NewDate.AddMinutes(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.HOUR: NewDate = NewDate.AddHours(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.DAY: NewDate = NewDate.AddDays(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.MONTH: NewDate = NewDate.AddMonths(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
                 }
 
                 DateTime dateToCheck = DateTime.Now;

@@ -4,6 +4,7 @@ using MDSIntServiceApi;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using System;
 using System.IO;
 using System.Linq;
@@ -83,10 +84,10 @@ namespace MdsIntService
             DateTime time = LastRunTime ?? new DateTime(1980, 1, 1);
             switch (Unit)
             {
-                case 0: return time.AddMinutes(Interval);
-                case 1: return time.AddHours(Interval);
-                case 2: return time.AddDays(Interval);
-                case 3: return time.AddMonths(Interval);
+                case (int)SettingsSyncTimeEnum.MINUTE: return time.AddMinutes(Interval);
+                case (int)SettingsSyncTimeEnum.HOUR: return time.AddHours(Interval);
+                case (int)SettingsSyncTimeEnum.DAY: return time.AddDays(Interval);
+                case (int)SettingsSyncTimeEnum.MONTH: return time.AddMonths(Interval);
             }
             return time;
         }

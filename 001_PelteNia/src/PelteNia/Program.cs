@@ -10,6 +10,7 @@ using Microsoft.Extensions.Logging;
 using ClassLibrary;
 using CommonDll;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RalvaRex_Integration_Service;
@@ -112,19 +113,19 @@ namespace PelteNia
                 // 10:00 with unit 0 and interval 30 gives a next due time of 10:30.
                 switch (UserInfoObj.SettingInfoList[7].FormInfo.ExportTime)
                 {
-                    case 0://Minutes
+                    case (int)SettingsSyncTimeEnum.MINUTE://Minutes
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddMinutes(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
 
-                    case 1://Hours
+                    case (int)SettingsSyncTimeEnum.HOUR://Hours
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddHours(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
 
-                    case 2://day
+                    case (int)SettingsSyncTimeEnum.DAY://day
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddDays(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
 
-                    case 3://Month
+                    case (int)SettingsSyncTimeEnum.MONTH://Month
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddMonths(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
                 }

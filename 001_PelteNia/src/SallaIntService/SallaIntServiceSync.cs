@@ -6,6 +6,7 @@ using Newtonsoft.Json.Converters;
 using SallaIntegration.Models;
 using SallaIntServiceApi;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using System;
 using System.Data.SqlClient;
 using System.IO;
@@ -89,16 +90,16 @@ namespace SallaIntService
                     // of 10:30.
                     switch (UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportTime)
                     {
-                        case 0:
+                        case (int)SettingsSyncTimeEnum.MINUTE:
                             SuccessImportLastRunTime = SuccessImportLastRunTime.AddMinutes(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportSyncInterval);
                             break;
-                        case 1:
+                        case (int)SettingsSyncTimeEnum.HOUR:
                             SuccessImportLastRunTime = SuccessImportLastRunTime.AddHours(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportSyncInterval);
                             break;
-                        case 2:
+                        case (int)SettingsSyncTimeEnum.DAY:
                             SuccessImportLastRunTime = SuccessImportLastRunTime.AddDays(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportSyncInterval);
                             break;
-                        case 3:
+                        case (int)SettingsSyncTimeEnum.MONTH:
                             // AddMonths only takes an int, so any fraction is dropped. An interval
                             // of 1.5 months becomes 1 month.
                             SuccessImportLastRunTime = SuccessImportLastRunTime.AddMonths((int)UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportSyncInterval);
@@ -188,16 +189,16 @@ namespace SallaIntService
                     SuccessExportLastRunTime = SynchTimeInfoObj?.SuccessExportLastRunTime ?? new DateTime(1980, 1, 1);
                     switch (UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportTime)
                     {
-                        case 0:
+                        case (int)SettingsSyncTimeEnum.MINUTE:
                             SuccessExportLastRunTime = SuccessExportLastRunTime.AddMinutes(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportSyncInterval);
                             break;
-                        case 1:
+                        case (int)SettingsSyncTimeEnum.HOUR:
                             SuccessExportLastRunTime = SuccessExportLastRunTime.AddHours(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportSyncInterval);
                             break;
-                        case 2:
+                        case (int)SettingsSyncTimeEnum.DAY:
                             SuccessExportLastRunTime = SuccessExportLastRunTime.AddDays(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportSyncInterval);
                             break;
-                        case 3:
+                        case (int)SettingsSyncTimeEnum.MONTH:
                             SuccessExportLastRunTime = SuccessExportLastRunTime.AddMonths((int)UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportSyncInterval);
                             break;
                     }

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ClassLibrary;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using VertexIntClassLibrary;
 
 
@@ -75,16 +76,16 @@ namespace VertexIntService
                 // last run at 10:00 with code 1 and interval 2 gives a due time of 12:00.
                 switch (JsonSettingInfo.FormInfo.ImportTime)
                 {
-                    case 0:
+                    case (int)SettingsSyncTimeEnum.MINUTE:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddMinutes(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
-                    case 1:
+                    case (int)SettingsSyncTimeEnum.HOUR:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddHours(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
-                    case 2:
+                    case (int)SettingsSyncTimeEnum.DAY:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddDays(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
-                    case 3:
+                    case (int)SettingsSyncTimeEnum.MONTH:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddMonths(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
                 }
@@ -111,16 +112,16 @@ namespace VertexIntService
                 SuccessExportLastRunTime = SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 1, 1);
                 switch (JsonSettingInfo.FormInfo.ExportTime)
                 {
-                    case 0:
+                    case (int)SettingsSyncTimeEnum.MINUTE:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddMinutes(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
-                    case 1:
+                    case (int)SettingsSyncTimeEnum.HOUR:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddHours(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
-                    case 2:
+                    case (int)SettingsSyncTimeEnum.DAY:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddDays(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
-                    case 3:
+                    case (int)SettingsSyncTimeEnum.MONTH:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddMonths(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
                 }
