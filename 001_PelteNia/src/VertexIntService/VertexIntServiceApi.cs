@@ -130,10 +130,10 @@ namespace VertexIntService
                     Client.DefaultRequestHeaders.Add("Authorization", "Bearer " + SettingData.Token);
                     Client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true };
                     HttpResponseMessage response = await Client.GetAsync(Domain);
-                    var contentss = await response.Content.ReadAsStringAsync();
+                    var responseBody = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        CurrencyList = JsonConvert.DeserializeObject<List<VrtxCurrency>>(contentss);
+                        CurrencyList = JsonConvert.DeserializeObject<List<VrtxCurrency>>(responseBody);
                       
                     }
                     else
@@ -246,10 +246,10 @@ namespace VertexIntService
                     Client.DefaultRequestHeaders.Add("Authorization", "Bearer " + SettingData.Token);
                     Client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true };
                     HttpResponseMessage response = await Client.GetAsync(Domain);
-                    var content1 =  await response.Content.ReadAsStringAsync();
+                    var responseBody =  await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        OrdersList = JsonConvert.DeserializeObject<List<VertexBill>>(content1);
+                        OrdersList = JsonConvert.DeserializeObject<List<VertexBill>>(responseBody);
                       
                     }
                     else
@@ -305,10 +305,10 @@ namespace VertexIntService
                     Client.DefaultRequestHeaders.Add("Authorization", "Bearer " + SettingData.Token);
                     Client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true };
                     HttpResponseMessage response = await Client.GetAsync(Domain);
-                    var content1 = await response.Content.ReadAsStringAsync();
+                    var responseBody = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        ReturnsList = JsonConvert.DeserializeObject<List<VertexBill>>(content1);
+                        ReturnsList = JsonConvert.DeserializeObject<List<VertexBill>>(responseBody);
                       
                     }
                     else
@@ -1479,10 +1479,10 @@ namespace VertexIntService
                     Client.DefaultRequestHeaders.Add("Authorization", "Bearer " + SettingData.Token);
                     Client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true };
                     HttpResponseMessage response = await Client.GetAsync(Domain);
-                    var content1 = await response.Content.ReadAsStringAsync();
+                    var responseBody = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        Storetempobj = JsonConvert.DeserializeObject<Storetemp>(content1);
+                        Storetempobj = JsonConvert.DeserializeObject<Storetemp>(responseBody);
                         // The stores are taken from the Data member of the response envelope.
                         StoreList = Storetempobj.Data;
                 
@@ -1550,11 +1550,11 @@ namespace VertexIntService
                     Client.DefaultRequestHeaders.Add("Authorization", "Bearer " + SettingData.Token);
                     Client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true };
                     HttpResponseMessage response = await Client.GetAsync(Domain);
-                    var content2 = await response.Content.ReadAsStringAsync();
+                    var responseBody = await response.Content.ReadAsStringAsync();
                     List<JToken> Brand_list = new List<JToken>();
                     if (response.IsSuccessStatusCode)
                     {
-                        var obj = JObject.Parse(content2);
+                        var obj = JObject.Parse(responseBody);
                         // Each manufacturer's manufacturerItemList array is merged into one flat
                         // list. Entries without an array are skipped.
                         foreach (var Manufacturer in obj["data"])
@@ -1573,7 +1573,7 @@ namespace VertexIntService
                      }
                     else
                     {
-                        _logger.LogError(Domain + "  " + response.StatusCode.ToString() + "API not OK response    " + content2);
+                        _logger.LogError(Domain + "  " + response.StatusCode.ToString() + "API not OK response    " + responseBody);
                         return null;
                     }
                 }
@@ -1789,10 +1789,10 @@ namespace VertexIntService
                     Client.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue { NoCache = true }; 
                     HttpResponseMessage response = await Client.GetAsync(Domain);
                
-                    var content2 = await response.Content.ReadAsStringAsync();
+                    var responseBody = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
-                        Tempobj = JsonConvert.DeserializeObject<temp>(content2);
+                        Tempobj = JsonConvert.DeserializeObject<temp>(responseBody);
 
                         // The title is matched again on the client side, and the first exact match
                         // supplies the ID. No match returns Guid.Empty.
