@@ -358,7 +358,7 @@ namespace SallaIntService
         public static List<MnrApiPayMethod> GetApiPayMethod()
         {
 
-            List<MnrApiPayMethod> ListBillsAll = new List<MnrApiPayMethod>();
+            List<MnrApiPayMethod> PayMethodList = new List<MnrApiPayMethod>();
             try
             {
                 string query = "SELECT * FROM MnrApiPayMethod  ORDER BY Number";
@@ -366,22 +366,22 @@ namespace SallaIntService
                 {
                     if (!cmd.Execute())
                     {
-                        return ListBillsAll;
+                        return PayMethodList;
                     }
                     using (MSQLRecSet rs = cmd.GetResult())
                     {
                         if (!rs.HasRows())
                         {
-                            return ListBillsAll;
+                            return PayMethodList;
                         }
                         while (rs.Read())
                         {
-                            MnrApiPayMethod billobj = new MnrApiPayMethod();
-                            billobj.ID = rs.FldAsGUID("ID");
-                            billobj.Number = rs.FldAsInt("Number");
-                            billobj.AccID = rs.FldAsGUID("AccID");
-                            billobj.Slug = rs.FldAsStr("Slug");
-                            ListBillsAll.Add(billobj);
+                            MnrApiPayMethod PayMethodrec = new MnrApiPayMethod();
+                            PayMethodrec.ID = rs.FldAsGUID("ID");
+                            PayMethodrec.Number = rs.FldAsInt("Number");
+                            PayMethodrec.AccID = rs.FldAsGUID("AccID");
+                            PayMethodrec.Slug = rs.FldAsStr("Slug");
+                            PayMethodList.Add(PayMethodrec);
                         }
                         rs.Close();
                     }
@@ -391,7 +391,7 @@ namespace SallaIntService
             {
                 _logger.LogError("select * from MnrApiPayMethod " + ex.Message);
             }
-            return ListBillsAll;
+            return PayMethodList;
         }
 
         /// <summary>
