@@ -3,6 +3,7 @@ using DTTSIntClassLibrary;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -73,16 +74,16 @@ namespace DTTSIntService
                 // next run is due after 10:30.
                 switch (JsonSettingInfo.FormInfo.ExportTime)
                 {
-                    case 0: NewDate = NewDate.AddMinutes(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
-                    case 1: NewDate = NewDate.AddHours(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
-                    case 2: NewDate = NewDate.AddDays(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
-                    case 3: NewDate = NewDate.AddMonths(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.MINUTE: NewDate = NewDate.AddMinutes(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.HOUR: NewDate = NewDate.AddHours(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.DAY: NewDate = NewDate.AddDays(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
+                    case (int)SettingsSyncTimeEnum.MONTH: NewDate = NewDate.AddMonths(JsonSettingInfo.FormInfo.ExportSyncInterval); break;
                 }
 
                 DateTime dateToCheck = DateTime.Now;
-                bool b = Utility.CompareDateTime(dateToCheck, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
+                bool InTimeWindow = Utility.CompareDateTime(dateToCheck, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
                 //2- If the remote datetime current time > checkpoint value 
-                if (dateToCheck > NewDate && b)
+                if (dateToCheck > NewDate && InTimeWindow)
                 {
                     _logger.LogInformation("before  CallPack :");
                     OK = await CallPack(_logger, JsonSettingInfo);
@@ -92,8 +93,7 @@ namespace DTTSIntService
                     SynchTimeInfoObj = new SynchTimeInfo();
                     SynchTimeInfoObj.SuccessExportLastRunTime = DateTime.Now;
 
-                    string strVar = JsonConvert.SerializeObject(SynchTimeInfoObj);
-                    File.WriteAllText(DttsHistoryFilePath, strVar);
+                    File.WriteAllText(DttsHistoryFilePath, JsonConvert.SerializeObject(SynchTimeInfoObj));
 
                     regKeyobj.Write(_logger, 0, DttsHistoryFilePath, SynchTimeInfoObj);
                 }
@@ -264,10 +264,10 @@ namespace DTTSIntService
 
                                 // A response without a NOTIFICATIONID element, such as a fault,
                                 // leaves the bill pending and the run goes on.
-                                var ddd = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
+                                var NotificationID = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
 
-                                if (ddd != null)
-                                    new DTTSIntServiceQuery().BillIntegration(PrevDTTSSetting, ddd, 1, TempBillID, BillType, NotCompleteSentBillsList,
+                                if (NotificationID != null)
+                                    new DTTSIntServiceQuery().BillIntegration(PrevDTTSSetting, NotificationID, 1, TempBillID, BillType, NotCompleteSentBillsList,
                                         ref  WrongDrugList, JsonSettingInfo);
                             }
                             TmpProductTemplate = "";
@@ -325,10 +325,10 @@ namespace DTTSIntService
                     {
                         var xrootelement = XElement.Parse(Response_Content);
 
-                        var ddd = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
+                        var NotificationID = xrootelement.Descendants().FirstOrDefault(node => node.Name == "NOTIFICATIONID")?.Value;
 
-                        if (ddd != null)
-                            new DTTSIntServiceQuery().BillIntegration(DTTSSettingObj, ddd, 1, TempBillID, DrugList[DrugList.Count - 1].BillType, NotCompleteSentBillsList,
+                        if (NotificationID != null)
+                            new DTTSIntServiceQuery().BillIntegration(DTTSSettingObj, NotificationID, 1, TempBillID, DrugList[DrugList.Count - 1].BillType, NotCompleteSentBillsList,
                                 ref WrongDrugList, JsonSettingInfo);
                     }
                 }

@@ -4,6 +4,7 @@ using MDSIntServiceApi;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using System;
 using System.IO;
 using System.Linq;
@@ -53,7 +54,7 @@ namespace MdsIntService
 
                 if (export)
                 {
-                    MdsServiceApi api = new MdsServiceApi();
+                    MdsTokenServiceApi api = new MdsTokenServiceApi();
                     UserAuthenticate UserAuthenticateObj = MdsIntServiceQuery.GetUserAuthenticate() ?? throw new Exception("mds user not read");
                     UserAuthenticateObj.company = UserInfoobj.SettingInfoList[0].FormInfo.CompanyName;
                     api.Token = await api.GetToken(UserAuthenticateObj, logger);
@@ -83,10 +84,10 @@ namespace MdsIntService
             DateTime time = LastRunTime ?? new DateTime(1980, 1, 1);
             switch (Unit)
             {
-                case 0: return time.AddMinutes(Interval);
-                case 1: return time.AddHours(Interval);
-                case 2: return time.AddDays(Interval);
-                case 3: return time.AddMonths(Interval);
+                case (int)SettingsSyncTimeEnum.MINUTE: return time.AddMinutes(Interval);
+                case (int)SettingsSyncTimeEnum.HOUR: return time.AddHours(Interval);
+                case (int)SettingsSyncTimeEnum.DAY: return time.AddDays(Interval);
+                case (int)SettingsSyncTimeEnum.MONTH: return time.AddMonths(Interval);
             }
             return time;
         }
@@ -95,7 +96,7 @@ namespace MdsIntService
         /// Sends every table's rows changed since the last successful export in one MnrToMds body;
         /// false when a table could not be read or MDS does not accept the body.
         /// </summary>
-        public static async Task<bool> Export(MdsIntServiceQuery query, MdsServiceApi api, ILogger logger)
+        public static async Task<bool> Export(MdsIntServiceQuery query, MdsTokenServiceApi api, ILogger logger)
         {
             MdsIntServiceQuery.SuccessExportLastRunTime = SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 1, 1);
             MnrToMdsViewModel MnrToMdsObj = new MnrToMdsViewModel

@@ -325,11 +325,11 @@ namespace PelteNia
         }
 
         /// <summary>
-        /// Despite its name, this starts the export procedure, the same as
+        /// Starts the export procedure, the same as
         /// CallMnrPrcExeExportStartProc but asynchronous. It returns false when the procedure
         /// reports failure or throws.
         /// </summary>
-        public async Task<bool> GetOutLocationPath( Guid subsecriberID)
+        public async Task<bool> CallMnrPrcExeExportStartProcAsync( Guid subsecriberID)
         {
 
 
@@ -526,8 +526,8 @@ namespace PelteNia
                 using (MSQLCommand command = new MSQLCommand(connection, Qur))
                 {
 
-                    Tuple<bool, object> res2 = await command.ExecuteScalarAsync();
-                    if (res2.Item1 && Convert.ToInt32(res2.Item2) > 0)
+                    Tuple<bool, object> countResult = await command.ExecuteScalarAsync();
+                    if (countResult.Item1 && Convert.ToInt32(countResult.Item2) > 0)
                         ok = true;
                 }
 

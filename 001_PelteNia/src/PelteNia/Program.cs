@@ -10,6 +10,7 @@ using Microsoft.Extensions.Logging;
 using ClassLibrary;
 using CommonDll;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RalvaRex_Integration_Service;
@@ -112,19 +113,19 @@ namespace PelteNia
                 // 10:00 with unit 0 and interval 30 gives a next due time of 10:30.
                 switch (UserInfoObj.SettingInfoList[7].FormInfo.ExportTime)
                 {
-                    case 0://Minutes
+                    case (int)SettingsSyncTimeEnum.MINUTE://Minutes
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddMinutes(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
 
-                    case 1://Hours
+                    case (int)SettingsSyncTimeEnum.HOUR://Hours
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddHours(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
 
-                    case 2://day
+                    case (int)SettingsSyncTimeEnum.DAY://day
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddDays(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
 
-                    case 3://Month
+                    case (int)SettingsSyncTimeEnum.MONTH://Month
                         LastRunTime = LastRunTime == null ? LastRunTime : LastRunTime.Value.AddMonths(UserInfoObj.SettingInfoList[7].FormInfo.ExportSyncInterval);
                         break;
                 }
@@ -359,7 +360,7 @@ namespace PelteNia
 
             int newCounter = 0;
             int PairIndex = 0;
-            int pairIndex = 0;
+            int batchStartIndex = 0;
             int itemCounter = 0;
             int result = 0;
 
@@ -374,7 +375,7 @@ namespace PelteNia
                 {
                     foreach (KeyValuePair<Guid, int> pair in DataListIdCounts)
                     {
-                        newCounter = (int)pair.Value;
+                        newCounter = pair.Value;
                         // Example with MaxRequestSize 10 and child counts 3, 4, 5: the running
                         // costs are 4, then 9, then 15. At 15 the first two parents are sent, and
                         // a new batch starts with the third parent at cost 6.
@@ -386,20 +387,20 @@ namespace PelteNia
                         }
                         else
                         {
-                            tempParentDataList = DataList.GetRange(pairIndex, itemCounter);
+                            tempParentDataList = DataList.GetRange(batchStartIndex, itemCounter);
                             model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
                             await ElbeviaWebServiceApi.MnrToMnraWeb(JsonConvert.SerializeObject(model));
                             // The parent that overflowed starts the next batch, so the counter
                             // restarts at 1 and the cost restarts at that parent's own cost.
                             itemCounter = 1;
-                            pairIndex = PairIndex;
-                            newCounter = (int)pair.Value;
+                            batchStartIndex = PairIndex;
+                            newCounter = pair.Value;
                             result = newCounter + 1;
                         }
                         PairIndex++;
                     }
                     // Whatever is left after the loop goes out as a final batch.
-                    tempParentDataList = DataList.GetRange(pairIndex, itemCounter);
+                    tempParentDataList = DataList.GetRange(batchStartIndex, itemCounter);
 
                     model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
 
@@ -439,7 +440,7 @@ namespace PelteNia
             int TotalRows = DataListIdCounts.Values.ToList().Sum();
 
             int newCounter = 0;
-            int pairIndex = 0;
+            int batchStartIndex = 0;
             int PairIndex = 0;
             int itemCounter = 0;
             int result = 0;
@@ -454,7 +455,7 @@ namespace PelteNia
                 {
                     foreach (KeyValuePair<Guid, int> pair in DataListIdCounts)
                     {
-                        newCounter = (int)pair.Value;
+                        newCounter = pair.Value;
                         result2 += newCounter + 1;
 
                         if (result2 <= MaxRequestSize)
@@ -463,17 +464,17 @@ namespace PelteNia
                         }
                         else
                         {
-                            tempParentDataList = DataList.GetRange(pairIndex, result);
+                            tempParentDataList = DataList.GetRange(batchStartIndex, result);
                             model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
                             JsonConvert.SerializeObject(model);
                             result = 1;
-                            pairIndex = PairIndex;
-                            newCounter = (int)pair.Value;
+                            batchStartIndex = PairIndex;
+                            newCounter = pair.Value;
                             result2 = newCounter + 1;
                         }
                         PairIndex++;
                     }
-                    tempParentDataList = DataList.GetRange(pairIndex, result);
+                    tempParentDataList = DataList.GetRange(batchStartIndex, result);
 
                     model.GetType().GetProperty(ListName).SetValue(model, tempParentDataList);
 

@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using ClassLibrary;
 using ServiceSetting;
+using static ServiceSetting.EfaturaEnums;
 using VertexIntClassLibrary;
 
 
@@ -75,24 +76,24 @@ namespace VertexIntService
                 // last run at 10:00 with code 1 and interval 2 gives a due time of 12:00.
                 switch (JsonSettingInfo.FormInfo.ImportTime)
                 {
-                    case 0:
+                    case (int)SettingsSyncTimeEnum.MINUTE:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddMinutes(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
-                    case 1:
+                    case (int)SettingsSyncTimeEnum.HOUR:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddHours(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
-                    case 2:
+                    case (int)SettingsSyncTimeEnum.DAY:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddDays(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
-                    case 3:
+                    case (int)SettingsSyncTimeEnum.MONTH:
                         SuccessImportLastRunTime = SuccessImportLastRunTime.AddMonths(JsonSettingInfo.FormInfo.ImportSyncInterval);
                         break;
                 }
                 DateTime ImportCurrentTime = DateTime.Now;
                 // Checks whether the current time falls inside the import window. The start time
                 // is passed as a string, but the export call below passes it without conversion.
-                Boolean check = Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ImportStartTime.ToString(), JsonSettingInfo.FormInfo.ImportEndTime);
-                if (ImportCurrentTime > SuccessImportLastRunTime && check)
+                Boolean InImportWindow = Utility.CompareDateTime(DateTime.Now, JsonSettingInfo.FormInfo.ImportStartTime.ToString(), JsonSettingInfo.FormInfo.ImportEndTime);
+                if (ImportCurrentTime > SuccessImportLastRunTime && InImportWindow)
                 {
                     // A failed import records flag 2, so the next due time still counts from
                     // the last successful import, as for the export below.
@@ -111,22 +112,22 @@ namespace VertexIntService
                 SuccessExportLastRunTime = SynchTimeInfoObj.SuccessExportLastRunTime ?? new DateTime(1980, 1, 1);
                 switch (JsonSettingInfo.FormInfo.ExportTime)
                 {
-                    case 0:
+                    case (int)SettingsSyncTimeEnum.MINUTE:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddMinutes(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
-                    case 1:
+                    case (int)SettingsSyncTimeEnum.HOUR:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddHours(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
-                    case 2:
+                    case (int)SettingsSyncTimeEnum.DAY:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddDays(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
-                    case 3:
+                    case (int)SettingsSyncTimeEnum.MONTH:
                         SuccessExportLastRunTime = SuccessExportLastRunTime.AddMonths(JsonSettingInfo.FormInfo.ExportSyncInterval);
                         break;
                 }
                 DateTime ExportCurrentTime = DateTime.Now;
-                Boolean check2 = Utility.CompareDateTime(ExportCurrentTime, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
-                if (ExportCurrentTime > SuccessExportLastRunTime && check2)
+                Boolean InExportWindow = Utility.CompareDateTime(ExportCurrentTime, JsonSettingInfo.FormInfo.ExportStartTime, JsonSettingInfo.FormInfo.ExportEndTime);
+                if (ExportCurrentTime > SuccessExportLastRunTime && InExportWindow)
                 {
                     if (await Export(JsonSettingInfo))
                     {
@@ -158,17 +159,17 @@ namespace VertexIntService
             try
             {
                 var password = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
-                string a = "false";
+                string IntegratedSecurity = "false";
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
-                    a = "true";
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    IntegratedSecurity = "true";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 else
                 {
                     // This string is the same as the integrated-security branch except for the
                     // flag. Connect Timeout=30 gives up on an unreachable server after 30 seconds.
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
 
                 Vertexinstance_Connection = new SqlConnection(connectionstring);
@@ -179,14 +180,14 @@ namespace VertexIntService
                 VertexIntServiceQuery._logger = _logger;
                 VertexIntServiceSql.connection = Vertexinstance_Connection;
                 VertexIntServiceSql._logger = _logger;
-                SaudiIntServiceApi.connection = Vertexinstance_Connection;
-                SaudiIntServiceApi._logger = _logger;
+                VertexIntServiceApi.connection = Vertexinstance_Connection;
+                VertexIntServiceApi._logger = _logger;
 
 
                 // Settings are loaded before any API call, which implies the API helper reads them
                 // on each request.
-                SaudiIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
-                List<Lang> LangList = await SaudiIntServiceApi.GetAllLanguages();
+                VertexIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
+                List<Lang> LangList = await VertexIntServiceApi.GetAllLanguages();
                 if (LangList == null)
                 {
                     Vertexinstance_Connection.Close();
@@ -201,7 +202,7 @@ namespace VertexIntService
                 Utility.Extended_Option(_logger, ImportData.UserID, Vertexinstance_Connection);
                 if (ImportData.bCustomers)
                 {
-                    List<Customer> CustList = await SaudiIntServiceApi.GetCustomers(LangID);
+                    List<Customer> CustList = await VertexIntServiceApi.GetCustomers(LangID);
                     if (CustList == null)
                     {
                         Vertexinstance_Connection.Close();
@@ -215,10 +216,10 @@ namespace VertexIntService
 
                 // Set before GetOrders, which runs only when bSellBill is true. The value comes
                 // from the import settings and is formatted as yyyy-MM-dd.
-                SaudiIntServiceApi.ImportDateStartSync = ImportData.DateStartSync.ToString("yyyy-MM-dd");
+                VertexIntServiceApi.ImportDateStartSync = ImportData.DateStartSync.ToString("yyyy-MM-dd");
                 if (ImportData.bSellBill == true)
                 {
-                    List<VertexBill> OrderList = await SaudiIntServiceApi.GetOrders(LangID);
+                    List<VertexBill> OrderList = await VertexIntServiceApi.GetOrders(LangID);
                     if (OrderList == null)
                     {
                         Vertexinstance_Connection.Close();
@@ -229,7 +230,7 @@ namespace VertexIntService
                     if (OrderList.Count > 0)
                     {
                         // An empty order list skips bill generation completely.
-                        VertexIntServiceQuery.GenmnrBills(OrderList, ImportData, SaudiIntServiceApi.SettingData, 0, JsonSettingInfo);
+                        VertexIntServiceQuery.GenmnrBills(OrderList, ImportData, VertexIntServiceApi.SettingData, 0, JsonSettingInfo);
 
 
                     }
@@ -253,15 +254,15 @@ namespace VertexIntService
             try
             {
                 var password = Cryptography.DecryptCipherTextToPlainText(JsonSettingInfo.FormInfo.Password);
-                string a = "false";
+                string IntegratedSecurity = "false";
                 if (JsonSettingInfo.FormInfo.ConnectionType == true)
                 {
-                    a = "true";
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    IntegratedSecurity = "true";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 else
                 {
-                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + a + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
+                    connectionstring = "Data Source=" + JsonSettingInfo.FormInfo.Servername + ";Initial Catalog=" + JsonSettingInfo.FormInfo.DbSql + ";Integrated Security=" + IntegratedSecurity + ";Persist Security Info=false;User ID=" + JsonSettingInfo.FormInfo.Username + ";Password= '" + password + "' ;Max Pool Size = 80;Packet Size=4096; Connect Timeout=30;  MultipleActiveResultSets=True;";
                 }
                 connection = new SqlConnection(connectionstring);
                 connection.Open();
@@ -269,11 +270,11 @@ namespace VertexIntService
                 VertexIntServiceQuery._logger = _logger;
                 VertexIntServiceSql.connection = connection;
                 VertexIntServiceSql._logger = _logger;
-                SaudiIntServiceApi.connection = connection;
-                SaudiIntServiceApi._logger = _logger;
+                VertexIntServiceApi.connection = connection;
+                VertexIntServiceApi._logger = _logger;
 
-                SaudiIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
-                List<Lang> LangList = await SaudiIntServiceApi.GetAllLanguages();
+                VertexIntServiceApi.SettingData = VertexIntServiceSql.GetVrtxSetting();
+                List<Lang> LangList = await VertexIntServiceApi.GetAllLanguages();
                 if (LangList == null)
                 {
                     connection.Close();
@@ -290,7 +291,7 @@ namespace VertexIntService
 
 
                 // A null store list aborts the export before any groups, items or stock are sent.
-                List<StoreRec> StoreList = await SaudiIntServiceApi.GetStoreAPI(ExportData);
+                List<StoreRec> StoreList = await VertexIntServiceApi.GetStoreAPI(ExportData);
 
 
                 if (StoreList == null)
@@ -310,8 +311,8 @@ namespace VertexIntService
                 }
                 // The export step receives the current export due time, which is the last success
                 // plus the interval, not the raw last-run time.
-                SaudiIntServiceApi.SuccessExportLastRunTime = SuccessExportLastRunTime;
-                await SaudiIntServiceApi.GetGrp_Mat_From_SQL(LangList, CustomLangList, ExportData, LangID, StoreList);
+                VertexIntServiceApi.SuccessExportLastRunTime = SuccessExportLastRunTime;
+                await VertexIntServiceApi.GetGrp_Mat_From_SQL(LangList, CustomLangList, ExportData, LangID, StoreList);
 
 
 
