@@ -100,9 +100,7 @@ namespace SallaIntService
                             SuccessImportLastRunTime = SuccessImportLastRunTime.AddDays(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportSyncInterval);
                             break;
                         case (int)SettingsSyncTimeEnum.MONTH:
-                            // AddMonths only takes an int, so any fraction is dropped. An interval
-                            // of 1.5 months becomes 1 month.
-                            SuccessImportLastRunTime = SuccessImportLastRunTime.AddMonths((int)UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportSyncInterval);
+                            SuccessImportLastRunTime = SuccessImportLastRunTime.AddMonths(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ImportSyncInterval);
                             break;
                     }
 
@@ -199,7 +197,7 @@ namespace SallaIntService
                             SuccessExportLastRunTime = SuccessExportLastRunTime.AddDays(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportSyncInterval);
                             break;
                         case (int)SettingsSyncTimeEnum.MONTH:
-                            SuccessExportLastRunTime = SuccessExportLastRunTime.AddMonths((int)UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportSyncInterval);
+                            SuccessExportLastRunTime = SuccessExportLastRunTime.AddMonths(UserInfoObj.SettingInfoList[(int)ids.SallaId].FormInfo.ExportSyncInterval);
                             break;
                     }
                     DateTime now = DateTime.Now;
